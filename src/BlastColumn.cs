@@ -1,0 +1,30 @@
+using UnityEngine;
+
+/// <summary>
+/// Per-frame behaviour switches on the phase value inherited from SpecialFlower.
+/// </summary>
+public class BlastColumn : SpecialFlower
+{
+	private int curi1;
+	private int curi2;
+
+	private void Update()
+	{
+		if (phase==0)
+		{
+
+		}
+		else if (phase==1)
+		{
+
+		}
+		else if (phase==2)
+		{
+
+		}
+		else if (phase==3)
+		{
+
+		}
+	}
+}

@@ -1,0 +1,30 @@
+using UnityEngine;
+
+/// <summary>
+/// Per-frame behaviour switches on the phase value inherited from SpecialFlower.
+/// </summary>
+public class BlastRow : SpecialFlower
+{
+	private int curj1;
+	private int curj2;
+
+	private void Update()
+	{
+		if (phase==0)
+		{
+
+		}
+		else if (phase==1)
+		{
+
+		}
+		else if (phase==2)
+		{
+
+		}
+		else if (phase==3)
+		{
+
+		}
+	}
+}
