@@ -53,7 +53,7 @@ public class DKGameButton : MonoBehaviour
 		GameController.Instance.Breathe(BGSprite);
 	}
 
-	public void Fade(float start,float end, float duration, ENUM.SAEB saeb)
+	public void Fade(float start,float end, float duration, ENUM.SAEB saeb = ENUM.SAEB.SAEB_STOP)
 	{
 		BGSprite.Fade(start,end,duration,saeb);
 		FGSprite.Fade(start,end,duration,saeb);

@@ -252,7 +252,7 @@ public class DKSprite : MonoBehaviour {
 	}
 
 	// Sprite move. Usually used after initialization. Calling Move again in m_Moving = true state will start the new move at the new position.
-	public void Move(Vector3 start, Vector3 end, float duration, ENUM.SAEB saeb) {
+	public void Move(Vector3 start, Vector3 end, float duration, ENUM.SAEB saeb = ENUM.SAEB.SAEB_STOP) {
 		m_MoveStart = start;
 		m_MoveEnd = end;
 		m_MoveDuration = duration;
@@ -290,7 +290,7 @@ public class DKSprite : MonoBehaviour {
 	}
 
 	// Starts the movement of the path path set in MoveListAdd.
-	public void MoveListExecute(ENUM.SAEB saeb) {
+	public void MoveListExecute(ENUM.SAEB saeb = ENUM.SAEB.SAEB_STOP) {
 		m_movinglist = true;
 		m_movelistcurind = 0;
 		
@@ -353,7 +353,7 @@ public class DKSprite : MonoBehaviour {
 	}
 
 	// Runs the scale change of the path set in ScaleListAdd.
-	public void ScaleListExecute(ENUM.SAEB saeb) {
+	public void ScaleListExecute(ENUM.SAEB saeb = ENUM.SAEB.SAEB_STOP) {
 		m_scalinglist = true;
 		m_scalelistcurind = 0;
 		
@@ -376,7 +376,7 @@ public class DKSprite : MonoBehaviour {
 	}
 
 	// Specifies the start, end, duration and SAEB for the alpha value and changes from the start alpha value to the end alpha value. It starts with this function when fading Sprit
-	public void Fade(float start, float end, float duration, ENUM.SAEB saeb) {
+	public void Fade(float start, float end, float duration, ENUM.SAEB saeb = ENUM.SAEB.SAEB_STOP) {
 		m_FadeStart = start;
 		m_FadeEnd = end;
 		m_FadeDuration = duration;

@@ -47,6 +47,10 @@ public class ENUM {
         SFX_CONGRATULATIONS = 35
     };
 
+    public enum SND {
+        SND_BUTTONCLICK = 0, SND_POP = 8, SND_STAR = 17
+    };
+
     public enum MUS {
         MUS_MAINMENU = 0,
         MUS_GARDEN = 10

@@ -1,4 +1,4 @@
-public class GameController : UnityEngine.MonoBehaviour {
+public partial class GameController : UnityEngine.MonoBehaviour {
     /// <summary>
     /// Returns true only while a cloud is being dragged and has not yet passed the swipe threshold.
     /// Every other path, including clouds switched off, returns false.

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using UnityEngine.Networking;
-using UnityEngine.UI;
 using System.Linq;
 using System.Xml;
 using System.Security.Cryptography;
-using ENUM;
+using static ENUM;
 
 public partial class GameController : MonoBehaviour {
 	public void SaveGardens () {

@@ -4,6 +4,10 @@ using System.Xml.Serialization;
 
 public partial class GameController : MonoBehaviour
 {
+	void Awake()
+	{
+		Instance = this;
+	}
 	void Start()
 	{
 		//region Scaling calculations
@@ -605,6 +609,131 @@ public partial class GameController : MonoBehaviour
 		dspPopUpBGBottom = null;
 		dspPopUpBGTexture = null;
 		dspPopUpBtnClose = null;
+	}
+	//endregion
+	//region Ads
+	/// <summary>
+	/// Shows the interstitial cached for this location, if the ad network has one.
+	/// </summary>
+	void Ads_ShowInterstitial(ChartboostSDK.CBLocation location)
+	{
+		if (ChartboostSDK.Chartboost.hasInterstitial(location))
+		{
+			ChartboostSDK.Chartboost.showInterstitial(location);
+		}
+	}
+	/// <summary>
+	/// The game goes on once no ad is on screen.
+	/// </summary>
+	bool Ads_ProceedWithGame()
+	{
+		return !ChartboostSDK.Chartboost.isShowing;
+	}
+	//endregion
+	//region Unlock Screen
+	void InitUnibill()
+	{
+		unibillReady = Billing.Store.Initialise();
+		alUnlock = SM.CreateAlbum(8);
+	}
+	void InitUnlockScreen()
+	{
+		DefaultMaterial = matSpriteAction;
+		spUnlockBG = SM.CreateSpriteFromAtlas("UnlockBG", alUnlock, AnchorCenterScaled.transform, 1, 0f, 0f);
+		spUnlockClose = SM.CreateSpriteFromAtlas("PopUpBtnClose", alUnlock, spUnlockBG.transform, 1, 0f, 0f);
+		spUnlockClose.SetPosVec(new Vector3(331, 380) * HILOMULT);
+		dgbUnlockNow = CreateGameButton("UnlockBtnNow", "ButtonGreen", alUnlock, spUnlockBG.transform, new Vector3(0, -150) * HILOMULT);
+		dgbUnlockAlreadyPaid = CreateGameButton("UnlockBtnAlreadyPaid", "ButtonRed", alUnlock, spUnlockBG.transform, new Vector3(0, -300) * HILOMULT);
+		spUnlockProcessing = SM.CreateSpriteFromAtlas("UnlockProcessing", alUnlock, spUnlockBG.transform, 1, 0f, 0f);
+		spUnlockFailedPurchase = SM.CreateSpriteFromAtlas("UnlockFailedPurchase", alUnlock, spUnlockBG.transform, 1, 0f, 0f);
+		spUnlockFailedRestore = SM.CreateSpriteFromAtlas("UnlockFailedRestore", alUnlock, spUnlockBG.transform, 1, 0f, 0f);
+		spUnlockFailedConnect = SM.CreateSpriteFromAtlas("UnlockFailedConnect", alUnlock, spUnlockBG.transform, 1, 0f, 0f);
+		spUnlockProcessing.Disable();
+		spUnlockFailedPurchase.Disable();
+		spUnlockFailedRestore.Disable();
+		spUnlockFailedConnect.Disable();
+		gs = GS.GS_UNLOCK; phase = 0;
+	}
+	void FreeUnlockScreen()
+	{
+		alUnlock.Clear();
+		dgbUnlockNow.Free(); dgbUnlockNow = null;
+		dgbUnlockAlreadyPaid.Free(); dgbUnlockAlreadyPaid = null;
+		spUnlockBG = spUnlockClose = spUnlockProcessing = null;
+		spUnlockFailedPurchase = spUnlockFailedRestore = spUnlockFailedConnect = null;
+		SM.Purge();
+		// Back to where the unlock screen was opened from: the main menu or the map.
+		if (nextgs == GS.GS_MAP)
+		{
+			InitMap(); AdjustMapPosToLevel(nextlevel);
+		}
+		else
+		{
+			InitMainMenu();
+		}
+	}
+	void FrameMove_Unlock()
+	{
+		// Phase 0 takes the buttons, phase 1 waits for the store's answer, phase 2 shows a failure
+		// message until the next tap.
+		if (phase == 0)
+		{
+			if (lmbpressed)
+			{
+				if (MPointerInSprite(spUnlockClose, false))
+				{
+					sfx.Play(0, false, sfxvol);
+					FreeUnlockScreen();
+				}
+				else if (MPointerInGameButton(dgbUnlockNow, false) || MPointerInGameButton(dgbUnlockAlreadyPaid, false))
+				{
+					sfx.Play(0, false, sfxvol);
+					shouldrestore = MPointerInGameButton(dgbUnlockAlreadyPaid, false);
+					if (!unibillReady)
+					{
+						spUnlockFailedConnect.Enable();
+						phase = 2;
+					}
+					else
+					{
+						if (shouldrestore) Billing.Store.Restore();
+						else Billing.Store.Purchase("fullgame");
+						spUnlockProcessing.Enable();
+						phase = 1;
+					}
+				}
+			}
+		}
+		else if (phase == 1)
+		{
+			Billing.StoreAnswer answer = Billing.Store.Poll();
+			if (answer == Billing.StoreAnswer.None)
+			{
+				return;
+			}
+			spUnlockProcessing.Disable();
+			if (answer == Billing.StoreAnswer.Purchased || answer == Billing.StoreAnswer.Restored)
+			{
+				unlocked = true;
+				FreeUnlockScreen();
+			}
+			else
+			{
+				if (shouldrestore) spUnlockFailedRestore.Enable();
+				else spUnlockFailedPurchase.Enable();
+				phase = 2;
+			}
+		}
+		else if (phase == 2)
+		{
+			if (lmbpressed)
+			{
+				spUnlockFailedPurchase.Disable();
+				spUnlockFailedRestore.Disable();
+				spUnlockFailedConnect.Disable();
+				phase = 0;
+			}
+		}
 	}
 	//endregion
 }

@@ -769,4 +769,60 @@ public partial class GameController : MonoBehaviour
 			}
 		}
 	}
+
+	/// <summary>
+	/// Queues the flower at (si, sj) to slide into the empty field (di, dj); the source is emptied.
+	/// A normal feed takes the destination off SFeeds and puts the emptied source on it in turn, so
+	/// the queue shrinks while the source is fed from further up; a cut-off move does neither.
+	/// </summary>
+	private void AddFeedItem (int si, int sj, int di, int dj, bool cutoff)
+	{
+		FeedItem feedItem = new FeedItem(new sCoord(si, sj), new sCoord(di, dj), BoardFields[di, dj].SpawnerDist);
+		feedItem.flower = BoardFields[si, sj].Flower;
+		BoardFields[si, sj].Flower = -1;
+		dspFlowers[si, sj].Disable();
+		if (Levels[curlevel].GoalRequireResource.Count > 0) {
+			BoardPlusValues[di, dj] = BoardPlusValues[si, sj];
+			BoardPlusValues[si, sj] = 0;
+			dspPluses[si, sj].Disable();
+			dspPluses[di, dj].Disable();
+			if (BoardPlusValues[di, dj] > 0) {
+				dspPluses[di, dj].Enable();
+				dspPluses[di, dj].SetSprite("Digit_Plus_" + BoardPlusValues[di, dj]);
+			}
+		}
+		Feeds.Add(feedItem);
+		if (!cutoff) {
+			SFeeds.RemoveAt(0);
+			SFeeds.Add(new FeedItem(default(sCoord), new sCoord(si, sj), BoardFields[si, sj].SpawnerDist));
+		}
+	}
+
+	/// <summary>
+	/// Farthest from its spawner first.
+	/// </summary>
+	private int CmpFeedItemD (FeedItem a, FeedItem b)
+	{
+		return b.dist.CompareTo(a.dist);
+	}
+
+	private int CmpPosValueByValA (PosValue a, PosValue b)
+	{
+		return a.m_value.CompareTo(b.m_value);
+	}
+
+	private int CmpPosValueByValD (PosValue a, PosValue b)
+	{
+		return b.m_value.CompareTo(a.m_value);
+	}
+
+	private int CmpsCoordIdJa (sCoord a, sCoord b)
+	{
+		return a.j.CompareTo(b.j);
+	}
+
+	private int CmpsCoordIdJd (sCoord a, sCoord b)
+	{
+		return b.j.CompareTo(a.j);
+	}
 }

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ENUM;
+using static ENUM;
 
 public partial class GameController : MonoBehaviour
 {

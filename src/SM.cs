@@ -257,7 +257,7 @@ public class SM
 
     // pivottype: 0=upper left 1=center 2=custom coords
     // Create sprite from atlas
-    public static DKSprite CreateSpriteFromAtlas(string sprname, Album album, Transform parent, int pivottype = 0, float pivotx = 0f, float pivoty = 0f)
+    public static DKSprite CreateSpriteFromAtlas(string sprname, Album album, Transform parent = null, int pivottype = 0, float pivotx = 0f, float pivoty = 0f)
     {
         // sprite exists?
         if (SpriteDefs.ContainsKey(sprname))

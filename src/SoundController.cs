@@ -74,6 +74,11 @@ public class SoundController : MonoBehaviour
         }
     }
 
+    public void Play(uint snd, bool loop, float volume, bool destroy = true)
+    {
+        Play((int)snd, loop, volume, destroy);
+    }
+
     public void Pause(int snd, bool pause)
     {
         if (Sounds.ContainsKey(snd))

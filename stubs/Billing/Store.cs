@@ -1,0 +1,31 @@
+// Stand-in for the app store's billing service (the unlock purchase). There is no store here: it
+// answers unpaid, a purchase fails and a restore finds nothing. Only a test's own call to
+// SetPaidForTest may make it answer paid, and SetReadyForTest may take the store away.
+namespace Billing
+{
+	public enum StoreAnswer { None, Purchased, PurchaseFailed, Restored, RestoreFailed }
+
+	public static class Store
+	{
+		static bool paid;
+		static bool ready = true;
+		static StoreAnswer pending;
+
+		public static bool Initialise() { pending = StoreAnswer.None; return ready; }
+
+		public static void Purchase(string item) { pending = paid ? StoreAnswer.Purchased : StoreAnswer.PurchaseFailed; }
+
+		public static void Restore() { pending = paid ? StoreAnswer.Restored : StoreAnswer.RestoreFailed; }
+
+		/// <summary>The answer to the last request, once; None while nothing is pending.</summary>
+		public static StoreAnswer Poll()
+		{
+			StoreAnswer a = pending;
+			pending = StoreAnswer.None;
+			return a;
+		}
+
+		public static void SetPaidForTest(bool value) { paid = value; }
+		public static void SetReadyForTest(bool value) { ready = value; }
+	}
+}
