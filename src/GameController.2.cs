@@ -516,6 +516,7 @@ public partial class GameController : MonoBehaviour
 			InitPopUpMMSettings(); 
 			dspMMBtnSettings.SetScale(BREATHINGSMALLSCALE); Breathe(dspMMBtnSettings);
 			dgbMMBtnPlay.Fade(0, 1, 0.3f); dspMMBtnSettings.Fade(0, 1, 0.3f);
+			if (!unlocked) dgbUnlock.Fade(0, 1, 0.3f);
 			phase = 2;
 			}
 	}

@@ -38,21 +38,21 @@ namespace UnityEngine
 	public static class Application
 	{
 		public static string persistentDataPath { get; internal set; } = ".";
-		public static bool isQuitting { get; private set; }
 
 		public static void Quit()
 		{
-			if (isQuitting) return;
-			isQuitting = true;
+			if (Player.HasQuit) return;
+			Player.HasQuit = true;
 			Scene.Quit();
 		}
-
-		internal static void Restart() { isQuitting = false; }
 	}
 
 	/// <summary>The host's side of Unity: the screen, the data folder, the seed and the frames.</summary>
 	public static class Player
 	{
+		/// <summary>Set once Application.Quit() has run: the host ends.</summary>
+		public static bool HasQuit { get; internal set; }
+
 		/// <summary>Starts a new empty scene.</summary>
 		public static void Setup(int width, int height, string persistentDataPath, int seed)
 		{
@@ -61,7 +61,7 @@ namespace UnityEngine
 			Screen.width = width;
 			Screen.height = height;
 			Application.persistentDataPath = persistentDataPath;
-			Application.Restart();
+			HasQuit = false;
 			Random.Seed(seed);
 			Input.Set(Vector3.zero, false, false);
 			Input.Set(Vector3.zero, false, false);
