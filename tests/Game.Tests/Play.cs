@@ -49,5 +49,12 @@ public class Play
 
 	public string State { get { return Get<GameController.GS>("gs") + "/" + Get<GameController.SS>("ss"); } }
 
+	/// <summary>Taps board field (i, j).</summary>
+	public Play TapField(int i, int j)
+	{
+		UnityEngine.Vector3 p = GameHost.ToScreen(Host.GC.AnchorBoard.transform.position + Host.GC.BoardCor2FlwPos(i, j));
+		return Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.y));
+	}
+
 	public string SaveFile { get { return File.ReadAllText(Path.Combine(Data, "gamedata", "save.xml")); } }
 }
