@@ -29,6 +29,21 @@ public class Play
 		return this;
 	}
 
+	/// <summary>Runs frames until the condition holds (fails after max seconds).</summary>
+	public Play Until(Func<Play, bool> condition, float max = 30f)
+	{
+		for (float t = 0; !condition(this); t += 0.1f)
+		{
+			Assert.True(t < max, "timed out in " + State + " phase " + Get<int>("phase"));
+			Do("wait 0.1");
+		}
+		return this;
+	}
+
+	public Play UntilState(string state, float max = 30f) { return Until(p => p.State == state, max); }
+
+	public Play UntilShown(string name, float max = 30f) { return Until(p => p.IsShown(name), max); }
+
 	public List<string[]> Screen() { return Host.Screen().Select(l => l.Split(' ')).ToList(); }
 
 	/// <summary>The shown sprites (alpha above 0, on screen) whose object name starts so.</summary>
@@ -45,6 +60,44 @@ public class Play
 	public T Get<T>(string field)
 	{
 		return (T)typeof(GameController).GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(Host.GC);
+	}
+
+	public int Phase { get { return Get<int>("phase"); } }
+
+	public bool Idle { get { return State == "GS_PLAYING/SS_PLAYING_NORMAL" && Phase == 1 && Get<bool>("htpchecked"); } }
+
+	/// <summary>Runs frames until a popup has slid into place.</summary>
+	public Play PopUpStill()
+	{
+		return Until(p => { DKSprite bg = p.Get<DKSprite>("dspPopUpBG"); return bg != null && !bg.m_Moving && p.IsShown("spPopUpBG"); }).Do("wait 0.1");
+	}
+
+	public Play ToMap()
+	{
+		Do("wait 2", "tap GameButtonBG_PopUpBtnPlay");
+		return Until(p => p.State == "GS_MAP/SS_MAP_NORMAL" && p.Phase == 1);
+	}
+
+	public Play OpenLevel(int level)
+	{
+		Do("tap spMapBadge" + level.ToString("000"));
+		return Until(p => p.State == "GS_PLAYING/SS_PLAYING_PRELEVELPOPUP" && p.Phase == 2);
+	}
+
+	/// <summary>Play on the pre-level popup; a tutorial page that comes up is closed.</summary>
+	public Play StartLevel()
+	{
+		Do("tap GameButtonBG_PopUpBtnPlay");
+		Until(p => p.Idle || p.State == "GS_PLAYING/SS_HTPPOPUP");
+		if (State == "GS_PLAYING/SS_HTPPOPUP") Do("tap spPopUpBtnClose").Until(p => p.Idle);
+		return this;
+	}
+
+	/// <summary>Taps a field and runs frames until the board has settled or the level ended.</summary>
+	public Play Move(int i, int j)
+	{
+		TapField(i, j);
+		return Until(p => p.Idle || p.State.EndsWith("LEVELCOMPLETE") || p.State.EndsWith("NOMOREMOVES") || p.State.EndsWith("LEVELFAILED"));
 	}
 
 	public string State { get { return Get<GameController.GS>("gs") + "/" + Get<GameController.SS>("ss"); } }
