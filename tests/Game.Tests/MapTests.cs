@@ -52,7 +52,7 @@ public class MapTests
 		p.Do("wait 0.5");
 		Assert.Equal(stopped, p.Get<float>("MapY"));
 
-		p.Do("down 400 100", "move 400 900", "move 400 1000", "up");
+		for (int k = 0; k < 4; k++) p.Do("down 400 100", "move 400 1000", "up");
 		Assert.True(p.Get<float>("MapY") > -100);
 		p.Do("wait 3");
 		Assert.Equal(-100f, p.Get<float>("MapY"), 1);
