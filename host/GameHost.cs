@@ -34,7 +34,7 @@ public class GameHost
 		GC.matParticles_Wood = Mat("Particles_Wood");
 		GC.matParticles_Water = Mat("Particles_Water");
 		GC.matParticles_Glass = Mat("Particles_Glass");
-		GC.matParticles_Lattice = new Material[6];
+		GC.matParticles_Lattice = new Material[7];
 		for (int i = 0; i < GC.matParticles_Lattice.Length; i++) GC.matParticles_Lattice[i] = Mat("Particles_Lattice" + i);
 		GC.matBoosterFillerLO = new Material[] { Mat("BoosterFillerLO") };
 		GC.matBoosterFillerHI = new Material[] { Mat("BoosterFillerHI") };
