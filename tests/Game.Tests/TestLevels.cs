@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 /// <summary>
@@ -38,7 +39,7 @@ public static class TestLevels
 
 	public class Spec
 	{
-		public string[] Rows = Calm();
+		public string[] Rows = Enumerable.Repeat(".........", 9).ToArray();
 		public int Moves = 20;
 		public int[] Flowers = { 0, 1, 2, 3, 4, 5 };
 		public string Goals = "<goalreqres grr5=\"6\"/>";
