@@ -10,16 +10,21 @@ namespace Billing
 		static bool paid;
 		static bool ready = true;
 		static StoreAnswer pending;
+		static int polls;
+
+		/// <summary>Polls before an answer comes, as a store takes a moment to answer.</summary>
+		const int AnswerAfterPolls = 10;
 
 		public static bool Initialise() { pending = StoreAnswer.None; return ready; }
 
-		public static void Purchase(string item) { pending = paid ? StoreAnswer.Purchased : StoreAnswer.PurchaseFailed; }
+		public static void Purchase(string item) { pending = paid ? StoreAnswer.Purchased : StoreAnswer.PurchaseFailed; polls = 0; }
 
-		public static void Restore() { pending = paid ? StoreAnswer.Restored : StoreAnswer.RestoreFailed; }
+		public static void Restore() { pending = paid ? StoreAnswer.Restored : StoreAnswer.RestoreFailed; polls = 0; }
 
-		/// <summary>The answer to the last request, once; None while nothing is pending.</summary>
+		/// <summary>The answer to the last request, once; None while nothing is pending or it is not in yet.</summary>
 		public static StoreAnswer Poll()
 		{
+			if (++polls < AnswerAfterPolls) return StoreAnswer.None;
 			StoreAnswer a = pending;
 			pending = StoreAnswer.None;
 			return a;
