@@ -1,0 +1,156 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Saved progress, the user copies of the data files, the HI assets, sound and the DK widgets.</summary>
+public class SaveAndAssetsTests
+{
+	[Fact]
+	public void ProgressSurvivesARestartWithTheSameDataFolder()
+	{
+		Play p = new Play();
+		TestLevels.Spec easy = new TestLevels.Spec { Rows = TestLevels.CalmWith(4, 3, 4, 5), Goals = "<goalreqres grr5=\"3\"/>" };
+		TestLevels.Write(p.Data, easy, new TestLevels.Spec());
+		p.ToMap().OpenLevel(1).StartLevel().Move(4, 4).Until(x => x.State.EndsWith("LEVELCOMPLETE") && x.Phase == 12);
+		int score = p.Get<int>("Score");
+
+		Play again = new Play(p.Data).ToMap();
+		Assert.Equal("MapBadgeOn", again.Screen().Single(w => w[0] == "spMapBadge002")[1]);
+		Assert.Equal("MapStars3", again.Screen().Single(w => w[0] == "spMapStars001")[1]);
+		Assert.Equal(score, again.Get<int[]>("levelscores")[1]);
+		again.OpenLevel(1);
+		Assert.True(again.IsShown("nPopUpScore") || again.Screen().Any(w => w[1].StartsWith("Digit_Needed_")));
+		Assert.Equal(3, again.Shown("spPopUpStar").Count(w => w[1] == "PopUpStar"));
+		again.Do("tap GameButtonBG_PopUpBtnPlay").Until(x => x.Idle);
+		Assert.False(again.IsShown("spPopUpHTPBar"));
+	}
+
+	[Fact]
+	public void SavedLevelsGardensAndMapPlacesAreReadBackAndAnEditedCopyShows()
+	{
+		Play p = new Play().ToMap();
+		p.Host.GC.SaveLevels();
+		p.Host.GC.SaveGardens();
+		p.Host.GC.SaveMapCoords();
+		string dir = Path.Combine(p.Data, "gamedata");
+		string[] badges = p.Screen().Where(w => w[0].StartsWith("spMapBadge") || w[0].StartsWith("spMapGardenBadge")).Select(w => string.Join(" ", w)).ToArray();
+
+		Play copy = new Play(p.Data).ToMap();
+		Assert.Equal(badges, copy.Screen().Where(w => w[0].StartsWith("spMapBadge") || w[0].StartsWith("spMapGardenBadge")).Select(w => string.Join(" ", w)).ToArray());
+
+		XmlDocument levels = new XmlDocument();
+		levels.Load(Path.Combine(dir, "levels.xml"));
+		levels.GetElementsByTagName("moves")[0].InnerText = "7";
+		levels.Save(Path.Combine(dir, "levels.xml"));
+		XmlDocument coords = new XmlDocument();
+		coords.Load(Path.Combine(dir, "mapcoords.xml"));
+		((XmlElement)coords.GetElementsByTagName("level")[1]).SetAttribute("x", "250");
+		coords.Save(Path.Combine(dir, "mapcoords.xml"));
+		XmlDocument gardens = new XmlDocument();
+		gardens.Load(Path.Combine(dir, "gardens.xml"));
+		Assert.Equal("True", ((XmlElement)gardens.GetElementsByTagName("garden")[1]).GetAttribute("icy"));
+
+		Play edited = new Play(p.Data).ToMap();
+		Assert.Equal("634", edited.Screen().Single(w => w[0] == "spMapBadge002")[2]);
+		edited.OpenLevel(1).StartLevel();
+		Assert.Equal(7, edited.Get<int>("MovesLeft"));
+	}
+
+	[Fact]
+	public void ALargeScreenUsesTheHiAssetsAndTapsLandOnTheDoubledSprites()
+	{
+		Play p = new Play(width: 1536, height: 2048).Do("wait 2");
+		Assert.Equal(2, GameController.HILOMULT);
+		Assert.Equal("HI", GameController.HILOEXT);
+		Assert.Equal(220f, SM.SpriteDefs["MMBtnSettings"].rcFrame.width);
+		Assert.True(p.Host.GC.GameFont1.Height >= 64);
+		p.ToMap().OpenLevel(1).StartLevel();
+		Assert.Equal(168, p.Host.GC.FIELDW);
+		DKSprite hand = p.Get<DKSprite>("dspHand");
+		p.Move(p.Get<List<GameController.sCoord>>("Moves")[0].i, p.Get<List<GameController.sCoord>>("Moves")[0].j);
+		Assert.Equal(19, p.Get<int>("MovesLeft"));
+
+		Play g = new Play(width: 1536, height: 2048);
+		File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(g.Data, "gamedata")).FullName, "save.xml"), "<save><nextlevel>6</nextlevel><nextgarden>1</nextgarden><htp10shown>True</htp10shown></save>");
+		g.ToMap().Do("tap spMapGardenBadge01").PopUpStill().Do("tap GameButtonBG_PopUpBtnPlay").Until(x => x.State == "GS_GARDEN/SS_GARDEN_NORMAL" && x.Phase == 2);
+		g.Do("tap spGardenTool01");
+		Assert.Equal(1, g.Get<int>("gardenactivetool"));
+	}
+
+	static Dictionary<int, Sound> Sounds(SoundController c)
+	{
+		return (Dictionary<int, Sound>)typeof(SoundController).GetField("Sounds", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(c);
+	}
+
+	[Fact]
+	public void MusicFadesInAmbiencePlaysInALevelEffectsEndAndTogglesSetWhatIsPlaying()
+	{
+		Play p = new Play().Do("wait 0.2");
+		SoundController mus = p.Host.GC.mus, amb = p.Host.GC.amb, sfx = p.Host.GC.sfx;
+		Assert.True(mus.isPlaying(0));
+		float early = mus.GetVolume(0);
+		p.Do("wait 1.5");
+		Assert.True(mus.GetVolume(0) > early);
+		Assert.Equal(p.Host.GC.musvol, mus.GetVolume(0), 3);
+
+		p.Do("tap spMMBtnSettings");
+		Assert.True(sfx.isPlaying(0));
+		p.Do("wait 0.5");
+		Assert.False(Sounds(sfx).ContainsKey(0));
+		p.Do("wait 0.5", "tap spPopUpBtnMusic");
+		Assert.Equal(0f, mus.GetVolume(0));
+
+		TestLevels.Write(p.Data, new TestLevels.Spec());
+		Play l = new Play(p.Data).ToMap().OpenLevel(1).StartLevel();
+		amb = l.Host.GC.amb;
+		Assert.True(amb.isPlaying(1));
+		Assert.False(l.Host.GC.mus.isPlaying(0));
+		l.Do("tap spMMBtnSettings").PopUpStill().Do("tap spPopUpBtnSound");
+		Assert.Equal(0f, l.Host.GC.sfxvol);
+		l.Do("tap GameButtonBG_PopUpBtnQuitLevel").Until(x => x.State == "GS_MAP/SS_MAP_NORMAL");
+		Assert.False(amb.isPlaying(1));
+	}
+
+	[Fact]
+	public void TheWidgetsShowTheirSpritesAndValues()
+	{
+		Play p = new Play().Do("wait 0.1");
+		GameController gc = p.Host.GC;
+		Album album = gc.alInterface;
+		DKButton button = gc.CreateButton("OK", 200, 60, new Vector3(0, 0), album, gc.AnchorCenterScaled.transform);
+		Assert.Equal("button-normal", button.BGSprite.m_SpriteName);
+		Assert.Equal(200f, button.BGSprite.transform.localScale.x);
+		Assert.Equal(60f, button.BGSprite.transform.localScale.y);
+		Assert.NotNull(button.Label);
+		button.Disable();
+		Assert.False(button.BGSprite.isEnabled() || button.Label.Sprite.isEnabled());
+		button.Enable();
+		button.SetScale(new Vector3(2, 2, 1));
+		Assert.Equal(400f, button.BGSprite.transform.localScale.x);
+		Assert.Equal(120f, button.BGSprite.transform.localScale.y);
+
+		GameObject mover = new GameObject("mover");
+		DKSpline spline = gc.CreateSpline(mover.transform, new List<Vector3> { new Vector3(0, 0), new Vector3(100, 50), new Vector3(200, 0) }, 1f);
+		spline.Animate();
+		p.Do("wait 0.5");
+		Assert.False(spline.completed);
+		Assert.InRange(mover.transform.position.x, 20f, 180f);
+		p.Do("wait 0.7");
+		Assert.True(spline.completed);
+		Assert.Equal(new Vector3(200, 0), mover.transform.position);
+
+		DKPrice price = new GameObject("price").AddComponent<DKPrice>();
+		price.Init("Digit_Needed_", album, Vector3.zero, 3.5f);
+		Assert.Equal(new[] { "Digit_Needed_Dollar", "Digit_Needed_3", "Digit_Needed_Dot", "Digit_Needed_5", "Digit_Needed_0" },
+			p.Screen().Where(w => w[0] == "Price_Digit_1" || w[0] == "Price_Digit_2" || w[0] == "Price_Digit_3" || w[0] == "Price_Digit_4" || w[0] == "Price_Digit_5").Select(w => w[1]).ToArray());
+		Assert.DoesNotContain(p.Screen(), w => w[0] == "Price_Digit_0");
+
+		DKTimer timer = new GameObject("timer").AddComponent<DKTimer>();
+		timer.Init(4, "Digit_Needed_", album, Vector3.zero, 125);
+		Assert.Equal(new[] { "Digit_Needed_0", "Digit_Needed_2", "Digit_Needed_Colon", "Digit_Needed_0", "Digit_Needed_5" },
+			p.Screen().Where(w => w[0].StartsWith("Timer_Digit")).Select(w => w[1]).ToArray());
+	}
+}
