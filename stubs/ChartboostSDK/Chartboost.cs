@@ -17,6 +17,7 @@ namespace ChartboostSDK
 	{
 		public static bool isShowing { get; private set; }
 
+		// No ad server answers a cache request, so nothing is ever cached.
 		public static void cacheMoreApps(CBLocation location) { }
 		public static void cacheInterstitial(CBLocation location) { }
 		public static bool hasMoreApps(CBLocation location) { return false; }

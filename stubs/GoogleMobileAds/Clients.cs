@@ -13,11 +13,13 @@ namespace GoogleMobileAds.Android
 
 	public class AndroidBannerClient : IGoogleMobileAdsBannerClient
 	{
-		public AndroidBannerClient(IAdListener listener) { }
+		readonly IAdListener listener;
+		public AndroidBannerClient(IAdListener listener) { this.listener = listener; }
 	}
 
 	public class AndroidInterstitialClient : IGoogleMobileAdsInterstitialClient
 	{
-		public AndroidInterstitialClient(IAdListener listener) { }
+		readonly IAdListener listener;
+		public AndroidInterstitialClient(IAdListener listener) { this.listener = listener; }
 	}
 }
