@@ -59,6 +59,7 @@ public class GardenTests
 		while (p.Get<int>("gardenactiveset") > k / 3) p.Do("tap spGardenArrowLeftGhost", "wait 0.1").Until(x => !x.Get<bool>("gardenleftarrowacting"));
 		p.Do("wait 0.1", "tap spGardenTool" + k.ToString("00"));
 		Assert.Equal(k, p.Get<int>("gardenactivetool"));
+		Assert.Equal(p.Screen().Single(w => w[0] == "spGardenTool" + k.ToString("00"))[2], p.Screen().Single(w => w[0] == "spGardenSelectMarker")[2]);
 		return p;
 	}
 

@@ -100,6 +100,31 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void ACutOffAreaWithoutSpawnersLetsItsFlowersSlideDownAndLosesNone()
+	{
+		string[] rows = TestLevels.CalmWith(7, 3, 7, 5);
+		rows[5] = "#########";
+		Play p = Level(new TestLevels.Spec { Rows = rows });
+		p.Move(7, 4);
+		int flowers = 0;
+		for (int i = 6; i < 9; i++)
+			for (int j = 0; j < 9; j++)
+			{
+				DKSprite s = p.Host.GC.dspFlowers[i, j];
+				if (F(p, i, j).Flower >= 0)
+				{
+					flowers++;
+					Assert.True(s.isEnabled());
+					Assert.Equal(string.Format("Flower{0:d2}", F(p, i, j).Flower), s.m_SpriteName);
+					Assert.Equal(p.Host.GC.BoardCor2FlwPos(i, j), s.transform.localPosition);
+				}
+				else Assert.False(s.isEnabled());
+			}
+		Assert.Equal(24, flowers);
+		for (int j = 0; j < 9; j++) Assert.True(F(p, 8, j).Flower >= 0 && F(p, 7, j).Flower >= 0);
+	}
+
+	[Fact]
 	public void HintShakesAMoveAndMovesBlinkUnderFive()
 	{
 		Play p = Level(new TestLevels.Spec { Rows = TestLevels.CalmWith(4, 3, 4, 5), Moves = 4 });
