@@ -82,11 +82,11 @@ public class CrossMatch : SpecialFlower
 						if (GC.FieldExists(ti,tj) && GC.FlowerSet(GC.BoardFields[ti,tj].Flower)==0
 						    && GC.GoalRequiredResources.ContainsKey(GC.BoardFields[ti,tj].Flower)) {
 							GC.BoardPlusValues[ti,tj]++;
-							// Capped at 9; the sprite name uses value + 1, so names run up to
-							// Digit_Plus_10.
-							if (GC.BoardPlusValues[ti,tj]>9)
+							// Capped at 8; the sprite name uses value + 1, and the names stop at
+							// Digit_Plus_9.
+							if (GC.BoardPlusValues[ti,tj]>8)
 							{
-								GC.BoardPlusValues[ti,tj] = 9;
+								GC.BoardPlusValues[ti,tj] = 8;
 							}
 							GC.dspPluses[ti,tj].Enable();
 							GC.dspPluses[ti,tj].SetSprite("Digit_Plus_"+(GC.BoardPlusValues[ti,tj]+1));

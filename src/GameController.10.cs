@@ -79,10 +79,8 @@ private void FrameMove_Garden_Normal()
         if (gardenleftarrowacting)
             {
             // The left slide moves the tools in the positive x direction, toward a destination
-            // 3*GARDENTOOLSDIST.x further right; the right slide below moves by
-            // GARDENTOOLSSPEED*dt without the HILOMULT factor, so the two directions do not share
-            // one speed.
-            AnchorGardenTools.transform.localPosition+=GARDENTOOLSSPEED*(float)HILOMULT*dt;
+            // 3*GARDENTOOLSDIST.x further right, at the same speed as the right slide below.
+            AnchorGardenTools.transform.localPosition+=GARDENTOOLSSPEED*dt;
             // An overshoot is clamped to gardentoolsdestx so the strip always stops exactly one
             // set of three tools away; going back to phase 1 then refreshes the ghost sprites of
             // both arrows.
@@ -419,9 +417,9 @@ private void FrameMove_Garden_TimeUp()
             FreePopUpGardenTimeUp();
             pregardennextgs=gs;
             pregardennextss=ss;
-            // Retry runs the pre-garden popup and records the state and phase to resume
-            // afterwards.
-            pregardennextphase=phase+1;
+            // Retry runs the pre-garden popup; closing it resumes at phase 5, which leaves the
+            // garden for the map.
+            pregardennextphase=5;
             gs=GS.GS_PLAYING;
             ss=SS.SS_PLAYING_PREGARDENPOPUP;
             phase=0;
@@ -433,6 +431,11 @@ private void FrameMove_Garden_TimeUp()
         // Skipping the garden goes through the same win path as finishing it.
         ss=SS.SS_GARDEN_COMPLETED;
         phase=0;
+        }
+    else if (phase==5)
+        {
+        GardenFree();
+        InitMap();
         }
     }
 

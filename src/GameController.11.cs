@@ -406,7 +406,7 @@ public partial class GameController : UnityEngine.MonoBehaviour {
             curamb = sbgind;
             amb.Play(curamb, true, 0f, true);
         }
-        if (amb.GetVolume(curamb) != sfxvol) {
+        if (amb.GetVolume(curamb) != musvol) {
             amb.FadeIn(curamb, MUSFADEDUR);
         }
         DefaultMaterial = matSpriteBG;

@@ -92,6 +92,7 @@ public partial class GameController : MonoBehaviour {
 			// already present.
 			flowerbox [i] = -1;
 		}
+		wateringcancollected = rockscollected = spadecollected = false;
 		int c = 0;
 		// Scans the levels of the current stage that come before curlevel. Example: with
 		// LEVELSPERSTAGE 10 and curstage 2, i runs from 11 up to 20 but stops once it reaches

@@ -121,20 +121,20 @@ private bool HandleQueenBugs() {
 		  int dir, ii, jj;
 		  foreach (PosValue pv in flyerslist) {
 		    // BoardQueenBugCnt is a countdown per queen. A queen acts only on the turn it reaches
-		    // 0, and acting sets it back to 1, so a queen acts at most every other turn.
+		    // 0, and a birth sets it back to 2, so a queen gives birth at most every other turn.
 		    if (BoardQueenBugCnt[pv.i, pv.j] > 0) {
 				BoardQueenBugCnt[pv.i, pv.j]--;
 		    }
 		    // No birth happens on a turn when somebugsremoved is set.
 		    if (pv.m_value == 3 && BoardQueenBugCnt[pv.i, pv.j] == 0 && !somebugsremoved) {
-		      // The four directions are drawn at random but never removed, so four draws can
-		      // repeat a direction and miss a free neighbour.
+		      // The four directions are drawn at random without repeats.
 		      List<int> dirs = new List<int>();
 		      for (int idirs = 0; idirs < 4; idirs++) {
 		        dirs.Add(idirs);
 		      }
 		      for (int idirs = 0; idirs < 4; idirs++) {
 		        dir = dirs[UnityEngine.Random.Range(0, dirs.Count)];
+		        dirs.Remove(dir);
 		        ii = pv.i + DIRCORDELTA[dir, 0];
 		        jj = pv.j + DIRCORDELTA[dir, 1];
 		        // A newborn needs an existing, bug-free field with no greenhouse and no cobweb,
@@ -160,7 +160,7 @@ private bool HandleQueenBugs() {
 		        }
   		      }
 		      if (birthgiven) {
-		        BoardQueenBugCnt[pv.i, pv.j] = 1;
+		        BoardQueenBugCnt[pv.i, pv.j] = 2;
 		      }
 		    } else if (pv.m_value == 4 && BoardQueenBugCnt[pv.i, pv.j] == 0) {
 	          BoardFields[pv.i, pv.j].Bug = 3;

@@ -266,9 +266,8 @@ public partial class GameController : MonoBehaviour
 		{
 			sfxvol = 0;
 		}
-		// At startup the ambient channel follows the sound switch. The settings music toggle later
-		// sets it to the music volume instead.
-		amb.Volume = sfxvol;
+		// The ambient channel follows the music switch, as the settings music toggle sets it.
+		amb.Volume = musvol;
 		sfx.Volume = sfxvol;
 		//endregion
 		//region Unibill

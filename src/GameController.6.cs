@@ -401,6 +401,8 @@ public partial class GameController : MonoBehaviour
 					if (movedWater.m_value == 6) {
 						sfx.Play(5, false, sfxvol, true);
 						BoardFields[movedWater.i, movedWater.j].Flower = 7;
+						dspFlowers[movedWater.i, movedWater.j].Enable();
+						dspFlowers[movedWater.i, movedWater.j].SetSprite("Flower07");
 					} else {
 						sfx.Play(5, false, sfxvol, true);
 						dspFlowers[movedWater.i, movedWater.j].Disable();

@@ -265,13 +265,15 @@ public partial class GameController : MonoBehaviour
 
 			if(activepowerup == 4)
 			{
-				// This keeps the last bug in the sorted order, which is the one farthest from the
-				// centre. With no bugs, the previous target stays.
+				// The default target is the most central bug, or the spider's field when there is
+				// no bug.
+				scPowerUpTarget = scSpider;
 				foreach (var elem in populatedfields)
 				{
 					if (BoardFields[elem.i, elem.j].Bug > 0)
 					{
 						scPowerUpTarget = new sCoord(elem.i, elem.j);
+						break;
 					}
 				}
 			}
