@@ -136,6 +136,15 @@ public class GameHost
 		return lines;
 	}
 
+	/// <summary>One line per playing sound: clip, volume.</summary>
+	public List<string> Sound()
+	{
+		List<string> lines = new List<string>();
+		foreach (AudioSource a in Player.Sources())
+			lines.Add(string.Format(CultureInfo.InvariantCulture, "{0} {1:0.##}", a.clip.name, a.volume));
+		return lines;
+	}
+
 	/// <summary>Runs one typed command; returns what it prints.</summary>
 	public string Run(string line)
 	{
@@ -157,6 +166,7 @@ public class GameHost
 				Frame(true);
 				break;
 			case "screen": return string.Join(Environment.NewLine, Screen());
+			case "sound": return string.Join(Environment.NewLine, Sound());
 			case "quit": Application.Quit(); break;
 			default: return "unknown command " + w[0];
 		}

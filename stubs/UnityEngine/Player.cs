@@ -81,5 +81,12 @@ namespace UnityEngine
 			return Scene.components.FindAll(c => !c.m_destroyed && c is SpriteRenderer r && r.enabled && !r.gameObject.m_destroyed)
 				.ConvertAll(c => (SpriteRenderer)c).ToArray();
 		}
+
+		/// <summary>The audio sources that are playing, in creation order.</summary>
+		public static AudioSource[] Sources()
+		{
+			return Scene.components.FindAll(c => !c.m_destroyed && c is AudioSource a && a.isPlaying && !a.gameObject.m_destroyed)
+				.ConvertAll(c => (AudioSource)c).ToArray();
+		}
 	}
 }

@@ -73,14 +73,18 @@ public class FeatureTests
 	}
 
 	[Fact]
-	public void AQueenGivesBirthWhileOtherBugsRemain()
+	public void AQueenGivesBirthEveryOtherTurnWhileOtherBugsRemain()
 	{
 		TestLevels.Spec spec = new TestLevels.Spec { Rows = TestLevels.CalmWith(4, 3, 4, 5), Moves = 30, Goals = "<goalremovebugs>on</goalremovebugs>" };
-		spec.Set(0, 0, "bug", "3").Set(8, 8, "bug", "2");
-		Play p = Level(spec);
-		int before = BugCount(p);
-		PlayOn(p, 8, x => BugCount(x) > before);
-		Assert.True(BugCount(p) > before, "no birth");
+		spec.Set(0, 0, "bug", "3").Set(1, 0, "bug", "1").Set(0, 8, "bug", "3");
+		Play p = Level(spec, seed: 4).Move(4, 4);
+		Assert.Equal(1, F(p, 0, 1).Bug);
+		int born = BugCount(p);
+		Assert.Equal(5, born);
+		PlayOn(p, 1, x => false);
+		Assert.Equal(born, BugCount(p));
+		PlayOn(p, 1, x => false);
+		Assert.Equal(born + 1, BugCount(p));
 		Assert.Equal(3, F(p, 0, 0).Bug);
 	}
 
@@ -164,6 +168,8 @@ public class FeatureTests
 		p.TapField(4, 4).Until(x => x.Host.GC.MovingWaters.Count == 3, 3);
 		Assert.All(p.Host.GC.MovingWaters, w => Assert.Equal(new GameController.sCoord(4, 4), w.scdst));
 		p.Until(x => x.Host.GC.MovingWaters.Count == 0 && x.Host.GC.BoardFields[4, 4].Flower == 7, 5);
+		DKSprite can = p.Get<DKSprite[,]>("dspFlowers")[4, 4];
+		Assert.True(can.isEnabled() && can.m_SpriteName == "Flower07");
 		p.Until(x => x.Idle);
 		Assert.Equal(2, p.Host.GC.GoalRequiredResources[6]);
 		Assert.Equal(0, p.Screen().Count(w => w[0].StartsWith("spFlowers") && w[1] == "Flower07"));

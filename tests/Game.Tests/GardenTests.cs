@@ -175,13 +175,19 @@ public class GardenTests
 	}
 
 	[Fact]
-	public void WhenTimeIsUpRetryShowsThePreGardenPopupAndSkipCountsAsAWin()
+	public void WhenTimeIsUpRetryShowsThePreGardenPopupWhoseCloseLeavesAndSkipCountsAsAWin()
 	{
 		Play p = Garden().Do("wait 61").Until(x => x.IsShown("GameButtonBG_PopUpBtnRetry")).PopUpStill();
 		Assert.Equal("GS_GARDEN/SS_GARDEN_TIMEUP", p.State);
 		Assert.True(p.IsShown("GameButtonBG_PopUpBtnSkipGarden"));
 		p.Do("tap GameButtonBG_PopUpBtnRetry").Until(x => x.IsShown("spPopUpTextGardeningTime")).PopUpStill();
 		p.Do("tap GameButtonBG_PopUpBtnPlay").Until(x => x.State == "GS_GARDEN/SS_GARDEN_NORMAL" && x.Phase == 2);
+		p.Do("wait 61").Until(x => x.IsShown("GameButtonBG_PopUpBtnRetry")).PopUpStill();
+		p.Do("tap GameButtonBG_PopUpBtnRetry").Until(x => x.IsShown("spPopUpTextGardeningTime")).PopUpStill();
+		p.Do("tap spPopUpBtnClose").Until(x => x.State == "GS_MAP/SS_MAP_NORMAL" && x.Phase == 1).Do("wait 1");
+		Assert.Empty(p.Shown("spGarden"));
+		Assert.Contains("<nextlevel>6</nextlevel>", p.SaveFile);
+		p.Do("tap spMapGardenBadge01").PopUpStill().Do("tap GameButtonBG_PopUpBtnPlay").Until(x => x.State == "GS_GARDEN/SS_GARDEN_NORMAL" && x.Phase == 2);
 		p.Do("wait 61").Until(x => x.IsShown("GameButtonBG_PopUpBtnSkipGarden")).PopUpStill();
 		p.Do("tap GameButtonBG_PopUpBtnSkipGarden").UntilState("GS_GARDEN/SS_GARDEN_COMPLETED").Until(x => x.State == "GS_MAP/SS_MAP_NORMAL");
 		Assert.Contains("<nextlevel>7</nextlevel>", p.SaveFile);

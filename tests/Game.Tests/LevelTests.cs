@@ -82,8 +82,11 @@ public class LevelTests
 	public void CrossMatchClearsBothLinesAndSendsPlusesAlongThem()
 	{
 		Play p = Level(new TestLevels.Spec { Rows = TestLevels.CalmWith(4, 3, 4, 5, 3, 4, 5, 4), Goals = AllGoals });
+		// A counter near the top: it falls to 8 as the move starts, and the cross shows at most +9.
+		p.Host.GC.BoardPlusValues[4, 0] = 9;
 		p.TapField(4, 4).Until(x => UnityEngine.GameObject.Find("CrossMatch at [4,4]") != null, 3);
 		p.Until(x => x.Idle);
+		Assert.Equal("Digit_Plus_9", p.Get<DKSprite[,]>("dspPluses")[4, 0].m_SpriteName);
 		Assert.True(p.Get<int>("Score") >= 150);
 		Assert.True(p.Host.GC.GoalRequiredResources[5] <= 25);
 		AssertBoardFull(p);
@@ -141,14 +144,21 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void InGameSettingsQuitTheLevelToTheMap()
+	public void InGameSettingsQuitTheLevelToTheMapAndTheTopShowsOnlyWhatEarlierLevelsCollect()
 	{
-		Play p = Level(new TestLevels.Spec { Rows = TestLevels.CalmWith(4, 3, 4, 5) });
+		Play p = new Play();
+		TestLevels.Spec calm = new TestLevels.Spec { Rows = TestLevels.CalmWith(4, 3, 4, 5) };
+		TestLevels.Write(p.Data, calm, new TestLevels.Spec { Goals = "<goalreqres grr6=\"3\"/>" }, calm);
+		System.IO.File.WriteAllText(System.IO.Path.Combine(p.Data, "gamedata", "save.xml"), "<save><nextlevel>3</nextlevel></save>");
+		p.ToMap().OpenLevel(3).StartLevel();
+		Assert.True(p.IsShown("spWateringCanCollected"));
 		p.Do("tap spMMBtnSettings").PopUpStill();
 		Assert.True(p.IsShown("spPopUpBtnMusic") && p.IsShown("spPopUpBtnSound") && p.IsShown("GameButtonBG_PopUpBtnHTP"));
-		p.Do("tap GameButtonBG_PopUpBtnQuitLevel").Until(x => x.State == "GS_MAP/SS_MAP_NORMAL");
+		p.Do("tap GameButtonBG_PopUpBtnQuitLevel").Until(x => x.State == "GS_MAP/SS_MAP_NORMAL" && x.Phase == 1);
 		Assert.Empty(p.Shown("spFlowers"));
 		Assert.True(p.IsShown("spMapBadge001"));
+		p.OpenLevel(1).StartLevel();
+		Assert.False(p.IsShown("spWateringCanCollected"));
 	}
 
 	[Fact]

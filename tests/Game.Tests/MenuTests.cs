@@ -68,6 +68,7 @@ public class MenuTests
 		{
 			p.Do("tap spHTPArrowRight", "wait 0.2");
 			Assert.True(p.IsShown(string.Format("spHTPImage{0:d2}_0", page)), "page " + page);
+			Assert.True(page != 1 || p.IsShown("spText_A_match_raises_the_plus_of_the"));
 			Assert.Equal("HTPArrowLeft", p.Shown("spHTPArrowLeft").Single()[1]);
 		}
 		Assert.Equal("HTPArrowRightGhost", p.Shown("spHTPArrowRight").Single()[1]);

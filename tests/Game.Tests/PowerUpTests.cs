@@ -132,19 +132,33 @@ public class PowerUpTests
 	}
 
 	[Fact]
-	public void TheSwatterOnlyTakesABugOrTheSpiderAndSplatsIt()
+	public void TheSwatterStartsOnTheMostCentralBugOrTheSpiderOnlyTakesThoseAndSplatsThem()
 	{
 		TestLevels.Spec spec = new TestLevels.Spec { Rows = TestLevels.CalmWith(4, 3, 4, 5), Goals = "<goalremovebugs>on</goalremovebugs>" };
-		spec.Set(1, 1, "bug", "1").Set(7, 7, "bug", "1");
+		spec.Set(1, 1, "bug", "1").Set(3, 4, "bug", "1");
 		Play p = Level(spec);
-		Enter(p, 4).TapField(4, 4);
-		Assert.NotEqual(new GameController.sCoord(4, 4), Target(p));
+		Enter(p, 4);
+		Assert.Equal(new GameController.sCoord(3, 4), Target(p));
+		p.TapField(4, 4);
+		Assert.Equal(new GameController.sCoord(3, 4), Target(p));
 		p.TapField(1, 1);
 		Assert.Equal(new GameController.sCoord(1, 1), Target(p));
 		p.Do("tap GameButtonBG_PowerUpBtnDoIt").UntilShown("spBugSplat", 3);
 		p.Until(x => x.Idle);
 		Assert.Equal(0, F(p, 1, 1).Bug);
-		Assert.Equal(1, F(p, 7, 7).Bug);
+		Assert.Equal(1, F(p, 3, 4).Bug);
+
+		// The bundled level 6, the first with the swatter open, has cobwebs and the spider.
+		p = new Play();
+		Directory.CreateDirectory(Path.Combine(p.Data, "gamedata"));
+		File.WriteAllText(Path.Combine(p.Data, "gamedata", "save.xml"), "<save><nextlevel>6</nextlevel><htp09shown>True</htp09shown></save>");
+		p.ToMap().OpenLevel(6).StartLevel();
+		GameController.sCoord spider = p.Get<GameController.sCoord>("scSpider");
+		Assert.True(F(p, spider.i, spider.j).Cobweb);
+		Assert.Equal(spider, Target(Enter(p, 4)));
+		DoIt(p);
+		Assert.Equal(-1, p.Get<GameController.sCoord>("scSpider").i);
+		Assert.False(p.IsShown("spSpiderWalk00"));
 	}
 
 	[Fact]

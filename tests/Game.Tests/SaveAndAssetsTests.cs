@@ -78,6 +78,11 @@ public class SaveAndAssetsTests
 		g.ToMap().Do("tap spMapGardenBadge01").PopUpStill().Do("tap GameButtonBG_PopUpBtnPlay").Until(x => x.State == "GS_GARDEN/SS_GARDEN_NORMAL" && x.Phase == 2);
 		g.Do("tap spGardenTool01");
 		Assert.Equal(1, g.Get<int>("gardenactivetool"));
+		// The tool strip slides left and right at one speed.
+		int steps = 0;
+		g.Do("tap spGardenArrowRight").Until(x => { steps++; return !x.Get<bool>("gardenrightarrowacting"); });
+		g.Do("wait 0.1", "tap spGardenArrowLeftGhost").Until(x => { steps--; return !x.Get<bool>("gardenleftarrowacting"); });
+		Assert.InRange(steps, -1, 1);
 	}
 
 	static Dictionary<int, Sound> Sounds(SoundController c)
@@ -112,6 +117,13 @@ public class SaveAndAssetsTests
 		Assert.Equal(0f, l.Host.GC.sfxvol);
 		l.Do("tap GameButtonBG_PopUpBtnQuitLevel").Until(x => x.State == "GS_MAP/SS_MAP_NORMAL");
 		Assert.False(amb.isPlaying(1));
+
+		// The ambience follows the music switch, not the sound switch.
+		Play q = new Play();
+		TestLevels.Write(q.Data, new TestLevels.Spec());
+		File.WriteAllText(Path.Combine(q.Data, "gamedata", "save.xml"), "<save><sfxon>False</sfxon></save>");
+		q.ToMap().OpenLevel(1).StartLevel().Do("wait 2");
+		Assert.Equal(q.Host.GC.musvol, q.Host.GC.amb.GetVolume(1), 3);
 	}
 
 	[Fact]
