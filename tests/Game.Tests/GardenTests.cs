@@ -15,7 +15,7 @@ public class GardenTests
 		StringBuilder x = new StringBuilder("<gardens><garden ID=\"DUMMY\"/>");
 		for (int g = 1; g <= 2; g++)
 		{
-			x.AppendFormat("<garden ID=\"{0}\" icy=\"{1}\" cloudy=\"{2}\"><mapcoords x=\"0\" y=\"{3}\"/>", g, g == 1 && icy, g == 1 && cloudy, 585 + 1000 * (g - 1));
+			x.AppendFormat("<garden ID=\"{0}\" icy=\"{1}\" cloudy=\"{2}\">", g, g == 1 && icy, g == 1 && cloudy);
 			string[] rows = plan.Split('|');
 			for (int i = 0; i < 6; i++)
 				for (int j = 0; j < 6; j++)

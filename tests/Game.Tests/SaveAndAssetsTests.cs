@@ -32,14 +32,15 @@ public class SaveAndAssetsTests
 	public void SavedLevelsGardensAndMapPlacesAreReadBackAndAnEditedCopyShows()
 	{
 		Play p = new Play().ToMap();
-		p.Host.GC.SaveLevels();
-		p.Host.GC.SaveGardens();
-		p.Host.GC.SaveMapCoords();
 		string dir = Path.Combine(p.Data, "gamedata");
 		string[] badges = p.Screen().Where(w => w[0].StartsWith("spMapBadge") || w[0].StartsWith("spMapGardenBadge")).Select(w => string.Join(" ", w)).ToArray();
+		Assert.Equal(14, badges.Select(b => b.Split(' ')[2] + " " + b.Split(' ')[3]).Distinct().Count());
+		p.Host.GC.SaveLevels();
 
 		Play copy = new Play(p.Data).ToMap();
 		Assert.Equal(badges, copy.Screen().Where(w => w[0].StartsWith("spMapBadge") || w[0].StartsWith("spMapGardenBadge")).Select(w => string.Join(" ", w)).ToArray());
+		copy.Host.GC.SaveGardens();
+		copy.Host.GC.SaveMapCoords();
 
 		XmlDocument levels = new XmlDocument();
 		levels.Load(Path.Combine(dir, "levels.xml"));

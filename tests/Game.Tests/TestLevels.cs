@@ -7,7 +7,8 @@ using System.Text;
 /// <summary>
 /// Writes a user copy of levels.xml into a data folder (the game reads it before the bundled one).
 /// A board is 9 rows of 9 characters: a digit or a..f is a fixed flower (10..15), '.' a random one,
-/// '#' no field. The topmost field of each column holds its spawner.
+/// '#' no field. The topmost field of each column holds its spawner. The map places go to a user
+/// mapcoords.xml, which then holds just these levels and the two gardens.
 /// </summary>
 public static class TestLevels
 {
@@ -58,13 +59,15 @@ public static class TestLevels
 	public static void Write(string data, params Spec[] levels)
 	{
 		StringBuilder x = new StringBuilder("<levels>\n<level ID=\"DUMMY\"/>\n");
+		StringBuilder places = new StringBuilder("<mapcoords><garden ID=\"1\" x=\"0\" y=\"585\"/><garden ID=\"2\" x=\"0\" y=\"1755\"/>");
 		for (int n = 0; n < levels.Length; n++)
 		{
 			Spec s = levels[n];
 			x.AppendFormat("<level ID=\"{0}\"><incf", n + 1);
 			foreach (int f in s.Flowers) x.AppendFormat(" f{0}=\"on\"", f);
 			x.AppendFormat("/><s1s>100</s1s><s2s>300</s2s><s3s>600</s3s><moves>{0}</moves>{1}", s.Moves, s.Goals);
-			x.AppendFormat("<mapcoords x=\"{0}\" y=\"{1}\"/><fields>\n", -200 + 100 * n, -350 + 150 * n);
+			places.AppendFormat("<level ID=\"{0}\" x=\"{1}\" y=\"{2}\"/>", n + 1, -200 + 100 * n, -350 + 150 * n);
+			x.Append("<fields>\n");
 			Dictionary<string, Dictionary<string, string>> f2 = Feeders(s);
 			foreach (KeyValuePair<string, Dictionary<string, string>> kv in f2)
 			{
@@ -77,6 +80,7 @@ public static class TestLevels
 		x.Append("</levels>\n");
 		Directory.CreateDirectory(Path.Combine(data, "gamedata"));
 		File.WriteAllText(Path.Combine(data, "gamedata", "levels.xml"), x.ToString());
+		File.WriteAllText(Path.Combine(data, "gamedata", "mapcoords.xml"), places.Append("</mapcoords>").ToString());
 	}
 
 	/// <summary>The topmost field of its column holds the spawner.</summary>
