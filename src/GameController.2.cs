@@ -634,6 +634,8 @@ public partial class GameController : MonoBehaviour
 	void InitUnibill()
 	{
 		unibillReady = Billing.Store.Initialise();
+		// A full game bought before is on the store's record.
+		unlocked = unibillReady && Billing.Store.IsPurchased("fullgame");
 		alUnlock = SM.CreateAlbum(8);
 	}
 	void InitUnlockScreen()

@@ -1,6 +1,7 @@
 // Stand-in for the app store's billing service (the unlock purchase). There is no store here: it
-// answers unpaid, a purchase fails and a restore finds nothing. Only a test's own call to
-// SetPaidForTest may make it answer paid, and SetReadyForTest may take the store away.
+// answers unpaid, a purchase fails, a restore finds nothing and nothing is on record as bought.
+// Only a test's own call to SetPaidForTest may make it answer paid, and SetReadyForTest may take
+// the store away.
 namespace Billing
 {
 	public enum StoreAnswer { None, Purchased, PurchaseFailed, Restored, RestoreFailed }
@@ -16,6 +17,9 @@ namespace Billing
 		const int AnswerAfterPolls = 10;
 
 		public static bool Initialise() { pending = StoreAnswer.None; return ready; }
+
+		/// <summary>The store's record of the item: bought only while the account is paid.</summary>
+		public static bool IsPurchased(string item) { return paid; }
 
 		public static void Purchase(string item) { pending = paid ? StoreAnswer.Purchased : StoreAnswer.PurchaseFailed; polls = 0; }
 

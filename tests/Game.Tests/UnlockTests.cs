@@ -61,14 +61,15 @@ public class UnlockTests
 	}
 
 	[Fact]
-	public void WhenTheStoreReportsThePurchaseTheLockedLevelsOpen()
+	public void WhenTheStoreReportsThePurchaseTheLockedLevelsOpenAndStayOpenAfterARestart()
 	{
+		Play p = new Play();
+		File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(p.Data, "gamedata")).FullName, "save.xml"), "<save><nextlevel>7</nextlevel><nextgarden>1</nextgarden></save>");
+		UnlockScreen(p);
 		Billing.Store.SetPaidForTest(true);
 		try
 		{
-			Play p = new Play();
-			File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(p.Data, "gamedata")).FullName, "save.xml"), "<save><nextlevel>7</nextlevel><nextgarden>1</nextgarden></save>");
-			UnlockScreen(p).Do("tap GameButtonBG_UnlockBtnNow", "wait 0.5").Until(x => x.State == "GS_MENU/SS_MENU_MAIN" && x.Phase == 2);
+			p.Do("tap GameButtonBG_UnlockBtnNow", "wait 0.5").Until(x => x.State == "GS_MENU/SS_MENU_MAIN" && x.Phase == 2);
 			Assert.True(p.Get<bool>("unlocked"));
 			Assert.False(p.IsShown("GameButtonBG_btnUnlock"));
 			p.Do("tap GameButtonBG_PopUpBtnPlay").Until(x => x.State == "GS_MAP/SS_MAP_NORMAL" && x.Phase == 1);
@@ -76,6 +77,11 @@ public class UnlockTests
 			Assert.Equal("MapBadgeOff", p.Screen().Single(w => w[0] == "spMapBadge008")[1]);
 			p.OpenLevel(7).StartLevel();
 			Assert.Equal(7, p.Get<int>("curlevel"));
+
+			// The next start finds the purchase on the store's record.
+			Play again = new Play(p.Data).Do("wait 2");
+			Assert.False(again.IsShown("GameButtonBG_btnUnlock"));
+			Assert.Equal("MapBadgeOff", again.ToMap().Screen().Single(w => w[0] == "spMapBadge008")[1]);
 		}
 		finally
 		{
