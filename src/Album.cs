@@ -70,7 +70,10 @@ public class Album
 			if (s.m_SpriteName != string.Empty && SM.SprRefCnt.ContainsKey(s.m_SpriteName))
 				SM.SprRefCnt[s.m_SpriteName]--;
 			else if (s.m_TexName != string.Empty)
+			{
 				TexturesContainer.Release(GameController.HILOEXT + "/" + s.m_TexName);
+				if (GameController.HILOEXT != "LO") TexturesContainer.Release("LO/" + s.m_TexName);
+			}
 			if (s != null)
 				Object.Destroy(s.gameObject);
 		}

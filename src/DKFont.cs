@@ -42,7 +42,7 @@ public class DKFont
 
 	public bool Init(string fontname)
 	{
-		var txt = (Resources.Load("fonts/" + GameController.HILOEXT + "/" + fontname) as TextAsset).text;
+		var txt = (Resources.Load("fonts/" + GameController.HILOEXT + "/" + fontname) as TextAsset)?.text;
 		if (txt==null)
 		{
 			return false;

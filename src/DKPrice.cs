@@ -88,7 +88,8 @@ public class DKPrice : MonoBehaviour
         }
         else
         {
-            m_Digits[0].Enable();
+            // The dollar slot comes back only while the price is shown.
+            if (m_Digits[1].isEnabled()) m_Digits[0].Enable();
             m_Digits[0].SetSprite(m_sprnamebase + "Dollar");
             offset += m_Digits[0].m_Width;
             m_Digits[1].SetSprite(m_sprnamebase + val[0]);
@@ -140,7 +141,7 @@ public class DKPrice : MonoBehaviour
 
     public void SetMaterial(Material mat)
     {
-        for (int i = startind; i < 6; i++)
+        for (int i = 0; i < 6; i++)
         {
             if (m_Digits[i] != null)
             {
@@ -151,7 +152,7 @@ public class DKPrice : MonoBehaviour
 
     public void SetColor(Color col)
     {
-        for (int i = startind; i < 6; i++)
+        for (int i = 0; i < 6; i++)
         {
             if (m_Digits[i] != null)
             {
@@ -162,7 +163,7 @@ public class DKPrice : MonoBehaviour
 
     public void SetAlpha(float alpha)
     {
-        for (int i = startind; i < 6; i++)
+        for (int i = 0; i < 6; i++)
         {
             if (m_Digits[i] != null)
             {
@@ -175,7 +176,7 @@ public class DKPrice : MonoBehaviour
     {
         m_scale = scale;
         transform.localScale = new Vector3(m_scale, m_scale);
-        for (int i = startind; i < 6; i++)
+        for (int i = 0; i < 6; i++)
         {
             if (m_Digits[i] != null)
             {
@@ -187,22 +188,16 @@ public class DKPrice : MonoBehaviour
 
     public void Destroy()
     {
-        // Destroying this object depends on finding no live digit sprites. If any sprite was
-        // released on this call, the object stays until the next call.
-        bool killSelf = false;
+        // The live digit sprites are released, then the object itself.
         for (int i = 0; i < 6; i++)
         {
             if (m_Digits[i] != null)
             {
                 SM.DestroySprite(m_Digits[i]);
                 m_Digits[i] = null;
-                killSelf = true;
             }
         }
-        if (!killSelf)
-        {
-            Destroy(this.gameObject);
-        }
+        Destroy(this.gameObject);
     }
 
     /// <summary>

@@ -43,6 +43,8 @@ public class DKSpline : MonoBehaviour
     public void Animate()
     {
         segmenttimer = 0;
+        cursegment = 0;
+        completed = false;
         phase = 0;
     }
     #endregion
@@ -127,11 +129,13 @@ public class DKSpline : MonoBehaviour
     Vector3[] NormalizePath(List<Vector3> points)
     {
         // The shortest input segment becomes the target length, and every longer segment is split
-        // at its curve midpoint until none is longer than it.
+        // at its curve midpoint until none is longer than it. A repeated point gives no length to
+        // aim at, so it is left out.
         minsegmentlen = 1000000f;
         for (int i = 0; i < points.Count - 1; i++)
         {
-            minsegmentlen = Mathf.Min(minsegmentlen, Vector3.Distance(points[i + 1], points[i]));
+            if (Vector3.Distance(points[i + 1], points[i]) > 0)
+                minsegmentlen = Mathf.Min(minsegmentlen, Vector3.Distance(points[i + 1], points[i]));
         }
         bool done = false;
         while (!done)

@@ -181,15 +181,15 @@ public class DKSprite : MonoBehaviour {
 	
 	// Sets sprite name
 	public bool SetSprite(string sname) {
-		// The old sprite's reference count is decreased before the switch, even when the new name
-		// is then rejected and false is returned.
-		SM.SprRefCnt[m_SpriteName]--;
+		// A rejected name leaves the sprite and its count as they were. The old sprite's count is
+		// lowered only for an atlas sprite; one made from a texture has no name and no count.
+		if(!SM.Sprites.ContainsKey(sname) && !SM.SpriteDefs.ContainsKey(sname)) {
+			Debug.Log("DKSprite.SetSprite called with false parameter "+sname);
+			return false;
+		}
+		if(!string.IsNullOrEmpty(m_SpriteName)) SM.SprRefCnt[m_SpriteName]--;
 		m_SpriteName = sname;
 		if(!SM.Sprites.ContainsKey(sname)) {
-			if(!SM.SpriteDefs.ContainsKey(sname)) {
-				Debug.Log("DKSprite.SetSprite called with false parameter "+sname);
-				return false;
-			}
 			// A sprite not yet loaded is loaded from its atlas definition; only an already loaded
 			// sprite gets its count raised here.
 			SM.LoadSpriteFromAtlas(this, SM.SpriteDefs[sname]);
@@ -445,7 +445,7 @@ public class DKSprite : MonoBehaviour {
 					m_AnimStart = m_AnimEnd;
 					m_AnimEnd = tmp;
 					m_AnimDeltaFrame = -m_AnimDeltaFrame;
-					AnimSetFrame(m_AnimEnd);
+					AnimSetFrame(m_AnimStart);
 					m_AnimCurTime = 0.0f;
 					isFinished = false;
 				} else if(m_AnimSAEB == ENUM.SAEB.SAEB_PINGPONG1) {
@@ -457,7 +457,7 @@ public class DKSprite : MonoBehaviour {
 					// PINGPONG1 plays one return pass only: the behaviour becomes STOP, so the
 					// next time the duration elapses the animation ends on the frame it reached.
 					m_AnimSAEB = ENUM.SAEB.SAEB_STOP;
-					AnimSetFrame(m_AnimEnd);
+					AnimSetFrame(m_AnimStart);
 					m_AnimCurTime = 0.0f;
 					isFinished = false;
 				}

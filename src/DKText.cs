@@ -47,8 +47,8 @@ public class DKText : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Each line must be non-empty, since line[0] and the last glyph are read unguarded. m_lines is
-	/// never cleared, so calling this twice would keep the old lines.
+	/// An empty line keeps its place and has no width. m_lines is never cleared, so calling this
+	/// twice would keep the old lines.
 	/// </summary>
 	private void Rebuild() {
 		if (m_tex != null) {
@@ -69,16 +69,16 @@ public class DKText : MonoBehaviour {
 			CharData[] cd1 = new CharData[line.Length];
 			// Starts at minus the first glyph's XOffset, so the first glyph lands at x = 0 and no
 			// blank column is left on the left.
-			int curx = -m_font.Chars[line[0]].XOffset;
+			int curx = line.Length > 0 ? -m_font.Chars[line[0]].XOffset : 0;
 			int prevchar = -1;
 			for (int i = 0; i < line.Length; i++) {
 				int index = line[i];
 				cd = m_font.Chars[index];
 				cd1[i].srcx = cd.x;
 				// The font's y counts down from the top, and texture rows count up from the
-				// bottom. For example, with a 256-high texture, y = 10 and height 20, the source
-				// row is 256 - 10 - 1 - 20 = 225.
-				cd1[i].srcy = texheight - cd.y - 1 - cd.Height;
+				// bottom. For example, with a 256-high texture, y = 10 and height 20, the glyph's
+				// bottom row is 256 - 10 - 20 = 226.
+				cd1[i].srcy = texheight - cd.y - cd.Height;
 				cd1[i].width = cd.Width;
 				cd1[i].height = cd.Height;
 				int kerning = m_font.Kerning(prevchar, index);
@@ -90,7 +90,7 @@ public class DKText : MonoBehaviour {
 			
 			// The line width runs to the right edge of the last glyph, not to its advance, so
 			// trailing spacing is not counted.
-			ld.width = cd1[line.Length-1].destx + cd1[line.Length-1].width;
+			ld.width = line.Length > 0 ? cd1[line.Length-1].destx + cd1[line.Length-1].width : 0;
 			if (m_width < ld.width) m_width = ld.width;
 			
 			ld.cdata = cd1;

@@ -180,19 +180,14 @@ public class DKTimer : MonoBehaviour {
 	}
     
     public void Destroy () {
-        bool digfound = false;
+        // The live digit sprites are released, then the object itself.
         for (int i = 0; i < m_len; i++) {
-            // When digits existed, only they are destroyed and the GameObject is kept. The object
-            // itself goes only on a call made after the digits are already gone.
             if (m_Digits[i] != null) {
                 SM.DestroySprite(m_Digits[i]);
                 m_Digits[i] = null;
-                digfound = true;
             }
         }
-        if (!digfound) {
-            Destroy(this.gameObject);
-        }
+        Destroy(this.gameObject);
     }
     /// <summary>
     /// Drops the references without destroying the sprites, so whoever holds them now owns them.

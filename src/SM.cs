@@ -351,12 +351,16 @@ public class SM
     {
         if (sprite != null)
         {
-            // Atlas sprites decrement the shared count, texture sprites release their texture, and
-            // sprites made from a raw Texture2D release nothing.
+            // Atlas sprites decrement the shared count, texture sprites release their texture (the
+            // "LO" one too, which CreateSprite falls back to), and sprites made from a raw
+            // Texture2D release nothing.
             if (sprite.m_SpriteName != string.Empty)
                 SprRefCnt[sprite.m_SpriteName]--;
             else if (sprite.m_TexName != string.Empty)
+            {
                 TexturesContainer.Release(GameController.HILOEXT + "/" + sprite.m_TexName);
+                if (GameController.HILOEXT != "LO") TexturesContainer.Release("LO/" + sprite.m_TexName);
+            }
             sprite.m_Album.DestroySprite(sprite);
         }
     }

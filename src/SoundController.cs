@@ -17,6 +17,9 @@ public class SoundController : MonoBehaviour
     // list containing sounds paused
     private List<int> pausedlist;
 
+    // list containing sounds paused one by one
+    private List<int> pausedonelist;
+
     // used when loading sounds from file
     public String formatstring;
 
@@ -31,6 +34,7 @@ public class SoundController : MonoBehaviour
         Sounds = new Dictionary<int, Sound>();
         killlist = new List<int>();
         pausedlist = new List<int>();
+        pausedonelist = new List<int>();
     }
 
     // Plays a sound
@@ -79,13 +83,20 @@ public class SoundController : MonoBehaviour
         Play((int)snd, loop, volume, destroy);
     }
 
+    // A sound paused here is kept on pausedonelist, so Update does not close it as finished.
     public void Pause(int snd, bool pause)
     {
         if (Sounds.ContainsKey(snd))
             if (pause)
+            {
                 Sounds[snd].audio.Pause();
+                pausedonelist.Add(snd);
+            }
             else
+            {
                 Sounds[snd].audio.Play();
+                pausedonelist.Remove(snd);
+            }
     }
 
     public void Stop(int snd)
@@ -124,6 +135,8 @@ public class SoundController : MonoBehaviour
             Sounds[snd].audio.Stop();
             GameObject go = Sounds[snd].gameObject;                       
             Sounds.Remove(snd);
+            pausedlist.Remove(snd);
+            pausedonelist.Remove(snd);
             Destroy(go);
         }
     }
@@ -182,8 +195,8 @@ public class SoundController : MonoBehaviour
 
     /// <summary>
     /// Only sounds playing at pause time are recorded, so resuming does not start sounds that were
-    /// already stopped. Ids closed between pause and resume are still in pausedlist and would fail
-    /// the lookup on resume.
+    /// already stopped. Close takes an id off pausedlist, so a sound closed between pause and
+    /// resume is not looked up on resume.
     /// </summary>
     public void PauseAll(bool pause)
     {
@@ -209,8 +222,8 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// Skipped while the game is paused, because paused sources report not playing and would
-    /// otherwise be freed as finished.
+    /// Skipped while the game is paused, and sounds paused one by one are passed over, because
+    /// paused sources report not playing and would otherwise be freed as finished.
     /// </summary>
     void Update()
     {
@@ -220,7 +233,7 @@ public class SoundController : MonoBehaviour
         foreach (var s in Sounds)
         {
             // Collected first and closed afterwards, for the same enumeration reason as CloseAll.
-            if (s.Value.destroyonfinish && !s.Value.audio.isPlaying) killlist.Add(s.Key);
+            if (s.Value.destroyonfinish && !s.Value.audio.isPlaying && !pausedonelist.Contains(s.Key)) killlist.Add(s.Key);
         }
 
         foreach (var s in killlist)

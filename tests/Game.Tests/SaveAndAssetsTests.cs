@@ -106,6 +106,18 @@ public class SaveAndAssetsTests
 		Assert.True(sfx.isPlaying(0));
 		p.Do("wait 0.5");
 		Assert.False(Sounds(sfx).ContainsKey(0));
+		// A paused effect waits to be resumed; closing a paused one leaves the others to resume.
+		sfx.Play(0, false, 1f);
+		sfx.Pause(0, true);
+		p.Do("wait 1");
+		Assert.True(Sounds(sfx).ContainsKey(0));
+		sfx.Pause(0, false);
+		Assert.True(sfx.isPlaying(0));
+		sfx.Play(1, false, 1f);
+		sfx.PauseAll(true);
+		sfx.Close(0);
+		sfx.PauseAll(false);
+		Assert.True(sfx.isPlaying(1));
 		p.Do("wait 0.5", "tap spPopUpBtnMusic");
 		Assert.Equal(0f, mus.GetVolume(0));
 
@@ -165,5 +177,62 @@ public class SaveAndAssetsTests
 		timer.Init(4, "Digit_Needed_", album, Vector3.zero, 125);
 		Assert.Equal(new[] { "Digit_Needed_0", "Digit_Needed_2", "Digit_Needed_Colon", "Digit_Needed_0", "Digit_Needed_5" },
 			p.Screen().Where(w => w[0].StartsWith("Timer_Digit")).Select(w => w[1]).ToArray());
+
+		// A spline runs again after it has completed; one Destroy takes a price or a timer away.
+		spline.Animate();
+		p.Do("wait 0.5");
+		Assert.False(spline.completed);
+		p.Do("wait 0.7");
+		Assert.True(spline.completed);
+		price.Destroy();
+		timer.Destroy();
+		p.Do("wait 0.1");
+		Assert.True(price == null && timer == null);
+		Assert.DoesNotContain(p.Screen(), w => w[0].StartsWith("Price_Digit") || w[0].StartsWith("Timer_Digit"));
+	}
+
+	[Fact]
+	public void SpritesTextsAndSplinesTakeUnusualInput()
+	{
+		Play p = new Play().Do("wait 0.1");
+		GameController gc = p.Host.GC;
+		Album album = gc.alInterface;
+
+		// An unknown name leaves the sprite and its count as they were; a texture sprite takes an atlas name.
+		DKSprite flower = SM.CreateSpriteFromAtlas("Flower01", album);
+		int count = SM.SprRefCnt["Flower01"];
+		Assert.False(flower.SetSprite("NoSuchSprite"));
+		Assert.Equal(count, SM.SprRefCnt["Flower01"]);
+		Assert.True(flower.SetSprite("Flower02"));
+		Assert.Equal(count - 1, SM.SprRefCnt["Flower01"]);
+		Assert.True(SM.CreateSprite(new Texture2D(8, 8, TextureFormat.RGBA32, false, false), album, null, 8, 8).SetSprite("Flower03"));
+
+		// Ping-pong turns on the last frame, without showing the first one in between.
+		DKSprite wings = SM.CreateSpriteFromAtlas("BugWings0", album);
+		wings.Animate("BugWings", 1, 0, 5, 0.2f, ENUM.SAEB.SAEB_PINGPONG);
+		List<string> frames = new List<string>();
+		for (int f = 0; f < 10; f++) { p.Do("wait 0"); frames.Add(wings.m_SpriteName); }
+		int turn = frames.IndexOf("BugWings5");
+		Assert.DoesNotContain("BugWings0", frames.Skip(turn).TakeWhile(n => n != "BugWings4"));
+
+		// A glyph is copied from its own rows, also one on the texture's bottom edge, and an empty line is kept.
+		DKFont font = new DKFont { Tex = new Texture2D(2, 4, TextureFormat.RGBA32, false, false), Height = 4, LineSpacing = 4 };
+		Color[] glyph = Enumerable.Range(0, 8).Select(k => new Color(k / 8f, 0f, 0f, 1f)).ToArray();
+		font.Tex.SetPixels(0, 0, 2, 4, glyph);
+		font.Chars['A'] = new DKFont.CharDescriptor { Width = 2, Height = 4, XAdvance = 2 };
+		DKText text = gc.CreateText("A\n\nA", font, 0, 1f, album, null, Vector3.zero, 1);
+		Texture2D tex = (Texture2D)typeof(DKText).GetField("m_tex", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(text);
+		Assert.Equal(12, tex.height);
+		Assert.Equal(glyph, tex.GetPixels(0, 8, 2, 4));
+		Assert.Equal(glyph, tex.GetPixels(0, 0, 2, 4));
+		Assert.All(tex.GetPixels(0, 4, 2, 4), c => Assert.Equal(0f, c.a));
+
+		// A path with a repeated point is still followed to its end.
+		GameObject mover = new GameObject("mover");
+		DKSpline spline = null;
+		Assert.True(System.Threading.Tasks.Task.Run(() => spline = gc.CreateSpline(mover.transform, new List<Vector3> { new Vector3(0, 0), new Vector3(0, 0), new Vector3(100, 0) }, 1f)).Wait(5000));
+		spline.Animate();
+		p.Do("wait 1.2");
+		Assert.Equal(new Vector3(100, 0), mover.transform.position);
 	}
 }
