@@ -653,6 +653,9 @@ private void GardenFree()
     AnchorGardenTools=null;
     Destroy(AnchorGardenBoard.gameObject);
     AnchorGardenBoard=null;
+    // The message board is on the interface atlas, which the garden does not clear; its message
+    // goes with it.
+    SM.DestroySprite(dspGardenMsgBoard);
     dspGardenMsgBoard=null;
     dspGardenMessage=null;
 
@@ -872,9 +875,12 @@ private void GardenHandleIce()
             icetimer=Random.Range(iceintervalmin,iceintervalmax);
             int hi;
             int wi;
-            // The loop retries random cells until it finds one with no ice, so it never ends once
-            // every cell is frozen.
-            while (true)
+            // The loop retries random cells until it finds one with no ice; once every cell is
+            // frozen, no more ice forms.
+            int icefree=0;
+            foreach (int ice in GardenIce)
+                if (ice==0) icefree++;
+            while (icefree>0)
                 {
                 hi=Random.Range(0,GARDENHF);
                 wi=Random.Range(0,GARDENWF);

@@ -133,6 +133,8 @@ public partial class GameController : MonoBehaviour {
 	
 	private bool InitHand ()
 	{
+		// A new level starts with no plus in the hand.
+		handplus = 0;
 		handflower = GetNextFlower ();
 		if (AdjustHand ())
 		{

@@ -151,6 +151,7 @@ public partial class GameController : MonoBehaviour {
 			for (int j = 0; j < BOARDWF; j++) {
 				BoardFields [i, j] = null;
 				BoardFieldExists [i, j] = false;
+				BoardPlusValues [i, j] = 0;
 			}
 		}
 
@@ -588,7 +589,7 @@ public partial class GameController : MonoBehaviour {
 		// Inverts BoardCor2FlwPos: it removes the board anchor and its centring offset, then
 		// shifts by 4.5 cells so that the left edge of column 0 becomes x = 0. The +0.5 rounds
 		// before flooring.
-		int msovfldx = Mathf.FloorToInt ((mposw.x / SCALE + ancbrdpos.x - ancbrddelta.x + 4.5f * FIELDW) + 0.5f);
+		int msovfldx = Mathf.FloorToInt ((mposw.x / SCALE - ancbrdpos.x - ancbrddelta.x + 4.5f * FIELDW) + 0.5f);
         if (msovfldx >= 0) {
 			// Screen y is negated because rows are counted downward. Note that ancbrddelta.y is
 			// added here while ancbrddelta.x is subtracted above, matching the opposite signs used

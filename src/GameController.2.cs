@@ -79,8 +79,8 @@ public partial class GameController : MonoBehaviour
 		//region SpriteManager, Belt, Default Material, Rendering order
 		SM.GC = this; // The sprite manager does not have a MonoBehaviour Single Instance, so it needs this to access its singleton variable
 		SM.LoadSpriteDefs();
-		matSpriteAction = matSpriteBG = matSprite; // The source material decides what is shown
-		matPixelSnapAction = matPixelSnapBG = matPixelSnap;
+		matSpriteBG = matSprite; matSpriteAction = new Material(matSprite); // The source materials serve the background
+		matPixelSnapBG = matPixelSnap; matPixelSnapAction = new Material(matPixelSnap);
 		matSpriteBG.renderQueue = 2000;
 		matPixelSnap.renderQueue = 2000;
 		matSpriteAction.renderQueue = 3000;
@@ -173,12 +173,12 @@ public partial class GameController : MonoBehaviour
 		POPUPSHOWLIST.Add(new DKSprite.MSWP(new Vector3(0, 50) * HILOMULT, 0.20f));
 		POPUPSHOWLIST.Add(new DKSprite.MSWP(new Vector3(0, -10) * HILOMULT, BTNJUMPPARTDUR));
 		POPUPSHOWLIST.Add(new DKSprite.MSWP(new Vector3(0, 0) * HILOMULT, BTNJUMPPARTDUR));
-		POPUPHIDELIST.Add(new DKSprite.MSWP(new Vector3(0, GARDENTIME) * HILOMULT, BTNJUMPPARTDUR));
+		POPUPHIDELIST.Add(new DKSprite.MSWP(new Vector3(0, 60) * HILOMULT, BTNJUMPPARTDUR));
 		POPUPHIDELIST.Add(new DKSprite.MSWP(POPUPPOSBELOW, 0.20f));
 		POPUPSHOWLISTWFB.Add(new DKSprite.MSWP(POPUPPOSWITHFB + new Vector3(0, 50) * HILOMULT, 0.20f));
 		POPUPSHOWLISTWFB.Add(new DKSprite.MSWP(POPUPPOSWITHFB + new Vector3(0, -10) * HILOMULT, BTNJUMPPARTDUR));
 		POPUPSHOWLISTWFB.Add(new DKSprite.MSWP(POPUPPOSWITHFB, BTNJUMPPARTDUR));
-		POPUPHIDELISTWFB.Add(new DKSprite.MSWP(POPUPPOSWITHFB + new Vector3(0, GARDENTIME) * HILOMULT, BTNJUMPPARTDUR));
+		POPUPHIDELISTWFB.Add(new DKSprite.MSWP(POPUPPOSWITHFB + new Vector3(0, 60) * HILOMULT, BTNJUMPPARTDUR));
 		POPUPHIDELISTWFB.Add(new DKSprite.MSWP(POPUPPOSBELOW, 0.20f));
 		MSGSHOWLIST.Add(new DKSprite.MSWP(new Vector3(0, -50) * HILOMULT, 0.20f));
 		MSGSHOWLIST.Add(new DKSprite.MSWP(Vector3.zero, BTNJUMPPARTDUR));

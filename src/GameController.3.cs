@@ -573,7 +573,7 @@ public partial class GameController : MonoBehaviour {
         dspPopUpTextNoMoreMoves = null;
         dspPopUpGoals = null;
         // Clears the goal slot references that this popup filled.
-        for (int a = 0; a < 4; a++) {
+        for (int a = 0; a < 6; a++) {
             dspPopUpReqRes[a] = null;
             dspPopUpCheckMark[a] = null;
             nPopUpReqRes[a] = null;

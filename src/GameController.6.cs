@@ -68,10 +68,12 @@ public partial class GameController : MonoBehaviour
 						} else if (vertCount > 1) {
 							if (vertCount >= 4) {
 								scoreperflower = SPF_FIVER;
-								// The column fiver wins here, so only the column is counted and no
-								// clearDirs are set for it. The row flowers stay on the board and
-								// can match again on the next pass.
+								// The column fiver wins here, so only the column is counted and
+								// cleared. The row flowers stay on the board and can match again
+								// on the next pass.
 								matchedCount = 1 + vertCount;
+								clearDirs[0] = 0;
+								clearDirs[1] = 2;
 								int upCount = dirCounts[0];
 								int downCount = dirCounts[2];
 								int fiverI = mi - upCount + (upCount + downCount) / 2;

@@ -448,7 +448,15 @@ public partial class GameController : MonoBehaviour
 			UpdateMsOvFld();
 			if(msovfldi >= 0 && FieldExists(msovfldi, msovfldj))
 			{
-				if (activepowerup == 3)
+				if (activepowerup == 0)
+				{
+					// The bomb cannot be dragged onto flower 7 either.
+					if (BoardFields[msovfldi, msovfldj].Flower == 7)
+					{
+						return;
+					}
+				}
+				else if (activepowerup == 3)
 				{
 					if (FlowerSet(BoardFields[msovfldi, msovfldj].Flower) != 0 && FlowerSet(BoardFields[msovfldi, msovfldj].Flower) != 1)
 					{

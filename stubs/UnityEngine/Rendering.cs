@@ -7,6 +7,9 @@ namespace UnityEngine
 {
 	public class Material : Object
 	{
+		public Material() { }
+		/// <summary>A copy of the source material, as Unity's constructor makes it.</summary>
+		public Material(Material source) { name = source.name; renderQueue = source.renderQueue; }
 		public int renderQueue { get; set; }
 	}
 

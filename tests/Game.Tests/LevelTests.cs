@@ -100,6 +100,16 @@ public class LevelTests
 		p.Until(x => x.Idle);
 		Assert.True(p.Host.GC.GoalRequiredResources[5] <= 13);
 		AssertBoardFull(p);
+
+		// Five in a column across a row of three: the column is matched, the row waits for the zap.
+		p = Level(new TestLevels.Spec { Rows = TestLevels.CalmWith(2, 4, 3, 4, 5, 4, 6, 4, 4, 3, 4, 5), Goals = "<goalreqres grr5=\"20\"/>" });
+		p.TapField(4, 4).Until(x => UnityEngine.GameObject.Find("Special Fiver at [4,4]") != null, 3);
+		Assert.Equal(-1, F(p, 2, 4).Flower);
+		Assert.Equal(-1, F(p, 6, 4).Flower);
+		Assert.Equal(5, F(p, 4, 3).Flower);
+		p.Until(x => x.Idle);
+		Assert.True(p.Host.GC.GoalRequiredResources[5] <= 13);
+		AssertBoardFull(p);
 	}
 
 	[Fact]
@@ -159,6 +169,28 @@ public class LevelTests
 		Assert.True(p.IsShown("spMapBadge001"));
 		p.OpenLevel(1).StartLevel();
 		Assert.False(p.IsShown("spWateringCanCollected"));
+	}
+
+	[Fact]
+	public void APlusPickedUpInTheHandStaysInItsLevel()
+	{
+		Play p = new Play();
+		TestLevels.Spec calm = new TestLevels.Spec { Rows = TestLevels.CalmWith(4, 3, 4, 5), Goals = AllGoals };
+		TestLevels.Write(p.Data, calm, calm, calm, calm, calm, new TestLevels.Spec { Goals = "<goalclearjelly>on</goalclearjelly>" }.Set(0, 0, "jel", "1"));
+		System.IO.File.WriteAllText(System.IO.Path.Combine(p.Data, "gamedata", "save.xml"), "<save><nextlevel>6</nextlevel></save>");
+		p.ToMap().OpenLevel(5).StartLevel().Do("tap spPowerUp2").Until(x => x.Idle);
+		p.Move(4, 4);
+		Assert.True(p.Get<int>("handplus") > 0);
+		p.Do("tap spMMBtnSettings").PopUpStill().Do("tap GameButtonBG_PopUpBtnQuitLevel").Until(x => x.State == "GS_MAP/SS_MAP_NORMAL" && x.Phase == 1);
+		// The next level has no plus goals: no plus comes along in the hand or stays on a field.
+		p.OpenLevel(6).StartLevel();
+		for (int k = 0; k < 2; k++)
+		{
+			GameController.sCoord m = p.Get<List<GameController.sCoord>>("Moves").OrderByDescending(c => p.Host.GC.BoardPlusValues[c.i, c.j]).First();
+			p.Move(m.i, m.j);
+		}
+		Assert.Equal(18, p.Get<int>("MovesLeft"));
+		Assert.False(p.IsShown("spHandPlus"));
 	}
 
 	[Fact]

@@ -82,9 +82,13 @@ public class PowerUpTests
 	public void TheBombTurnsADropIntoAFullCan()
 	{
 		TestLevels.Spec spec = new TestLevels.Spec { Rows = TestLevels.CalmWith(4, 3, 4, 5), Flowers = new[] { 0, 1, 2, 3, 4, 5, 6 } };
-		spec.Rows[0] = "6" + spec.Rows[0].Substring(1);
+		spec.Rows[0] = "67" + spec.Rows[0].Substring(2);
 		Play p = Level(spec);
-		Enter(p, 0).TapField(0, 0);
+		// A drag does not take the target onto a full can, which a tap cannot choose either.
+		UnityEngine.Vector3 a = GameHost.ToScreen(p.Host.GC.AnchorBoard.transform.position + p.Host.GC.BoardCor2FlwPos(0, 0));
+		UnityEngine.Vector3 b = GameHost.ToScreen(p.Host.GC.AnchorBoard.transform.position + p.Host.GC.BoardCor2FlwPos(0, 1));
+		Enter(p, 0).Do(string.Format("down {0} {1}", a.x, a.y), string.Format("move {0} {1}", b.x, b.y), "up");
+		Assert.Equal(new GameController.sCoord(0, 0), Target(p));
 		DoIt(p);
 		Assert.Equal(7, F(p, 0, 0).Flower);
 	}
