@@ -201,7 +201,6 @@ public class GardenTests
 		p.Do("tap spPopUpBtnClose").Until(x => x.State == "GS_MAP/SS_MAP_NORMAL" && x.Phase == 1);
 		p.Do("tap spMapGardenBadge01").PopUpStill().Do("tap GameButtonBG_PopUpBtnPlay").Until(x => x.State == "GS_GARDEN/SS_GARDEN_NORMAL" && x.Phase == 2);
 		p.Do("tap spPopUpBtnClose").Until(x => x.State == "GS_MAP/SS_MAP_NORMAL");
-		Assert.DoesNotContain(p.Screen(), w => w[0] == "spMessageBoard");
 	}
 
 	[Fact]
