@@ -678,11 +678,11 @@ public partial class GameController : MonoBehaviour {
 		Vector3 dir = new Vector3 (1f, 0f);
 		float wid = sprite.m_Width;
 		sprite.MoveListAdd (sppos + dir * wid * .2f, .014f);
-		sprite.MoveListAdd (sppos - dir * wid * .2f, BTNJUMPPARTDUR);
-		sprite.MoveListAdd (sppos + dir * wid * BTNJUMPPARTDUR, .08f);
-		sprite.MoveListAdd (sppos - dir * wid * BTNJUMPPARTDUR, .08f);
-		sprite.MoveListAdd (sppos + dir * wid * .05f, FLYINGFLOWERDELAYINC);
-        sprite.MoveListAdd (sppos - dir * wid * .05f, FLYINGFLOWERDELAYINC);
+		sprite.MoveListAdd (sppos - dir * wid * .2f, .1f);
+		sprite.MoveListAdd (sppos + dir * wid * .1f, .08f);
+		sprite.MoveListAdd (sppos - dir * wid * .1f, .08f);
+		sprite.MoveListAdd (sppos + dir * wid * .05f, .07f);
+        sprite.MoveListAdd (sppos - dir * wid * .05f, .07f);
         sprite.MoveListAdd (sppos, .01f);
 		sprite.MoveListExecute (SAEB.SAEB_STOP);
 	}

@@ -355,7 +355,7 @@ private void FrameMove_Garden_Normal()
                                 dspGardenFlowers[msovfldi,msovfldj].AnimPlay();
                                 GardenFields[msovfldi,msovfldj]=0;
                                 dspGardenFields[msovfldi,msovfldj].
-                                    Fade(1.0f,0.0f,handsmallscale,ENUM.SAEB.SAEB_DISABLE);
+                                    Fade(1.0f,0.0f,0.4f,ENUM.SAEB.SAEB_DISABLE);
                                 }
                             }
                         }

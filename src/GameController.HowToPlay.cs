@@ -61,7 +61,7 @@ public partial class GameController : MonoBehaviour {
 		} else if (htpcurpage == 6) {
 			AddHTPTitle(0, 2, 290);
 			AddHTPText(0, 0);
-			AddHTPImage(0, -310, HTPTITLESCALE);
+			AddHTPImage(0, -310, 1.3f);
 		} else if (htpcurpage == 7) {
 			AddHTPTitle(0, 2, 265);
 			AddHTPText(0, 90);

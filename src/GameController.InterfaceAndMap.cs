@@ -190,7 +190,7 @@ public partial class GameController : MonoBehaviour {
 		MWPL.Add(new DKSprite.MSWP(start, BTNJUMPPARTDUR));
 		MWPL.Add(new DKSprite.MSWP(end+(rng/15), timebase));
 		MWPL.Add(new DKSprite.MSWP(end-(rng/30), timebase/2));
-		MWPL.Add(new DKSprite.MSWP(end+(rng/GARDENTIME), timebase/2));
+		MWPL.Add(new DKSprite.MSWP(end+(rng/60), timebase/2));
 		MWPL.Add(new DKSprite.MSWP(end, timebase/2));
 
 		return MWPL;
@@ -534,9 +534,9 @@ public partial class GameController : MonoBehaviour {
 			}
 			else if(mapbordermove) {
 				
-				// The speed eases toward MAPBORDERSPEED*handsmallscale while keeping its sign. The
+				// The speed eases toward MAPBORDERSPEED*0.4 while keeping its sign. The
 				// stop test below relies on that sign to know which margin is being left.
-				MapDragSpeed = Mathf.Sign(MapDragSpeed)*Mathf.Lerp(Mathf.Abs( MapDragSpeed ), MAPBORDERSPEED*handsmallscale, dt*10);
+				MapDragSpeed = Mathf.Sign(MapDragSpeed)*Mathf.Lerp(Mathf.Abs( MapDragSpeed ), MAPBORDERSPEED*0.4f, dt*10);
 				MapY +=  MapDragSpeed*dt;
 								
 				if(MapDragSpeed>0) {

@@ -227,11 +227,11 @@ public partial class GameController : MonoBehaviour
 			if (gptimer <= 0.0f)
 			{
 				dspInterfaceUp.MoveListSet(CreateSlideOutListV(dspInterfaceUp.transform.localPosition, 
-																new Vector3(0f, 202f) * HILOMULT, handsmallscale));
+																new Vector3(0f, 202f) * HILOMULT, 0.4f));
 				dspInterfaceUp.MoveListExecute();
 				
 				dspInterfaceDownAnchor.MoveListSet(CreateSlideOutListV(dspInterfaceDownAnchor.transform.localPosition, 
-																new Vector3(0f, -1f), handsmallscale));
+																new Vector3(0f, -1f), 0.4f));
 				dspInterfaceDownAnchor.MoveListExecute();
 				
 				gptimer = 0.50f;
@@ -473,7 +473,7 @@ public partial class GameController : MonoBehaviour
 			Ads_ShowInterstitial(ChartboostSDK.CBLocation.LevelComplete);
 			phase++;
 		}
-		else if (phase == NUMHTPPAGES)
+		else if (phase == 14)
 		{
 			if (Ads_ProceedWithGame())
 			{

@@ -257,7 +257,7 @@ public partial class GameController : UnityEngine.MonoBehaviour {
         dspMapPointer = SM.CreateSpriteFromAtlas("MapPointer", alMap, AnchorMap.transform, 1, 0f, 0f);
         dspMapPointer.SetMasterScale(new UnityEngine.Vector3(1.8f, 1.1f));
         dspMapPointer.SetAlpha(0.7f);
-        dspMapPointer.Scale(new UnityEngine.Vector3(1.2f, 1.2f), new UnityEngine.Vector3(1.4f, 1.4f), handsmallscale, ENUM.SAEB.SAEB_PINGPONG);
+        dspMapPointer.Scale(new UnityEngine.Vector3(1.2f, 1.2f), new UnityEngine.Vector3(1.4f, 1.4f), 0.4f, ENUM.SAEB.SAEB_PINGPONG);
         string badge;
         for (int level = 1; level <= NUMLEVELS; level++) {
             if (level <= nextlevel) {

@@ -172,7 +172,7 @@ public partial class GameController : MonoBehaviour {
 
 					dspMovesBlink.Enable();
 					dspMovesBlink.Scale(SCALEONE*0f,SCALEONE*2f,0.5f, ENUM.SAEB.SAEB_STOP);
-					dspMovesBlink.Fade(BTNJUMPPARTDUR,0.9f,0.25f, ENUM.SAEB.SAEB_PINGPONG1);
+					dspMovesBlink.Fade(0.1f,0.9f,0.25f, ENUM.SAEB.SAEB_PINGPONG1);
 				}
 			}
 

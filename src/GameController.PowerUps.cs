@@ -320,7 +320,7 @@ public partial class GameController : MonoBehaviour
 			Vector3 descpos2 = new Vector3(0, -17) * HILOMULT;
 			if (activepowerup == 0)
 			{
-				descpos1 = new Vector3(0, GARDENTIME) * HILOMULT;
+				descpos1 = new Vector3(0, 60) * HILOMULT;
 				descpos2 = new Vector3(0, -21) * HILOMULT;
 			}
 			dspPowerUpDescTitle = SM.CreateSpriteFromAtlas("PowerUpTitle" + activepowerup, alPopUp, dspPowerUpDescBG.transform);
@@ -814,7 +814,7 @@ public partial class GameController : MonoBehaviour
 				}
 			}
 			sfx.Play(31, false, sfxvol);
-			gptimer = handsmallscale;
+			gptimer = 0.4f;
 			phase++;
 		}
 		else if(phase == 142)

@@ -483,7 +483,7 @@ public partial class GameController : MonoBehaviour {
                 } else if (index == 8) {
                     index = 11;
                 } else if (index == 12) {
-                    index = NUMHTPPAGES;
+                    index = 14;
                 }
                 dspPopUpReqRes[step] = SM.CreateSpriteFromAtlas(string.Format("Flower{0:d2}", index), alPopUp, dspPopUpBG.transform);
                 dspPopUpReqRes[step].SetMasterScale(POPUPREQRESSCALE);
