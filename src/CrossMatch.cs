@@ -79,7 +79,7 @@ public class CrossMatch : SpecialFlower
 					{
 						int ti = scsrc.i + dist *GC.DIRCORDELTA[i,0];
 						int tj = scsrc.j + dist *GC.DIRCORDELTA[i,1];
-						if (GC.FieldExists(ti,tj) && GC.FlowerSet(GC.BoardFields[ti,tj].Flower)==0
+						if (GC.FieldExists(ti,tj) && GC.FlowerSet(GC.BoardFields[ti,tj].Flower)==GameController.FLOWERSET_REGULAR
 						    && GC.GoalRequiredResources.ContainsKey(GC.BoardFields[ti,tj].Flower)) {
 							GC.BoardPlusValues[ti,tj]++;
 							// Capped at 8; the sprite name uses value + 1, and the names stop at

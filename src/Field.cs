@@ -26,9 +26,8 @@ public class Field {
 	public Field() {
 		I = 0;
 		J = 0;
-		// 100 is ENUM.FLOWERTYPE.FLW_RANDOM. The copy constructor also copies SpawnerDist, which
-		// the other constructors leave at 0.
-		Flower = 100;
+		// The copy constructor also copies SpawnerDist, which the other constructors leave at 0.
+		Flower = (int)ENUM.FLOWERTYPE.FLW_RANDOM;
 		Spawner = false;
 		FeederDir = -1;
         this.Jelly = 0;

@@ -192,8 +192,8 @@ public partial class GameController : MonoBehaviour {
 		for (int i = 0; i < BOARDHF; i++) {
 			for (int j = 0; j < BOARDWF; j++) {
 				if (BoardFieldExists [i, j]) {
-					// Flower value 100 marks a cell to be filled with a random flower.
-					if (BoardFields [i, j].Flower == 100) {
+					// FLW_RANDOM marks a cell to be filled with a random flower.
+					if (BoardFields [i, j].Flower == (int)FLOWERTYPE.FLW_RANDOM) {
 						int tnf = GetNextFlower ();
 						int indnf = -1;
 						for (int c = 0; c < SpawningFlowers.Length; c++) {
@@ -296,13 +296,13 @@ public partial class GameController : MonoBehaviour {
 		if (flower < 0) {
 			return -1;
 		} else if (flower < REGULARFLOWERS) {
-			return 0;
+			return FLOWERSET_REGULAR;
 		} else if (flower < 8) {
-			return 1;
+			return FLOWERSET_WATER;
 		} else if (flower < 12) {
-            return 2;
+            return FLOWERSET_ROCK;
         } else {
-            return 3;
+            return FLOWERSET_SPADE;
         }
     }
 
@@ -310,7 +310,7 @@ public partial class GameController : MonoBehaviour {
 		int flowerset = FlowerSet (flower);
 		// Empty (-1) and the random-fill marker (100) count as mobile alongside sets 0 and 1.
 		// Every other negative value, and sets 2 and 3, do not.
-		if (flowerset == 0 || flowerset == 1 || flower == -1 || flower == 100) {
+		if (flowerset == FLOWERSET_REGULAR || flowerset == FLOWERSET_WATER || flower == (int)FLOWERTYPE.FLW_NONE || flower == (int)FLOWERTYPE.FLW_RANDOM) {
 			return true;
 		} else {
 			return false;

@@ -139,7 +139,7 @@ private bool HandleQueenBugs() {
 		        jj = pv.j + DIRCORDELTA[dir, 1];
 		        // A newborn needs an existing, bug-free field with no greenhouse and no cobweb,
 		        // whose flower is in set 0.
-		        if (FieldExists(ii, jj) && BoardFields[ii, jj].Bug == 0 && FlowerSet(BoardFields[ii, jj].Flower) == 0 && !BoardFields[ii, jj].Greenhouse && !BoardFields[ii, jj].Cobweb) {
+		        if (FieldExists(ii, jj) && BoardFields[ii, jj].Bug == 0 && FlowerSet(BoardFields[ii, jj].Flower) == FLOWERSET_REGULAR && !BoardFields[ii, jj].Greenhouse && !BoardFields[ii, jj].Cobweb) {
 		          sfx.Play(33, false, sfxvol, true);
 		          BoardFields[ii, jj].Bug = 1;
 		          // The sprite slot is created the first time it is needed, and later reused by
@@ -256,7 +256,7 @@ private bool HandleSpider() {
           // The web target must be empty: no cobweb, greenhouse, bug or spawner, and either a
           // set-0 flower or no flower (Flower < 0).
           if (!field.Cobweb && !field.Greenhouse && field.Bug == 0 && !field.Spawner
-		  && (FlowerSet(field.Flower) == 0 || field.Flower < 0)) {
+		  && (FlowerSet(field.Flower) == FLOWERSET_REGULAR || field.Flower < 0)) {
 		    int steps = Mathf.Abs(scSpider.i - i) + Mathf.Abs(scSpider.j - j);
 		    spdrfldlstpv.Add(new PosValue(i, j, steps));
 		    exists = true;
@@ -400,7 +400,7 @@ private void HandleFaces() {
         if (BoardFieldExists[ii, jj] && dspFlowers[ii, jj].isEnabled() && !faces.ContainsValue(new sCoord(ii, jj))) {
           int knd = BoardFields[ii, jj].Flower;
           int flowerset = FlowerSet(knd);
-          if (flowerset == 0) {
+          if (flowerset == FLOWERSET_REGULAR) {
             // The dictionary is keyed by flower kind, so a second blink of the same kind would
             // replace the first.
             faces[knd] = new sCoord(ii, jj);

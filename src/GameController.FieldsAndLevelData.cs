@@ -50,7 +50,7 @@ public partial class GameController : MonoBehaviour {
 		dspInterfaceDown = null;
 		dspInGameSettings = null;
 		dspInterfaceDownHand = null;
-		for (int i = 0; i < 5; i++)
+		for (int i = 0; i < NUMPOWERUPS; i++)
 		{
 			dspInterfaceDownPowerUpBG [i] = null;
 			dspInterfaceDownPowerUp [i] = null;
@@ -106,7 +106,7 @@ public partial class GameController : MonoBehaviour {
 			foreach (KeyValuePair <int, int> kvp in Levels [i].GoalRequireResource)
 			{
 				int s = FlowerSet(kvp.Key);
-				if (s == 0)							// Flower
+				if (s == FLOWERSET_REGULAR)							// Flower
 				{
 					if (FlowerBoxInd(kvp.Key) < 0)
 					{
@@ -114,9 +114,9 @@ public partial class GameController : MonoBehaviour {
 						c++;
 					}
 				}
-				else if (s == 1) wateringcancollected = true;	// Watering can
-				else if (s == 2) rockscollected = true;		// Rocks
-				else if (s == 3) spadecollected = true;		// Spade
+				else if (s == FLOWERSET_WATER) wateringcancollected = true;	// Watering can
+				else if (s == FLOWERSET_ROCK) rockscollected = true;		// Rocks
+				else if (s == FLOWERSET_SPADE) spadecollected = true;		// Spade
 			}
 		}
 
@@ -138,7 +138,7 @@ public partial class GameController : MonoBehaviour {
 		handflower = GetNextFlower ();
 		if (AdjustHand ())
 		{
-			hinttimer = 3.0f;
+			hinttimer = HINTDELAY;
 			// The hint is picked at random from the moves AdjustHand just filled. Moves is never
 			// empty here, because AdjustHand returns true only when FindMoves found at least one.
 			scHint = Moves [UnityEngine.Random.Range (0, Moves.Count)];
@@ -352,7 +352,7 @@ public partial class GameController : MonoBehaviour {
 			int set = FlowerSet (flower);
 			if (flower >= 0)
 			{
-				if (set == 0)	// Plain flower
+				if (set == FLOWERSET_REGULAR)	// Plain flower
 				{
 					// Runs back to front, so the flowers already in flight end up drawn above
 					// board sprites created later.
@@ -366,11 +366,11 @@ public partial class GameController : MonoBehaviour {
 					}
 					DisposeFlower (i, j, flower, score, createflying: createflying);
 				}
-				else if (set == 2)	// Rock flower
+				else if (set == FLOWERSET_ROCK)	// Rock flower
 				{
 					AffectField (i, j);
 				}
-				else if (set == 3)	// Spade flower
+				else if (set == FLOWERSET_SPADE)	// Spade flower
 				{
 					AffectField (i, j);
 				}
@@ -392,7 +392,7 @@ public partial class GameController : MonoBehaviour {
 	{
 		if (!BoardFields[i,j].Greenhouse)
 		{
-			if (FlowerSet (flower) == 0)
+			if (FlowerSet (flower) == FLOWERSET_REGULAR)
 			{
 				// Each plus on the field counts as one extra collected unit. Example: a field with
 				// BoardPlusValues 2 adds 3 flowers.
@@ -504,7 +504,7 @@ public partial class GameController : MonoBehaviour {
 	public void AffectRockAndSpade (int i, int j)
 	{
 		int fl = BoardFields [i,j].Flower;
-		if (FlowerSet (fl) == 2)
+		if (FlowerSet (fl) == FLOWERSET_ROCK)
 		{
 			sfx.Play (6, false, sfxvol);
 			// Each hit moves a rock one stage further. The flower id is also its sprite frame, so
@@ -531,7 +531,7 @@ public partial class GameController : MonoBehaviour {
 				AddScore (SPF_ROCK);
 			}
 		}
-		else if (FlowerSet (fl) == 3)
+		else if (FlowerSet (fl) == FLOWERSET_SPADE)
 		{
 			sfx.Play (7, false, sfxvol);
 			fl++;
@@ -658,7 +658,7 @@ public partial class GameController : MonoBehaviour {
 	{
 		ParticleSystem part = (ParticleSystem) Instantiate (refParticles_Blast, pos, refParticles_Blast.transform.rotation);
 		part.renderer.sharedMaterial = mat;
-		part.renderer.sortingLayerID = 6;
+		part.renderer.sortingLayerID = PARTICLESSORTINGLAYER;
 		// Size, speed and gravity are all scaled by HILOMULT so the effect matches the sprite
 		// scale. Each new instance is changed, never the prefab.
 		part.startSize *= HILOMULT;
@@ -678,7 +678,7 @@ public partial class GameController : MonoBehaviour {
 	{
 		ParticleSystem part = (ParticleSystem) Instantiate (refParticles_MapBlast, pos, refParticles_MapBlast.transform.rotation);
 		part.renderer.sharedMaterial = mat;
-		part.renderer.sortingLayerID = 6;
+		part.renderer.sortingLayerID = PARTICLESSORTINGLAYER;
 		part.startSize *= HILOMULT;
 		part.startSpeed *= HILOMULT;
 		part.gravityModifier *= HILOMULT;
@@ -694,7 +694,7 @@ public partial class GameController : MonoBehaviour {
 	{
 		ParticleSystem part = (ParticleSystem) Instantiate (refParticles_BlastRadial);
 		part.renderer.sharedMaterial = mat;
-		part.renderer.sortingLayerID = 6;
+		part.renderer.sortingLayerID = PARTICLESSORTINGLAYER;
 		// The -50 z offset places the radial blast in front of the board sprites.
 		part.transform.localPosition = pos + new Vector3(0,0,-50.0f);
 		part.startSize *= HILOMULT;

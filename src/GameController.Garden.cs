@@ -10,7 +10,7 @@ private void FrameMove_Garden_Normal()
             {
             gardentimer=gardentime;
             GardenUpdateTimeBar();
-            curmusic=10;
+            curmusic=(int)ENUM.MUS.MUS_GARDEN;
             mus.Play(curmusic,false,musvol,true);
             }
         gardenleftarrowacting=false;
@@ -120,7 +120,7 @@ private void FrameMove_Garden_Normal()
                     }
                 else if (MPointerInSprite(dspGardenBtnExit))
                     {
-                    mus.Close(10);
+                    mus.Close((int)ENUM.MUS.MUS_GARDEN);
                     curmusic=-1;
                     GardenFree();
                     InitMap();
@@ -163,7 +163,7 @@ private void FrameMove_Garden_Normal()
                     }
                 else if (MPointerInSprite(dspGardenToolClear))
                     {
-                    gardenactivetool=-1;
+                    gardenactivetool=GARDENTOOL_CLEAR;
                     GardenSetMarker();
                     }
                 else
@@ -224,11 +224,11 @@ private void FrameMove_Garden_Normal()
                             // already empty, so a drag does not restart it on every cell.
                             if (!sfx.isPlaying(26))
                                 {
-                                if (GardenFields[msovfldi,msovfldj]!=0
+                                if (GardenFields[msovfldi,msovfldj]!=GARDENFIELD_CLEAR
                                     || GardenFlowers[msovfldi,msovfldj]>=0)
                                     sfx.Play(26,false,sfxvol,true);
                                 }
-                            GardenFields[msovfldi,msovfldj]=0;
+                            GardenFields[msovfldi,msovfldj]=GARDENFIELD_CLEAR;
                             dspGardenFields[msovfldi,msovfldj].Disable();
                             GardenFlowers[msovfldi,msovfldj]=-1;
                             dspGardenFlowers[msovfldi,msovfldj].Disable();
@@ -250,7 +250,7 @@ private void FrameMove_Garden_Normal()
                             {
                             // A path is laid only on empty cells; soil or flowers must be cleared
                             // first.
-                            if (GardenFields[msovfldi,msovfldj]==0)
+                            if (GardenFields[msovfldi,msovfldj]==GARDENFIELD_CLEAR)
                                 {
                                 if (!sfx.isPlaying(22))
                                     sfx.Play(22,false,sfxvol,true);
@@ -278,7 +278,7 @@ private void FrameMove_Garden_Normal()
                             {
                             // Digging is allowed on empty cells or on soil; redigging soil removes
                             // a flower that was planted there.
-                            if (GardenFields[msovfldi,msovfldj]==0
+                            if (GardenFields[msovfldi,msovfldj]==GARDENFIELD_CLEAR
                                 || GardenFields[msovfldi,msovfldj]==GARDENFIELD_SOIL)
                                 {
                                 if (!sfx.isPlaying(23))
@@ -309,7 +309,7 @@ private void FrameMove_Garden_Normal()
                                 int flower_index=gardenactivetool-GARDENTOOL_FLOWER0;
                                 if (gardenedit)
                                     {
-                                    GardenFields[msovfldi,msovfldj]=0;
+                                    GardenFields[msovfldi,msovfldj]=GARDENFIELD_CLEAR;
                                     dspGardenFields[msovfldi,msovfldj].Disable();
                                     GardenFlowers[msovfldi,msovfldj]=flower_index;
                                     dspGardenFlowers[msovfldi,msovfldj].Enable();
@@ -353,7 +353,7 @@ private void FrameMove_Garden_Normal()
                                 flower_index-=REGULARFLOWERS;
                                 GardenFlowers[msovfldi,msovfldj]=flower_index;
                                 dspGardenFlowers[msovfldi,msovfldj].AnimPlay();
-                                GardenFields[msovfldi,msovfldj]=0;
+                                GardenFields[msovfldi,msovfldj]=GARDENFIELD_CLEAR;
                                 dspGardenFields[msovfldi,msovfldj].
                                     Fade(1.0f,0.0f,0.4f,ENUM.SAEB.SAEB_DISABLE);
                                 }
@@ -447,7 +447,7 @@ private void FrameMove_Garden_Completed()
     {
     if (phase==0)
         {
-        mus.Close(10);
+        mus.Close((int)ENUM.MUS.MUS_GARDEN);
         curmusic=-1;
         gptimer=0.5f;
         phase++;
@@ -672,7 +672,7 @@ private void GardenReset()
         {
         for (int j=0;j<GARDENWF;j++)
             {
-            GardenFields[i,j]=0;
+            GardenFields[i,j]=GARDENFIELD_CLEAR;
             GardenFlowers[i,j]=-1;
             if (dspGardenFields[i,j]==null)
                 {

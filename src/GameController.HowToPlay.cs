@@ -17,7 +17,7 @@ public partial class GameController : MonoBehaviour {
 	/// </summary>
 	void AddHTPText(int idx, float y, float size = 1.0f) {
 		dtxHTPText[idx] = CreateText(HTPTEXT[htpcurpage, idx], GameFont2, 1, size, alPopUp, dspPopUpBG.transform, new Vector3(0, y) * HILOMULT, 1, 0, 0);
-		dtxHTPText[idx].SetMasterScale(SCALEONE * 1.0f);
+		dtxHTPText[idx].SetMasterScale(SCALEONE * HTPTEXTSCALE);
 	}
 
 	void AddHTPImage(int idx, float y, float scale) {
@@ -104,14 +104,14 @@ public partial class GameController : MonoBehaviour {
 			AddHTPImage(0, -210, 2.0f);
 		}
 
-		// Both arrows are reset on every page, then only the first page (0) and the last page (13)
-		// swap in the ghost sprite. If pages are added, 13 must change too.
+		// Both arrows are reset on every page, then only the first page and the last page swap in
+		// the ghost sprite.
 		dspHTPArrowLeft.SetSprite("HTPArrowLeft");
 		if (htpcurpage == 0) {
 			dspHTPArrowLeft.SetSprite("HTPArrowLeftGhost");
 		}
 		dspHTPArrowRight.SetSprite("HTPArrowRight");
-		if (htpcurpage == 13) {
+		if (htpcurpage == NUMHTPPAGES - 1) {
 			dspHTPArrowRight.SetSprite("HTPArrowRightGhost");
 		}
 	}

@@ -159,7 +159,7 @@ public partial class GameController : MonoBehaviour {
 	//-------
 	// Messageboard
 	void ShowMessageBoard(int msg) {
-		if(msg==1)		// Level Completed
+		if(msg==MSG_LEVELCOMPLETE)
 		{
 			DefaultMaterial = matSpriteAction;
 			dspMsgBoard = SM.CreateSpriteFromAtlas("MessageBoard", alMsg, AnchorCenterScaled.transform, 1, 0, 0);

@@ -123,7 +123,7 @@ public partial class GameController : MonoBehaviour
 			{
 				sfx.Play((int)SFXlist.SFX_POPNEXT, false, sfxvol / 2f);
 				sfx.Play((int)SFXlist.SFX_CLICK, false, sfxvol);
-				ShowMessageBoard(1);	//message = #2
+				ShowMessageBoard(MSG_LEVELCOMPLETE);
 				alBoard.Fade(1f, 0.0f, 0.3f);
 				alFlowers.Fade(1f, 0.0f, 0.3f);
 				alGreenhouses.Fade(GREENHOUSEALPHA, 0.0f, 0.3f);

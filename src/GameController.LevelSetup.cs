@@ -248,7 +248,7 @@ public partial class GameController : UnityEngine.MonoBehaviour {
         AnchorMap.transform.localPosition = new UnityEngine.Vector3(0f, MapY);
         float bgWidth = 1024f;
         float bgHeight = 1024f;
-        for (int index = 0; index < 9; index++) {
+        for (int index = 0; index < NUMMAPBGS; index++) {
             dspMapBG[index] = SM.CreateSprite(string.Format("BG/MapBG{0:d2}", index), alBG, AnchorMap.transform, bgWidth, bgHeight, 1, 0f, 0f);
             dspMapBG[index].SetMasterScale(SCALEONE * HILOMULT);
             // The nine map backgrounds stack upward, one screen height apart.
@@ -319,9 +319,9 @@ public partial class GameController : UnityEngine.MonoBehaviour {
         dspMMBtnSettings.SetPosVec(new UnityEngine.Vector3(70f, 65f) * HILOMULT);
         // Music restarts only when switching from another track. It fades in only when the current
         // volume differs from musvol.
-        if (curmusic != 0) {
-            mus.Play(0, true, 0f, true);
-            curmusic = 0;
+        if (curmusic != (int)ENUM.MUS.MUS_MAINMENU) {
+            mus.Play((int)ENUM.MUS.MUS_MAINMENU, true, 0f, true);
+            curmusic = (int)ENUM.MUS.MUS_MAINMENU;
             if (mus.GetVolume(curmusic) != musvol) {
                 mus.FadeIn(curmusic, MUSFADEDUR);
             }
@@ -335,7 +335,7 @@ public partial class GameController : UnityEngine.MonoBehaviour {
         mus.FadeOut(curmusic, MUSFADEDUR, true);
         curmusic = -1;
         alMap.Clear();
-        for (int index = 0; index < 9; index++) {
+        for (int index = 0; index < NUMMAPBGS; index++) {
             if (dspMapBG[index] != null) {
                 SM.DestroySprite(dspMapBG[index]);
                 dspMapBG[index] = null;
@@ -502,7 +502,7 @@ public partial class GameController : UnityEngine.MonoBehaviour {
         }
         curlevelstars = 0;
         Score = 0;
-        nScore = CreateNumber(7, "Digit_Needed_", alInterface, new UnityEngine.Vector3(114f, 64f) * HILOMULT, Score, dspInterfaceUpBoard.transform, -1f);
+        nScore = CreateNumber(MAXSCOREDIGITS, "Digit_Needed_", alInterface, new UnityEngine.Vector3(114f, 64f) * HILOMULT, Score, dspInterfaceUpBoard.transform, -1f);
         nScore.name = "nScore";
         nScore.SetMasterScale(SCALEONE * 0.7f);
         UpdateScoreBar();
@@ -523,7 +523,7 @@ public partial class GameController : UnityEngine.MonoBehaviour {
         dspInGameSettings.SetPosVec(new UnityEngine.Vector3(59f, -51f) * HILOMULT);
         dspInterfaceDownHand = SM.CreateSpriteFromAtlas("InterfaceDownHand", alInterface, dspInterfaceDownAnchor.transform, 0, 0f, 0f);
         dspInterfaceDownHand.SetPosVec(new UnityEngine.Vector3(115f, 0f) * HILOMULT);
-        for (int powerUp = 0; powerUp < 5; powerUp++) {
+        for (int powerUp = 0; powerUp < NUMPOWERUPS; powerUp++) {
             dspInterfaceDownPowerUpBG[powerUp] = SM.CreateSpriteFromAtlas("PowerUpBG", alInterface, dspInterfaceDownAnchor.transform, 1, 0f, 0f);
             dspInterfaceDownPowerUpBG[powerUp].SetPosVec(new UnityEngine.Vector3(305f + powerUp * 103f, -48f) * HILOMULT);
             dspInterfaceDownPowerUp[powerUp] = SM.CreateSpriteFromAtlas("PowerUp" + powerUp, alInterface, dspInterfaceDownPowerUpBG[powerUp].transform, 1, 0f, 0f);

@@ -42,7 +42,7 @@ public partial class GameController : MonoBehaviour
 				int matchedCount = 1;
 				scoreperflower = SPF_BASE;
 				bonus4plus = false;
-				if (FlowerSet(flower) == 0) {
+				if (FlowerSet(flower) == FLOWERSET_REGULAR) {
 					if (horizCount > 1) {
 						matchedCount = matchedCount + horizCount;
 						clearDirs[0] = 1;
@@ -178,7 +178,7 @@ public partial class GameController : MonoBehaviour
 							// again.
 							if (FieldExists(ni, nj) && !BoardPlusAffected[ni, nj]) {
 								int neighborFlower = BoardFields[ni, nj].Flower;
-								if (GoalRequiredResources.ContainsKey(neighborFlower) && FlowerSet(neighborFlower) == 0 && BoardPlusValues[ni, nj] < 8) {
+								if (GoalRequiredResources.ContainsKey(neighborFlower) && FlowerSet(neighborFlower) == FLOWERSET_REGULAR && BoardPlusValues[ni, nj] < 8) {
 									BoardPlusValues[ni, nj]++;
 									BoardPlusAffected[ni, nj] = true;
 									dspPluses[ni, nj].Enable();
@@ -201,7 +201,7 @@ public partial class GameController : MonoBehaviour
 										int nj = cj + DIRCORDELTA[dir, 1];
 										if (FieldExists(ni, nj) && !BoardPlusAffected[ni, nj]) {
 											int neighborFlower = BoardFields[ni, nj].Flower;
-											if (GoalRequiredResources.ContainsKey(neighborFlower) && FlowerSet(neighborFlower) == 0 && BoardPlusValues[ni, nj] < 8) {
+											if (GoalRequiredResources.ContainsKey(neighborFlower) && FlowerSet(neighborFlower) == FLOWERSET_REGULAR && BoardPlusValues[ni, nj] < 8) {
 												BoardPlusValues[ni, nj]++;
 												BoardPlusAffected[ni, nj] = true;
 												dspPluses[ni, nj].Enable();
@@ -235,7 +235,7 @@ public partial class GameController : MonoBehaviour
 						curflyingflowerdelay += FLYINGFLOWERDELAYINC;
 					}
 					tempCoordList.Clear();
-				} else if (FlowerSet(flower) == 1) {
+				} else if (FlowerSet(flower) == FLOWERSET_WATER) {
 					int targetI;
 					int targetJ;
 					// Water from a set-1 match flows toward the swapped field when the player's
@@ -361,7 +361,7 @@ public partial class GameController : MonoBehaviour
 								// the fading sprite shows the digit that is disappearing.
 								if (BoardPlusAffected[bi, bj]) {
 									flower = BoardFields[bi, bj].Flower;
-									if (GoalRequiredResources.ContainsKey(BoardFields[bi, bj].Flower) && FlowerSet(flower) == 0 && BoardPlusValues[bi, bj] < 9) {
+									if (GoalRequiredResources.ContainsKey(BoardFields[bi, bj].Flower) && FlowerSet(flower) == FLOWERSET_REGULAR && BoardPlusValues[bi, bj] < 9) {
 										BoardPlusValues[bi, bj]++;
 									}
 									BoardPlusAffected[bi, bj] = false;
@@ -720,7 +720,7 @@ public partial class GameController : MonoBehaviour
 				}
 				bool needsPowerUp = false;
 				foreach (KeyValuePair<int, int> resource in GoalRequiredResources) {
-					if (FlowerSet(resource.Key) == 0 && resource.Value > 0) {
+					if (FlowerSet(resource.Key) == FLOWERSET_REGULAR && resource.Value > 0) {
 						needsPowerUp = true;
 						break;
 					}

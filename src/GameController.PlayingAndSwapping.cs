@@ -15,7 +15,7 @@ public partial class GameController : MonoBehaviour {
       if(AdjustHand()) {
         // The hint countdown restarts after every hand check, so a hint only appears after 3
         // seconds without a move.
-        hinttimer = 3f;
+        hinttimer = HINTDELAY;
         if (handflower != oldhandflower) {
           // The hand sprite shows the old flower until phase 21 swaps in the new one, so the burst
           // in phase 20 appears over the flower being replaced.
@@ -118,7 +118,7 @@ public partial class GameController : MonoBehaviour {
 				}
 
 				if (newhtp<0 && !htpshown[9]) {
-					for (int i=0;i<5;i++) {
+					for (int i=0;i<NUMPOWERUPS;i++) {
 						if (dspInterfaceDownPowerUp [i].isEnabled ()) {
 							newhtp = 9;
 							break;
@@ -154,7 +154,7 @@ public partial class GameController : MonoBehaviour {
 
 			hinttimer -= dt;
 			if (hinttimer <= 0f) {
-				hinttimer = 3f;
+				hinttimer = HINTDELAY;
 
 				// Moves must not be empty here; AdjustHand returning true in phase 0 is what
 				// allows entry to phase 1.
@@ -165,10 +165,10 @@ public partial class GameController : MonoBehaviour {
 			HandleFaces ();
 
 			// With 5 or fewer moves left, the counter flashes once per second.
-			if(MovesLeft<=5){
+			if(MovesLeft<=BLINKMOVESUNDER){
 				movesblinktimer -= dt;
 				if (movesblinktimer <= 0f) {
-					movesblinktimer = 1f;
+					movesblinktimer = BLINKMOVESEVERY;
 
 					dspMovesBlink.Enable();
 					dspMovesBlink.Scale(SCALEONE*0f,SCALEONE*2f,0.5f, ENUM.SAEB.SAEB_STOP);
@@ -194,7 +194,7 @@ public partial class GameController : MonoBehaviour {
 
 				else
 				{
-					for(int k=0;k<5;k++) {
+					for(int k=0;k<NUMPOWERUPS;k++) {
 						if(MPointerInSprite(dspInterfaceDownPowerUp[k])) {
 							sfx.Play(0, false, sfxvol, true);
               // Power-up 2 is accepted only while some required resource is still uncollected and
@@ -202,7 +202,7 @@ public partial class GameController : MonoBehaviour {
               if (k==2) {
                 bool somegoalleft=false;
                 foreach(KeyValuePair<int,int> kv in GoalRequiredResources) {
-                  if (FlowerSet(kv.Key)==0 && kv.Value>0) {
+                  if (FlowerSet(kv.Key)==FLOWERSET_REGULAR && kv.Value>0) {
                     somegoalleft=true;
                     break;
                   }

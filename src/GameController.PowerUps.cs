@@ -16,7 +16,7 @@ public partial class GameController : MonoBehaviour
 				foreach (int un in killlistint)
 				{
 					int set = FlowerSet(un);
-					if (set == 0)
+					if (set == FLOWERSET_REGULAR)
 					{
 						int fbi = FlowerBoxInd(un);
 						// A negative index means this flower has no box yet, so it takes the first
@@ -43,7 +43,7 @@ public partial class GameController : MonoBehaviour
 							dspFlowerBox[fbi].Scale(SCALEONE, SCALESHOWHIDESCALE, SCALESHOWHIDESHORTDUR, ENUM.SAEB.SAEB_PINGPONG1);
 						}
 					}
-					else if (set == 1)
+					else if (set == FLOWERSET_WATER)
 					{
 						if (!wateringcancollected)
 						{
@@ -57,7 +57,7 @@ public partial class GameController : MonoBehaviour
 							dspWateringCanCollected.Scale(SCALEONE, SCALESHOWHIDESCALE, SCALESHOWHIDESHORTDUR, ENUM.SAEB.SAEB_PINGPONG1);
 						}
 					}
-					else if (set == 2)
+					else if (set == FLOWERSET_ROCK)
 					{
 						if (!rockscollected)
 						{
@@ -71,7 +71,7 @@ public partial class GameController : MonoBehaviour
 							dspRocksCollected.Scale(SCALEONE, SCALESHOWHIDESCALE, SCALESHOWHIDESHORTDUR, ENUM.SAEB.SAEB_PINGPONG1);
 						}
 					}
-					else if (set == 3)
+					else if (set == FLOWERSET_SPADE)
 					{
 						if (!spadecollected)
 						{
@@ -232,7 +232,7 @@ public partial class GameController : MonoBehaviour
 			dspInterfaceDownHand.Disable();
 			dspHand.Disable();
 			dspHandPlus.Disable();
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < NUMPOWERUPS; i++)
 			{
 				if(i != activepowerup)
 				{
@@ -414,7 +414,7 @@ public partial class GameController : MonoBehaviour
 					else if (activepowerup == 3)
 					{
 						// The spade takes only flowers from set 0 or set 1.
-						if (FlowerSet(BoardFields[msovfldi, msovfldj].Flower) != 0 && FlowerSet(BoardFields[msovfldi, msovfldj].Flower) != 1)
+						if (FlowerSet(BoardFields[msovfldi, msovfldj].Flower) != FLOWERSET_REGULAR && FlowerSet(BoardFields[msovfldi, msovfldj].Flower) != FLOWERSET_WATER)
 						{
 							return;
 						}
@@ -458,7 +458,7 @@ public partial class GameController : MonoBehaviour
 				}
 				else if (activepowerup == 3)
 				{
-					if (FlowerSet(BoardFields[msovfldi, msovfldj].Flower) != 0 && FlowerSet(BoardFields[msovfldi, msovfldj].Flower) != 1)
+					if (FlowerSet(BoardFields[msovfldi, msovfldj].Flower) != FLOWERSET_REGULAR && FlowerSet(BoardFields[msovfldi, msovfldj].Flower) != FLOWERSET_WATER)
 					{
 						return;
 					}
@@ -502,7 +502,7 @@ public partial class GameController : MonoBehaviour
 		}
 		else if(phase == 101)
 		{
-			for(int i = 0; i < 5; i++)
+			for(int i = 0; i < NUMPOWERUPS; i++)
 			{
 				if(dspInterfaceDownPowerUp[i].isEnabled())
 				{
@@ -537,7 +537,7 @@ public partial class GameController : MonoBehaviour
 				shr.Init(8, scPowerUpTarget.j, 0);
 			}
 			SpecialsActive.Add(shr);
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < NUMPOWERUPS; i++)
 			{
 				if (dspInterfaceDownPowerUp[i].isEnabled())
 				{
@@ -611,7 +611,7 @@ public partial class GameController : MonoBehaviour
 		}
 		else if(phase == 122)
 		{
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < NUMPOWERUPS; i++)
 			{
 				if (dspInterfaceDownPowerUp[i].isEnabled())
 				{
@@ -633,7 +633,7 @@ public partial class GameController : MonoBehaviour
 			basketflowerset = FlowerSet(BoardFields[scPowerUpTarget.i, scPowerUpTarget.j].Flower);
 			// Every flower in set 1 is counted as colour 6, so all of that set feeds the same goal
 			// entry.
-			basketflowercolor = basketflowerset == 1 ? 6 : BoardFields[scPowerUpTarget.i, scPowerUpTarget.j].Flower;
+			basketflowercolor = basketflowerset == FLOWERSET_WATER ? 6 : BoardFields[scPowerUpTarget.i, scPowerUpTarget.j].Flower;
 			Vector3 dstbasket = dspInterfaceDownPowerUp[activepowerup].transform.position;
 			basketcountpluses = basketcount = 0;
 			for (int i = 0; i < BOARDHF; i++)
@@ -642,7 +642,7 @@ public partial class GameController : MonoBehaviour
 				{
 					if (FieldExists(i, j))
 					{
-						if((basketflowerset == 1 && FlowerSet(BoardFields[i, j].Flower) == 1) || (basketflowerset == 0 && FlowerColor(BoardFields[i, j].Flower) == basketflowercolor))
+						if((basketflowerset == FLOWERSET_WATER && FlowerSet(BoardFields[i, j].Flower) == FLOWERSET_WATER) || (basketflowerset == FLOWERSET_REGULAR && FlowerColor(BoardFields[i, j].Flower) == basketflowercolor))
 						{
 							// Flowers under a greenhouse are removed but do not fly to the basket
 							// and are not counted.
@@ -669,7 +669,7 @@ public partial class GameController : MonoBehaviour
 							}
 							// Set 1 flowers are cleared directly instead of going through
 							// DestroyFlower, so they give no destruction effects or score.
-							if (basketflowerset == 1)
+							if (basketflowerset == FLOWERSET_WATER)
 							{
 								BoardFields[i, j].Flower = -1;
 								dspFlowers[i, j].Disable();
@@ -756,7 +756,7 @@ public partial class GameController : MonoBehaviour
 					if (GoalRequiredResources.ContainsKey(basketflowercolor))
 					{
 						int oldvalue = nReqRes[basketflowercolor].Value;
-						if(basketflowerset == 1)
+						if(basketflowerset == FLOWERSET_WATER)
 						{
 							// A set 1 basket removes only one from the goal, however many flowers
 							// it collected. A set 0 basket removes the flower count plus their
@@ -788,7 +788,7 @@ public partial class GameController : MonoBehaviour
 		}
 		else if(phase == 133)
 		{
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < NUMPOWERUPS; i++)
 			{
 				if (dspInterfaceDownPowerUp[i].isEnabled())
 				{
@@ -806,7 +806,7 @@ public partial class GameController : MonoBehaviour
 		}
 		else if(phase == 141)
 		{
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < NUMPOWERUPS; i++)
 			{
 				if (dspInterfaceDownPowerUp[i].isEnabled())
 				{
@@ -866,7 +866,7 @@ public partial class GameController : MonoBehaviour
 			}
 			alInterface.TempEnable();
 			alInterface.SetPriority(alinterfacepriority);
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < NUMPOWERUPS; i++)
 			{
 				if (i == activepowerup)
 				{

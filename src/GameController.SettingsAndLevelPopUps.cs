@@ -211,7 +211,7 @@ public partial class GameController : MonoBehaviour {
         dspPopUpTextScore.SetPosVec(new Vector3(-100f, 87) * HILOMULT);
         // The best score is placed 200 units right of its label. The offset is added to the
         // label's local position, so moving the label moves the number with it.
-        nPopUpScore = CreateNumber(7, "Digit_Needed_", alPopUp, dspPopUpTextScore.transform.localPosition + new Vector3(200f, 0f) * HILOMULT, levelscores[curlevel], dspPopUpBG.transform, -0.5f);
+        nPopUpScore = CreateNumber(MAXSCOREDIGITS, "Digit_Needed_", alPopUp, dspPopUpTextScore.transform.localPosition + new Vector3(200f, 0f) * HILOMULT, levelscores[curlevel], dspPopUpBG.transform, -0.5f);
         nPopUpScore.name = "nPopUpScore";
         // A level with no stored score hides both its label and its number.
         if (levelscores[curlevel] == 0) {
@@ -233,7 +233,7 @@ public partial class GameController : MonoBehaviour {
         // Counts the goal icons to show. All keys whose FlowerSet is 0 share a single icon, so
         // they add one to numreqres only once. Any other key adds one each.
         foreach (KeyValuePair<int, int> element in Levels[curlevel].GoalRequireResource) {
-            if (FlowerSet(element.Key) == 0) {
+            if (FlowerSet(element.Key) == FLOWERSET_REGULAR) {
                 if (!multipleflowertypes) {
                     multipleflowertypes = true;
                     numreqres++;
@@ -257,7 +257,7 @@ public partial class GameController : MonoBehaviour {
             // step would run past numreqres and the row would no longer be centred.
             foreach (KeyValuePair<int, int> element in Levels[curlevel].GoalRequireResource) {
                 string path = string.Empty;
-                if (FlowerSet(element.Key) == 0) {
+                if (FlowerSet(element.Key) == FLOWERSET_REGULAR) {
                     if (!multipleflowertypes) {
                         multipleflowertypes = true;
                         path = "PopUpLevelGoal_Flowers";
@@ -269,11 +269,11 @@ public partial class GameController : MonoBehaviour {
                 } else {
                     // FlowerSet values other than 0 to 3 leave path empty. A sprite is still
                     // requested for that slot.
-                    if (FlowerSet(element.Key) == 2) {
+                    if (FlowerSet(element.Key) == FLOWERSET_ROCK) {
                         path = "PopUpLevelGoal_Rock";
-                    } else if (FlowerSet(element.Key) == 3) {
+                    } else if (FlowerSet(element.Key) == FLOWERSET_SPADE) {
                         path = "PopUpLevelGoal_Spade";
-                    } else if (FlowerSet(element.Key) == 1) {
+                    } else if (FlowerSet(element.Key) == FLOWERSET_WATER) {
                         path = "PopUpLevelGoal_Water";
                     }
                 }
@@ -394,7 +394,7 @@ public partial class GameController : MonoBehaviour {
         dspPopUpTextScore.SetMasterScale(SCALEONE * 1.33f);
         dspPopUpTextScore.SetPosVec(new Vector3(-150f, -135f) * HILOMULT);
         // The score starts at 0 here and is not set from the level's score in this method.
-        nPopUpScore = CreateNumber(7, "Digit_Needed_", alPopUp, dspPopUpTextScore.transform.localPosition + new Vector3(240f, 0f) * HILOMULT, 0, dspPopUpBG.transform, -0.5f);
+        nPopUpScore = CreateNumber(MAXSCOREDIGITS, "Digit_Needed_", alPopUp, dspPopUpTextScore.transform.localPosition + new Vector3(240f, 0f) * HILOMULT, 0, dspPopUpBG.transform, -0.5f);
         nPopUpScore.name = "nPopUpScore";
 
         dspPopUpBtnArrowRetry = SM.CreateSpriteFromAtlas("PopUpBtnArrowRetry", alPopUp, dspPopUpBG.transform);

@@ -191,7 +191,7 @@ public partial class GameController : MonoBehaviour
 		alFlowers = SM.CreateAlbum(3);
 		alPluses = SM.CreateAlbum(4);
 		alGreenhouses = SM.CreateAlbum(4);
-		alinterfacepriority = 5;
+		alinterfacepriority = (int)LAYER.INTERFACE;
 		alInterface = SM.CreateAlbum(alinterfacepriority);
 		alLivesBar = SM.CreateAlbum(6);
 		alBugs = SM.CreateAlbum(6);
@@ -200,7 +200,7 @@ public partial class GameController : MonoBehaviour
 		alGarden = SM.CreateAlbum(1);
 		alGardenIce = SM.CreateAlbum(2);
 		alGardenClouds = SM.CreateAlbum(3);
-		dspMapBG = new DKSprite[9];
+		dspMapBG = new DKSprite[NUMMAPBGS];
 		dspMapLevels =	 new DKSprite[NUMLEVELS + 1];
 		dspMapGardens =	 new DKSprite[NUMSTAGES + 1];
 		dspMapStars =    new DKSprite[NUMLEVELS + 1];
@@ -523,8 +523,8 @@ public partial class GameController : MonoBehaviour
 	{
 		DefaultMaterial = matSprite;
 		// The music starts at volume 0 and FadeIn raises it over MUSFADEDUR.
-		mus.Play(0, true, 0, true); 
-		mus.FadeIn(0, MUSFADEDUR); curmusic = 0;
+		mus.Play((int)ENUM.MUS.MUS_MAINMENU, true, 0, true); 
+		mus.FadeIn((int)ENUM.MUS.MUS_MAINMENU, MUSFADEDUR); curmusic = (int)ENUM.MUS.MUS_MAINMENU;
 		dspMMBG = SM.CreateSprite("bg/MMBG", alBG, null, 1024, 1024, 1, 0f, 0f); dspMMBG.name = "spMMBG";
 		dspMMBG.SetMasterScale(SCALEONE * HILOMULT);
 		// General Buttons
