@@ -113,7 +113,7 @@ private bool HandleQueenBugs() {
           // With no bugs and no webs left, the power-up at slot 4 has nothing to act on, so its
           // button fades out.
           if (WebCount() == 0) {
-		  	dspInterfaceDownPowerUp[4].Fade(1.0f, 0.0f, 0.5f, ENUM.SAEB.SAEB_DISABLE);
+		  	dspInterfaceDownPowerUp[(int)ENUM.POWERUP.PUP_FLYSWATTER].Fade(1.0f, 0.0f, 0.5f, ENUM.SAEB.SAEB_DISABLE);
 	      }
 		  return true;
         } else {
@@ -182,7 +182,7 @@ private bool HandleQueenBugs() {
         // No queens on the board; the slot 4 power-up is hidden only when there are no creators
         // and no webs either.
         if (creatorscount == 0 && WebCount() == 0) {
-		  dspInterfaceDownPowerUp[4].Fade(1.0f, 0.0f, 0.5f, ENUM.SAEB.SAEB_DISABLE);
+		  dspInterfaceDownPowerUp[(int)ENUM.POWERUP.PUP_FLYSWATTER].Fade(1.0f, 0.0f, 0.5f, ENUM.SAEB.SAEB_DISABLE);
 	    }
 	    return true;
       }
@@ -223,7 +223,7 @@ private bool HandleSpider() {
     if (webslist.Count == 0) {
       spiderphase = 50; // flyaway
       if (BugCount() == 0) {
-        dspInterfaceDownPowerUp[4].Fade(1.0f, 0.0f, 0.5f, ENUM.SAEB.SAEB_DISABLE);
+        dspInterfaceDownPowerUp[(int)ENUM.POWERUP.PUP_FLYSWATTER].Fade(1.0f, 0.0f, 0.5f, ENUM.SAEB.SAEB_DISABLE);
       }
       return false;
     }
@@ -527,7 +527,7 @@ private int WebCount() {
 }
 
   private void SetPowerUpPointer() {
-    if (activepowerup == 1) { // shear
+    if (activepowerup == (int)ENUM.POWERUP.PUP_SHEARS) { // shear
       // A shears target covers the rows from the first to the last existing field along the line,
       // 0 to 8. Missing fields at either end hide their markers.
       int minspfm = 0;

@@ -563,11 +563,11 @@ public partial class GameController : UnityEngine.MonoBehaviour {
                 }
             }
         } else {
-            dspInterfaceDownPowerUp[2].Disable();
+            dspInterfaceDownPowerUp[(int)ENUM.POWERUP.PUP_PLUSONE].Disable();
         }
         // Power-up 4 is hidden unless the level has a bug goal or the board holds webs.
         if (!Levels[curlevel].GoalRemoveBugs && WebCount() == 0) {
-            dspInterfaceDownPowerUp[4].Disable();
+            dspInterfaceDownPowerUp[(int)ENUM.POWERUP.PUP_FLYSWATTER].Disable();
         }
         // The cut-off map is refreshed for the new board. Feeders themselves are not rebuilt here.
         SetUpCutOff();

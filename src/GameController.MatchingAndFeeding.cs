@@ -725,8 +725,8 @@ public partial class GameController : MonoBehaviour
 						break;
 					}
 				}
-				if (!needsPowerUp && dspInterfaceDownPowerUp[2].isEnabled()) {
-					dspInterfaceDownPowerUp[2].Fade(1f, 0f, 0.5f, ENUM.SAEB.SAEB_DISABLE);
+				if (!needsPowerUp && dspInterfaceDownPowerUp[(int)ENUM.POWERUP.PUP_PLUSONE].isEnabled()) {
+					dspInterfaceDownPowerUp[(int)ENUM.POWERUP.PUP_PLUSONE].Fade(1f, 0f, 0.5f, ENUM.SAEB.SAEB_DISABLE);
 				}
 				if (complete) {
 					ss = SS.SS_PLAYING_LEVELCOMPLETE;

@@ -199,7 +199,7 @@ public partial class GameController : MonoBehaviour {
 							sfx.Play(0, false, sfxvol, true);
               // Power-up 2 is accepted only while some required resource is still uncollected and
               // FlowerSet(key) is 0. Otherwise the click is used up with no effect.
-              if (k==2) {
+              if (k==(int)ENUM.POWERUP.PUP_PLUSONE) {
                 bool somegoalleft=false;
                 foreach(KeyValuePair<int,int> kv in GoalRequiredResources) {
                   if (FlowerSet(kv.Key)==FLOWERSET_REGULAR && kv.Value>0) {

@@ -263,7 +263,7 @@ public partial class GameController : MonoBehaviour
 
 			populatedfields.Sort(CmpPosValueByValA);
 
-			if(activepowerup == 4)
+			if(activepowerup == (int)ENUM.POWERUP.PUP_FLYSWATTER)
 			{
 				// The default target is the most central bug, or the spider's field when there is
 				// no bug.
@@ -283,7 +283,7 @@ public partial class GameController : MonoBehaviour
 				scPowerUpTarget = new sCoord(populatedfields[0].i, populatedfields[0].j);
 			}
 
-			if (activepowerup == 1)
+			if (activepowerup == (int)ENUM.POWERUP.PUP_SHEARS)
 			{
 				// Shears mark a whole line, and nine markers cover a row or column; the other
 				// power-ups mark one field.
@@ -318,7 +318,7 @@ public partial class GameController : MonoBehaviour
 			}
 			Vector3 descpos1 = new Vector3(0, 52) * HILOMULT;
 			Vector3 descpos2 = new Vector3(0, -17) * HILOMULT;
-			if (activepowerup == 0)
+			if (activepowerup == (int)ENUM.POWERUP.PUP_UNITOOL)
 			{
 				descpos1 = new Vector3(0, 60) * HILOMULT;
 				descpos2 = new Vector3(0, -21) * HILOMULT;
@@ -394,7 +394,7 @@ public partial class GameController : MonoBehaviour
 				}
 				else if(msovfldi >= 0 && FieldExists(msovfldi, msovfldj))
 				{
-					if (activepowerup == 0)
+					if (activepowerup == (int)ENUM.POWERUP.PUP_UNITOOL)
 					{
 						if (BoardFields[msovfldi, msovfldj].Flower == 7)
 						{
@@ -402,7 +402,7 @@ public partial class GameController : MonoBehaviour
 							return;
 						}
 					}
-					else if (activepowerup == 1)
+					else if (activepowerup == (int)ENUM.POWERUP.PUP_SHEARS)
 					{
 						// Tapping the current target again toggles the shears between a row and a
 						// column instead of moving them.
@@ -411,15 +411,15 @@ public partial class GameController : MonoBehaviour
 							shearshorizontal = !shearshorizontal;
 						}
 					}
-					else if (activepowerup == 3)
+					else if (activepowerup == (int)ENUM.POWERUP.PUP_COLORCOLLECT)
 					{
-						// The spade takes only flowers from set 0 or set 1.
+						// The basket takes only flowers from set 0 or set 1.
 						if (FlowerSet(BoardFields[msovfldi, msovfldj].Flower) != FLOWERSET_REGULAR && FlowerSet(BoardFields[msovfldi, msovfldj].Flower) != FLOWERSET_WATER)
 						{
 							return;
 						}
 					}
-					else if (activepowerup == 4 && BoardFields[msovfldi, msovfldj].Bug == 0)
+					else if (activepowerup == (int)ENUM.POWERUP.PUP_FLYSWATTER && BoardFields[msovfldi, msovfldj].Bug == 0)
 					{
 						// On a field without a bug, only the spider's field can be targeted.
 						if (scSpider.i != msovfldi || scSpider.j != msovfldj)
@@ -448,7 +448,7 @@ public partial class GameController : MonoBehaviour
 			UpdateMsOvFld();
 			if(msovfldi >= 0 && FieldExists(msovfldi, msovfldj))
 			{
-				if (activepowerup == 0)
+				if (activepowerup == (int)ENUM.POWERUP.PUP_UNITOOL)
 				{
 					// The bomb cannot be dragged onto flower 7 either.
 					if (BoardFields[msovfldi, msovfldj].Flower == 7)
@@ -456,14 +456,14 @@ public partial class GameController : MonoBehaviour
 						return;
 					}
 				}
-				else if (activepowerup == 3)
+				else if (activepowerup == (int)ENUM.POWERUP.PUP_COLORCOLLECT)
 				{
 					if (FlowerSet(BoardFields[msovfldi, msovfldj].Flower) != FLOWERSET_REGULAR && FlowerSet(BoardFields[msovfldi, msovfldj].Flower) != FLOWERSET_WATER)
 					{
 						return;
 					}
 				}
-				else if (activepowerup == 4 && BoardFields[msovfldi, msovfldj].Bug == 0)
+				else if (activepowerup == (int)ENUM.POWERUP.PUP_FLYSWATTER && BoardFields[msovfldi, msovfldj].Bug == 0)
 				{
 					if (scSpider.i != msovfldi || scSpider.j != msovfldj)
 					{
@@ -621,7 +621,7 @@ public partial class GameController : MonoBehaviour
 			ss = SS.SS_PLAYING_NORMAL;
 			phase = 1;
 		}
-		else if(phase == 130)//spade
+		else if(phase == 130)//basket
 		{
 			dgbInterfaceDownPowerUpBtnDoIt.Disable();
 			dgbInterfaceDownPowerUpBtnDont.Disable();
