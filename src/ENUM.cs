@@ -35,8 +35,8 @@ public class ENUM {
         /// Values are explicit and sparse, so they must keep matching the indices the sfx player is
         /// given. SFX_MATCH to SFX_MATCH_LAST marks a range from 10 to 15.
         /// </summary>
-        SFX_CLICK = 0, SFX_FEEDEND = 2, SFX_ZAP = 3, SFX_SWAPPING = 4,
-        SFX_MATCHWATER = 5, SFX_MATCHROCK = 6, SFX_MATCHSPADE = 7,
+        SFX_CLICK = 0, SFX_CLOSEPOPUP = 1, SFX_FEEDEND = 2, SFX_ZAP = 3, SFX_SWAPPING = 4,
+        SFX_MATCHWATER = 5, SFX_MATCHROCK = 6, SFX_MATCHSPADE = 7, SFX_POP = 8,
         SFX_MATCH = 10, SFX_MATCH_LAST = 15,
         SFX_LEVELCOMPLETED = 16, SFX_SHOWSTAR = 17, SFX_REQRESCOLLECTED = 18,
         SFX_REQRESGOINGDOWN = 19, SFX_BUGDESTROYED = 20, SFX_COUNTDOWNFLOWERS = 21,
@@ -45,10 +45,6 @@ public class ENUM {
         SFX_MAPAVATARARRIVED = 28, SFX_ICEFORMING = 29, SFX_ICECRACK = 30,
         SFX_BUGSPLAT = 31, SFX_BUGSFLY = 32, SFX_BUGBORN = 33, SFX_GLASSBREAK = 34,
         SFX_CONGRATULATIONS = 35
-    };
-
-    public enum SND {
-        SND_BUTTONCLICK = 0, SND_POP = 8, SND_STAR = 17
     };
 
     public enum MUS {

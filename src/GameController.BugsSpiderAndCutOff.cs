@@ -42,7 +42,7 @@ public partial class GameController : MonoBehaviour {
   /// so it can be reused; a separate throwaway sprite does the flight.
   /// </summary>
   private void BugFlyOut(int i, int j) {
-    sfx.Play(32, false, sfxvol, true);
+    sfx.Play((int)ENUM.SFX.SFX_BUGSFLY, false, sfxvol, true);
 
     float scaletime = 1.0f;
 
@@ -140,7 +140,7 @@ private bool HandleQueenBugs() {
 		        // A newborn needs an existing, bug-free field with no greenhouse and no cobweb,
 		        // whose flower is in set 0.
 		        if (FieldExists(ii, jj) && BoardFields[ii, jj].Bug == 0 && FlowerSet(BoardFields[ii, jj].Flower) == FLOWERSET_REGULAR && !BoardFields[ii, jj].Greenhouse && !BoardFields[ii, jj].Cobweb) {
-		          sfx.Play(33, false, sfxvol, true);
+		          sfx.Play((int)ENUM.SFX.SFX_BUGBORN, false, sfxvol, true);
 		          BoardFields[ii, jj].Bug = 1;
 		          // The sprite slot is created the first time it is needed, and later reused by
 		          // enabling it and swapping its image.

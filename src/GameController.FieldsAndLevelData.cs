@@ -493,7 +493,7 @@ public partial class GameController : MonoBehaviour {
 			BoardFields[i,j].Greenhouse = false;
 			dspGreenhouses[i,j].Fade (GREENHOUSEALPHA, 0, 0.2f, ENUM.SAEB.SAEB_DESTROY);
 			InstantiateBlast (matParticles_Glass, dspGreenhouses[i,j].transform.position);
-			sfx.Play (34, false, sfxvol);
+			sfx.Play((int)ENUM.SFX.SFX_GLASSBREAK, false, sfxvol);
 			AddScore (SCORE_GREENHOUSE);
 			shouldsetfeeders = true;
 			return true;
@@ -506,7 +506,7 @@ public partial class GameController : MonoBehaviour {
 		int fl = BoardFields [i,j].Flower;
 		if (FlowerSet (fl) == FLOWERSET_ROCK)
 		{
-			sfx.Play (6, false, sfxvol);
+			sfx.Play((int)ENUM.SFX.SFX_MATCHROCK, false, sfxvol);
 			// Each hit moves a rock one stage further. The flower id is also its sprite frame, so
 			// ids must stay consecutive up to the final stage.
 			fl++;
@@ -533,7 +533,7 @@ public partial class GameController : MonoBehaviour {
 		}
 		else if (FlowerSet (fl) == FLOWERSET_SPADE)
 		{
-			sfx.Play (7, false, sfxvol);
+			sfx.Play((int)ENUM.SFX.SFX_MATCHSPADE, false, sfxvol);
 			fl++;
 			// Id 15 is the last spade stage, handled the same way as the rock.
 			if (fl == 15)

@@ -200,7 +200,7 @@ private void FrameMove_Garden_Normal()
                     if (GardenIce[msovfldi,msovfldj]>0)
                         {
                         GardenIce[msovfldi,msovfldj]--;
-                        sfx.Play(30,false,sfxvol,true);
+                        sfx.Play((int)ENUM.SFX.SFX_ICECRACK,false,sfxvol,true);
                         if (GardenIce[msovfldi,msovfldj]==0)
                             SM.DestroySprite(dspGardenIce[msovfldi,msovfldj]);
                         else
@@ -222,11 +222,11 @@ private void FrameMove_Garden_Normal()
                             {
                             // The sound is skipped while it is still playing and on cells that are
                             // already empty, so a drag does not restart it on every cell.
-                            if (!sfx.isPlaying(26))
+                            if (!sfx.isPlaying((int)ENUM.SFX.SFX_GARDENCLEAR))
                                 {
                                 if (GardenFields[msovfldi,msovfldj]!=GARDENFIELD_CLEAR
                                     || GardenFlowers[msovfldi,msovfldj]>=0)
-                                    sfx.Play(26,false,sfxvol,true);
+                                    sfx.Play((int)ENUM.SFX.SFX_GARDENCLEAR,false,sfxvol,true);
                                 }
                             GardenFields[msovfldi,msovfldj]=GARDENFIELD_CLEAR;
                             dspGardenFields[msovfldi,msovfldj].Disable();
@@ -252,8 +252,8 @@ private void FrameMove_Garden_Normal()
                             // first.
                             if (GardenFields[msovfldi,msovfldj]==GARDENFIELD_CLEAR)
                                 {
-                                if (!sfx.isPlaying(22))
-                                    sfx.Play(22,false,sfxvol,true);
+                                if (!sfx.isPlaying((int)ENUM.SFX.SFX_GARDENPATH))
+                                    sfx.Play((int)ENUM.SFX.SFX_GARDENPATH,false,sfxvol,true);
                                 GardenFields[msovfldi,msovfldj]=GARDENFIELD_PATH;
                                 dspGardenFields[msovfldi,msovfldj].Enable();
                                 GardenFlowers[msovfldi,msovfldj]=-1;
@@ -281,8 +281,8 @@ private void FrameMove_Garden_Normal()
                             if (GardenFields[msovfldi,msovfldj]==GARDENFIELD_CLEAR
                                 || GardenFields[msovfldi,msovfldj]==GARDENFIELD_SOIL)
                                 {
-                                if (!sfx.isPlaying(23))
-                                    sfx.Play(23,false,sfxvol,true);
+                                if (!sfx.isPlaying((int)ENUM.SFX.SFX_GARDENDIG))
+                                    sfx.Play((int)ENUM.SFX.SFX_GARDENDIG,false,sfxvol,true);
                                 GardenFields[msovfldi,msovfldj]=GARDENFIELD_SOIL;
                                 dspGardenFields[msovfldi,msovfldj].Enable();
                                 dspGardenFields[msovfldi,msovfldj].SetSprite("GardenSoil");
@@ -319,8 +319,8 @@ private void FrameMove_Garden_Normal()
                                     }
                                 else
                                     {
-                                    if (!sfx.isPlaying(25))
-                                        sfx.Play(25,false,sfxvol,true);
+                                    if (!sfx.isPlaying((int)ENUM.SFX.SFX_GARDENPLANTFLOWERS))
+                                        sfx.Play((int)ENUM.SFX.SFX_GARDENPLANTFLOWERS,false,sfxvol,true);
                                     // In play, planted but unwatered flowers are stored offset by
                                     // REGULARFLOWERS, so they cannot match the plan until watered;
                                     // e.g. flower 2 is stored as 2+REGULARFLOWERS.
@@ -348,8 +348,8 @@ private void FrameMove_Garden_Normal()
                             // expects.
                             if (flower_index>=REGULARFLOWERS && flower_index<=2*REGULARFLOWERS-1)
                                 {
-                                if (!sfx.isPlaying(24))
-                                    sfx.Play(24,false,sfxvol,true);
+                                if (!sfx.isPlaying((int)ENUM.SFX.SFX_GARDENWATER))
+                                    sfx.Play((int)ENUM.SFX.SFX_GARDENWATER,false,sfxvol,true);
                                 flower_index-=REGULARFLOWERS;
                                 GardenFlowers[msovfldi,msovfldj]=flower_index;
                                 dspGardenFlowers[msovfldi,msovfldj].AnimPlay();
@@ -391,20 +391,20 @@ private void FrameMove_Garden_TimeUp()
             {
             if (MPointerInSprite(dspPopUpBtnClose))
                 {
-                sfx.Play(0,false,sfxvol,true);
+                sfx.Play((int)ENUM.SFX.SFX_CLICK,false,sfxvol,true);
                 FreePopUpGardenTimeUp();
                 GardenFree();
                 InitMap();
                 }
             else if (MPointerInGameButton(dgbPopUpBtnRetry))
                 {
-                sfx.Play(0,false,sfxvol,true);
+                sfx.Play((int)ENUM.SFX.SFX_CLICK,false,sfxvol,true);
                 PopUpSlideOut();
                 phase=3;
                 }
             else if (MPointerInGameButton(dgbPopUpBtnSkipGarden))
                 {
-                sfx.Play(0,false,sfxvol,true);
+                sfx.Play((int)ENUM.SFX.SFX_CLICK,false,sfxvol,true);
                 PopUpSlideOut();
                 phase=4;
                 }
@@ -457,7 +457,7 @@ private void FrameMove_Garden_Completed()
         gptimer-=dt;
         if (gptimer<=0.0f)
             {
-            sfx.Play(16,false,sfxvol,true);
+            sfx.Play((int)ENUM.SFX.SFX_LEVELCOMPLETED,false,sfxvol,true);
             dspGardenMessage=SM.CreateSpriteFromAtlas("GardenMsgWin",alInterface,dspGardenMsgBoard.transform,1,0,0);
             dspGardenMsgBoard.MoveListSet(CreateOscillateInListV(dspGardenMsgBoard.transform.localPosition,Vector3.zero,0.3f));
             dspGardenMsgBoard.MoveListExecute(ENUM.SAEB.SAEB_STOP);
@@ -890,7 +890,7 @@ private void GardenHandleIce()
                     dspGardenIce[hi,wi]=SM.CreateSpriteFromAtlas("Ice"+GARDENICESTRENGTH,alGardenIce,AnchorGardenBoard.transform,1,0,0);
                     dspGardenIce[hi,wi].SetPosVec(GardenBoardCor2FldPos(hi,wi));
                     dspGardenIce[hi,wi].Fade(0.0f,1.0f,0.3f,ENUM.SAEB.SAEB_STOP);
-                    sfx.Play(29,false,sfxvol,true);
+                    sfx.Play((int)ENUM.SFX.SFX_ICEFORMING,false,sfxvol,true);
                     break;
                     }
                 }

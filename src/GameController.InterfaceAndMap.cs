@@ -243,7 +243,7 @@ public partial class GameController : MonoBehaviour {
 
 		if(curlevelstars<1) {
 			if(Score >= Levels[curlevel].StarScore[0]) {
-				sfx.Play((uint)ENUM.SND.SND_STAR, false, sfxvol);
+				sfx.Play((int)ENUM.SFX.SFX_SHOWSTAR, false, sfxvol);
 				curlevelstars++;
 				ShowInterfaceStar(1);
 				// Crossing the first star threshold places the bar past the first marker in
@@ -260,7 +260,7 @@ public partial class GameController : MonoBehaviour {
 		else
 		if(curlevelstars<2) {
 			if(Score >= Levels[curlevel].StarScore[1]) {
-				sfx.Play((uint)ENUM.SND.SND_STAR, false, sfxvol);
+				sfx.Play((int)ENUM.SFX.SFX_SHOWSTAR, false, sfxvol);
 				curlevelstars++;
 				ShowInterfaceStar(2);
 				scale = STAR2SCOREBARSCALE+((float)Score-(float)Levels[curlevel].StarScore[1])/(float)(Levels[curlevel].StarScore[2]-Levels[curlevel].StarScore[1]) * (1.0f-STAR2SCOREBARSCALE);
@@ -272,7 +272,7 @@ public partial class GameController : MonoBehaviour {
 		else
 		if(curlevelstars<3) {
 			if(Score >= Levels[curlevel].StarScore[2]) {
-				sfx.Play((uint)ENUM.SND.SND_STAR, false, sfxvol);
+				sfx.Play((int)ENUM.SFX.SFX_SHOWSTAR, false, sfxvol);
 				curlevelstars++;
 				ShowInterfaceStar(3);
 				// With three stars earned, no branch runs on later calls, so scale stays 1 and the
@@ -429,7 +429,7 @@ public partial class GameController : MonoBehaviour {
 					// Only levels up to nextlevel can be opened. A press on a locked badge drags
 					// the map instead, as does a press on empty space.
 					if(level<=nextlevel) {
-						sfx.Play((uint)ENUM.SND.SND_BUTTONCLICK, false, sfxvol);
+						sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 						dspMMBtnSettings.Disable();
 						curlevel = level;
 						prelevelnextgs = gs;
@@ -455,7 +455,7 @@ public partial class GameController : MonoBehaviour {
 					}
 					if(st>0) {
 						if(st<=nextgarden) {
-							sfx.Play((uint)ENUM.SND.SND_BUTTONCLICK, false, sfxvol);
+							sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 							dspMMBtnSettings.Disable();
 							curgarden = st;
 							pregardennextgs = gs;
@@ -487,7 +487,7 @@ public partial class GameController : MonoBehaviour {
 			}
 
 			if(settingspressed) {	// Settings button pressed
-				sfx.Play((uint)ENUM.SND.SND_BUTTONCLICK, false, sfxvol);
+				sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 				dspMMBtnSettings.ScaleListSet(BTNJUMPLIST);
 				dspMMBtnSettings.ScaleListExecute(ENUM.SAEB.SAEB_STOP);
 				InitPopUpMapSettings();
@@ -617,7 +617,7 @@ public partial class GameController : MonoBehaviour {
 		// Phase 33
 		else if(phase==33) {		// UnLock Level Animation
 			dspMapPointer.Enable(); 
-			sfx.Play((uint)ENUM.SND.SND_POP, false, sfxvol);
+			sfx.Play((int)ENUM.SFX.SFX_POP, false, sfxvol);
 
 			if(MapMoveAvatarToLevel) {
 				bool ok = true;
@@ -693,7 +693,7 @@ public partial class GameController : MonoBehaviour {
 		else if(phase==41) {		// In MMPopup
 			if(lmbpressed) {
 				if(MPointerInSprite(dspPopUpBtnClose)) {		// Close PopUp
-					sfx.Play((uint)ENUM.SND.SND_BUTTONCLICK, false, sfxvol);
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 					PopUpSlideOut();
 					dspMMBtnSettings.Fade(0, 1, 0.3f, ENUM.SAEB.SAEB_STOP);
 					// This advances to phase 42, which frees the popup after the slide-out and
@@ -701,7 +701,7 @@ public partial class GameController : MonoBehaviour {
 					phase++;	// Back to Lvl 1 <> 2 (normal)
 				}
 				else if(MPointerInSprite(dspPopUpBtnMusic)) {	// Music Btn
-					sfx.Play((uint)ENUM.SND.SND_BUTTONCLICK, false, sfxvol);
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 					if(musicon) {
 						musicon = false;
 						dspPopUpMusicOff.Enable();
@@ -726,7 +726,7 @@ public partial class GameController : MonoBehaviour {
 					// The click sounds before muting, and after unmuting, so that it is heard in
 					// both cases.
 					if(sfxon) {
-						sfx.Play((uint)ENUM.SND.SND_BUTTONCLICK, false, sfxvol);
+						sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 						sfxon = false;
 						dspPopUpSoundOff.Enable();
 						sfxvol = 0;
@@ -737,7 +737,7 @@ public partial class GameController : MonoBehaviour {
 						dspPopUpSoundOff.Disable();
 						sfxvol = 1;
 						sfx.SetVolumeAll(sfxvol);
-						sfx.Play((uint)ENUM.SND.SND_BUTTONCLICK, false, sfxvol);
+						sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 					}
 					SaveGame();
 				}
@@ -748,7 +748,7 @@ public partial class GameController : MonoBehaviour {
 					InitMainMenu();
 				}
 				else if(MPointerInGameButton(dgbPopUpBtnHTP)) {
-					sfx.Play((uint)ENUM.SND.SND_BUTTONCLICK, false, sfxvol);
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 					PopUpSlideOut();
 					phase = 50;
 				}

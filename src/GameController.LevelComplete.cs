@@ -46,7 +46,7 @@ public partial class GameController : MonoBehaviour
 				//CLOSE
 				if (MPointerInSprite(dspPopUpBtnClose))
 				{
-					sfx.Play((int)SFXlist.SFX_CLOSEPOPUP, false, sfxvol);
+					sfx.Play((int)SFX.SFX_CLOSEPOPUP, false, sfxvol);
 					
 					PopUpSlideOut();
 					phase++;
@@ -54,7 +54,7 @@ public partial class GameController : MonoBehaviour
 				//PLAY
 				else if (MPointerInGameButton(dgbPopUpBtnPlay))
 				{
-					sfx.Play((int)SFXlist.SFX_CLOSEPOPUP, false, sfxvol);
+					sfx.Play((int)SFX.SFX_CLOSEPOPUP, false, sfxvol);
 					
 					phase = 5;
 				}
@@ -121,8 +121,8 @@ public partial class GameController : MonoBehaviour
 			gptimer -= dt;
 			if (gptimer <= 0.0f)
 			{
-				sfx.Play((int)SFXlist.SFX_POPNEXT, false, sfxvol / 2f);
-				sfx.Play((int)SFXlist.SFX_CLICK, false, sfxvol);
+				sfx.Play((int)SFX.SFX_POP, false, sfxvol / 2f);
+				sfx.Play((int)SFX.SFX_CLICK, false, sfxvol);
 				ShowMessageBoard(MSG_LEVELCOMPLETE);
 				alBoard.Fade(1f, 0.0f, 0.3f);
 				alFlowers.Fade(1f, 0.0f, 0.3f);
@@ -149,9 +149,9 @@ public partial class GameController : MonoBehaviour
 			// seconds.
 			if (gptimer <= 0.0f || (lmbpressed && MPointerInSprite(dspMsgBoard)))
 			{
-				sfx.Play((int)SFXlist.SFX_CLICK, false, sfxvol);
+				sfx.Play((int)SFX.SFX_CLICK, false, sfxvol);
 				
-				sfx.FadeOut((int)SFXlist.SFX_POPNEXT, 0.5f);
+				sfx.FadeOut((int)SFX.SFX_POP, 0.5f);
 				dspMsgBoard.MoveListSet(CreateSlideOutListV(dspMsgBoard.transform.localPosition, 
 																MSGPOSABOVE, 0.25f));
 				dspMsgBoard.MoveListExecute();
@@ -172,7 +172,7 @@ public partial class GameController : MonoBehaviour
 				}
 				else
 				{
-					sfx.Play((int)SFXlist.SFX_GRIND, false, sfxvol);
+					sfx.Play((int)SFX.SFX_COUNTDOWNFLOWERS, false, sfxvol);
 					
 					flyingscores = new List<DKNumber>();
 					flyingscoresrc = nMovesLeft.transform.position;
@@ -213,7 +213,7 @@ public partial class GameController : MonoBehaviour
 				{
 					if (flyingscores.Count == 0)
 					{
-						sfx.Stop((int)SFXlist.SFX_GRIND);
+						sfx.Stop((int)SFX.SFX_COUNTDOWNFLOWERS);
 						
 						gptimer = 0.5f;
 						phase++;
@@ -297,7 +297,7 @@ public partial class GameController : MonoBehaviour
 				gptimer -= dt;
 				if (gptimer <= 0.0f)
 				{
-					sfx.Play((int)SFXlist.SFX_GRIND, false, sfxvol);
+					sfx.Play((int)SFX.SFX_COUNTDOWNFLOWERS, false, sfxvol);
 					phase++;
 				}
 			}
@@ -307,7 +307,7 @@ public partial class GameController : MonoBehaviour
 			PULCInput();
 			if (pulcskipping)
 			{
-				sfx.Stop((int)SFXlist.SFX_GRIND);
+				sfx.Stop((int)SFX.SFX_COUNTDOWNFLOWERS);
 				levelstars[curlevel] = Mathf.Max(levelstars[curlevel], curlevelstars);
 				levelscores[curlevel] = Mathf.Max(levelscores[curlevel], Score);
 				phase++;
@@ -334,7 +334,7 @@ public partial class GameController : MonoBehaviour
 							}
 						}
 						
-						sfx.Stop((int)SFXlist.SFX_GRIND);
+						sfx.Stop((int)SFX.SFX_COUNTDOWNFLOWERS);
 						amb.FadeIn(curamb, MUSFADEDUR);
 						
 						// The per-flower increments are rounded averages, so the displayed total
@@ -383,7 +383,7 @@ public partial class GameController : MonoBehaviour
 							tempint2--;
 							if (tempint2 == 0)
 							{
-								sfx.Play((int)SFXlist.SFX_STAR, false, sfxvol);
+								sfx.Play((int)SFX.SFX_SHOWSTAR, false, sfxvol);
 								dspPopUpStar[tempint3].Enable();
 								dspPopUpStar[tempint3].Fade(0f, 1f, 0.2f);
 								
@@ -486,14 +486,14 @@ public partial class GameController : MonoBehaviour
 			
 			if (pulcclose)
 			{
-				sfx.Play((int)SFXlist.SFX_CLOSEPOPUP, false, sfxvol);
+				sfx.Play((int)SFX.SFX_CLOSEPOPUP, false, sfxvol);
 				
 				continuetonextlevel = false;
 				exittoworldmap = true;
 			}
 			else if (pulcretry)
 			{
-				sfx.Play((int)SFXlist.SFX_CLOSEPOPUP, false, sfxvol);
+				sfx.Play((int)SFX.SFX_CLOSEPOPUP, false, sfxvol);
 
 				SaveGame();
 				
@@ -507,7 +507,7 @@ public partial class GameController : MonoBehaviour
 			}
 			else if (pulcnext)
 			{
-				sfx.Play((int)SFXlist.SFX_CLOSEPOPUP, false, sfxvol);
+				sfx.Play((int)SFX.SFX_CLOSEPOPUP, false, sfxvol);
 
 				continuetonextlevel = true;
 				exittoworldmap = true;
@@ -567,7 +567,7 @@ public partial class GameController : MonoBehaviour
 				//CLOSE
 				if (MPointerInSprite(dspPopUpBtnClose))
 				{
-					sfx.Play((int)SFXlist.SFX_CLOSEPOPUP, false, sfxvol);
+					sfx.Play((int)SFX.SFX_CLOSEPOPUP, false, sfxvol);
 					
 					PopUpSlideOut();
 					phase++;

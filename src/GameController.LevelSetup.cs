@@ -87,7 +87,7 @@ public partial class GameController : UnityEngine.MonoBehaviour {
                 dspMMBG.gameObject.name = "spCongratulations";
                 dspMMBG.SetMasterScale(SCALEONE * HILOMULT);
                 dspMMBG.Fade(0f, 1f, THEFADEDUR, ENUM.SAEB.SAEB_STOP);
-                sfx.Play(35, false, sfxvol, true);
+                sfx.Play((int)ENUM.SFX.SFX_CONGRATULATIONS, false, sfxvol, true);
                 phase++;
             }
         } else if (phase == 2) {

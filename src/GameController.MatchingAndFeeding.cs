@@ -64,7 +64,7 @@ public partial class GameController : MonoBehaviour
 							Fiver fiver = specialObject.AddComponent<Fiver>();
 							fiver.Init(fiverI, fiverJ, FlowerColor(flower));
 							SpecialsActive.Add(fiver);
-							sfx.Play(3, false, sfxvol, true);
+							sfx.Play((int)ENUM.SFX.SFX_ZAP, false, sfxvol, true);
 						} else if (vertCount > 1) {
 							if (vertCount >= 4) {
 								scoreperflower = SPF_FIVER;
@@ -86,7 +86,7 @@ public partial class GameController : MonoBehaviour
 								Fiver fiver = specialObject.AddComponent<Fiver>();
 								fiver.Init(fiverI, fiverJ, FlowerColor(flower));
 								SpecialsActive.Add(fiver);
-								sfx.Play(3, false, sfxvol, true);
+								sfx.Play((int)ENUM.SFX.SFX_ZAP, false, sfxvol, true);
 							} else {
 								scoreperflower = SPF_CROSS;
 								matchedCount = matchedCount + vertCount;
@@ -110,7 +110,7 @@ public partial class GameController : MonoBehaviour
 								crossMatch.Init(mi, mj, FlowerColor(flower));
 								crossMatch.Setup(new sCoord(mi, mj), activeDirs);
 								SpecialsActive.Add(crossMatch);
-								sfx.Play(27, false, sfxvol, true);
+								sfx.Play((int)ENUM.SFX.SFX_CROSSMATCH, false, sfxvol, true);
 							}
 						} else if (horizCount == 3) {
 							// horizCount 3 is exactly four in a row. This sets the plus bonus for
@@ -136,7 +136,7 @@ public partial class GameController : MonoBehaviour
 							Fiver fiver = specialObject.AddComponent<Fiver>();
 							fiver.Init(fiverI, fiverJ, FlowerColor(flower));
 							SpecialsActive.Add(fiver);
-							sfx.Play(3, false, sfxvol, true);
+							sfx.Play((int)ENUM.SFX.SFX_ZAP, false, sfxvol, true);
 						} else if (vertCount == 3) {
 							bonus4plus = true;
 							scoreperflower = SPF_4INAROW;
@@ -298,11 +298,10 @@ public partial class GameController : MonoBehaviour
 				ss = SS.SS_PLAYING_WAITFORFLOWERSTOFLY;
 				phase = 0;
 			} else {
-				// The match sound rises with the cascade round and is capped at sound 15, the same
-				// cap applied to matchround.
-				int sound = 10 + matchround;
-				if (sound > 15) {
-					sound = 15;
+				// The match sound rises with the cascade round and is capped at SFX_MATCH_LAST.
+				int sound = (int)ENUM.SFX.SFX_MATCH + matchround;
+				if (sound > (int)ENUM.SFX.SFX_MATCH_LAST) {
+					sound = (int)ENUM.SFX.SFX_MATCH_LAST;
 				}
 				sfx.Play(sound, false, sfxvol, true);
 				gptimer = 0.001f;
@@ -401,12 +400,12 @@ public partial class GameController : MonoBehaviour
 			if (MovingWaters.Count == 0 && MovedWaters.Count > 0) {
 				foreach (PosValue movedWater in MovedWaters) {
 					if (movedWater.m_value == 6) {
-						sfx.Play(5, false, sfxvol, true);
+						sfx.Play((int)ENUM.SFX.SFX_MATCHWATER, false, sfxvol, true);
 						BoardFields[movedWater.i, movedWater.j].Flower = 7;
 						dspFlowers[movedWater.i, movedWater.j].Enable();
 						dspFlowers[movedWater.i, movedWater.j].SetSprite("Flower07");
 					} else {
-						sfx.Play(5, false, sfxvol, true);
+						sfx.Play((int)ENUM.SFX.SFX_MATCHWATER, false, sfxvol, true);
 						dspFlowers[movedWater.i, movedWater.j].Disable();
 						BoardFields[movedWater.i, movedWater.j].Flower = -1;
 						CreateFlyingFlower(movedWater.i, movedWater.j, movedWater.m_value, GoalRequiredResources.ContainsKey(6), SPF_WATERDROP, 0f);
@@ -602,7 +601,7 @@ public partial class GameController : MonoBehaviour
 				if (CheckCutOff()) {
 					return;
 				}
-				sfx.Play(2, false, sfxvol, true);
+				sfx.Play((int)ENUM.SFX.SFX_FEEDEND, false, sfxvol, true);
 				matchround++;
 				if (matchround > 15) {
 					matchround = 15;
@@ -740,7 +739,7 @@ public partial class GameController : MonoBehaviour
 							req.Value.Free(true);
 							int flower = req.Key;
 							killlistint.Add(flower);
-							sfx.Play(19, false, sfxvol, true);
+							sfx.Play((int)ENUM.SFX.SFX_REQRESGOINGDOWN, false, sfxvol, true);
 							dspReqRes[flower].ScaleListSet(SCALEHIDELIST);
 							dspReqRes[flower].ScaleListExecute(ENUM.SAEB.SAEB_DISABLE);
 							for (int m = 0; m < BOARDHF; m++) {

@@ -184,7 +184,7 @@ public partial class GameController : MonoBehaviour {
 			{
 				if(MPointerInSprite(dspInGameSettings))
 				{
-					sfx.Play(0, false, sfxvol, true);
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol, true);
 					dspInGameSettings.ScaleListSet(BTNJUMPLIST);
 					dspInGameSettings.ScaleListExecute(ENUM.SAEB.SAEB_STOP);
 					phase = 30;
@@ -196,7 +196,7 @@ public partial class GameController : MonoBehaviour {
 				{
 					for(int k=0;k<NUMPOWERUPS;k++) {
 						if(MPointerInSprite(dspInterfaceDownPowerUp[k])) {
-							sfx.Play(0, false, sfxvol, true);
+							sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol, true);
               // Power-up 2 is accepted only while some required resource is still uncollected and
               // FlowerSet(key) is 0. Otherwise the click is used up with no effect.
               if (k==(int)ENUM.POWERUP.PUP_PLUSONE) {
@@ -356,7 +356,7 @@ public partial class GameController : MonoBehaviour {
 					phase+=3;
 					return;
 				}
-				sfx.Play(4, false, sfxvol, true);
+				sfx.Play((int)ENUM.SFX.SFX_SWAPPING, false, sfxvol, true);
         dspMsgBoard.MoveListSet(CreateOscillateInListV(
           dspMsgBoard.transform.localPosition,
           Vector3.zero,
@@ -378,7 +378,7 @@ public partial class GameController : MonoBehaviour {
       gptimer-=dt;
       // The board closes on timeout or on a click on the board itself.
       if(gptimer<=0f || (lmbpressed && MPointerInSprite(dspMsgBoard))) {
-        sfx.Play(4, false, sfxvol, true);
+        sfx.Play((int)ENUM.SFX.SFX_SWAPPING, false, sfxvol, true);
         dspMsgBoard.MoveListSet(CreateSlideOutListV(
           dspMsgBoard.transform.localPosition,
           MSGPOSABOVE,0.2f));
@@ -406,7 +406,7 @@ public partial class GameController : MonoBehaviour {
     }
 
     else if(phase == 17) {
-      sfx.Play(32, false, sfxvol, true);
+      sfx.Play((int)ENUM.SFX.SFX_BUGSFLY, false, sfxvol, true);
       for(int i=0;i<BOARDHF;i++) {
         for(int j=0;j<BOARDWF;j++) {
 					if(!FieldExists(i,j))
@@ -506,14 +506,14 @@ public partial class GameController : MonoBehaviour {
     else if (phase == 33) {
       if (lmbpressed) {
         if (MPointerInSprite(dspPopUpBtnClose)) {
-          sfx.Play(0, false, sfxvol, true);PopUpSlideOut();
+          sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol, true);PopUpSlideOut();
 
           // The settings button fades back in as the popup slides out; phase 39 waits for the
           // slide to finish before freeing it.
           dspInGameSettings.Fade(0f,1f,0.3f, ENUM.SAEB.SAEB_STOP);phase = 39;
         }
         else if (MPointerInSprite(dspPopUpBtnMusic)) {
-          sfx.Play(0, false, sfxvol, true);
+          sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol, true);
 
           if(musicon){
             musicon= false;
@@ -539,7 +539,7 @@ public partial class GameController : MonoBehaviour {
           // When muting, the click sound plays before the volume drops to 0. When unmuting, it
           // plays after the volume is restored, so it is heard in both cases.
           if(sfxon){
-            sfx.Play(0, false, sfxvol, true);
+            sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol, true);
 
             sfxon = false;
             dspPopUpSoundOff.Enable();
@@ -554,12 +554,12 @@ public partial class GameController : MonoBehaviour {
             sfx.Volume = sfxvol;
             sfx.SetVolumeAll(sfxvol);
 
-            sfx.Play(0, false, sfxvol, true);
+            sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol, true);
           }
           SaveGame();
         }
         else if(MPointerInGameButton(dgbPopUpBtnQuitLevel)){
-          sfx.Play(0, false, sfxvol, true);
+          sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol, true);
           SaveGame();
           amb.Stop(curamb);
           curamb = -1;
@@ -570,7 +570,7 @@ public partial class GameController : MonoBehaviour {
           InitMap();
         }
         else if(MPointerInGameButton(dgbPopUpBtnHTP)) {
-					sfx.Play(0, false, sfxvol, true);
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol, true);
           PopUpSlideOut();
 
           phase = 100;
@@ -660,7 +660,7 @@ public partial class GameController : MonoBehaviour {
 
 			alPluses.BringToFront(dspHandPlus);
 
-      sfx.Play(4, false, sfxvol, true);
+      sfx.Play((int)ENUM.SFX.SFX_SWAPPING, false, sfxvol, true);
 
       phase ++;
     }

@@ -176,14 +176,14 @@ public partial class GameController : MonoBehaviour
 			{
 				if (MPointerInSprite(dspPopUpBtnClose))
 				{
-					sfx.Play(0, false, sfxvol);
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 					// Close skips the interstitial but still waits on Ads_ProceedWithGame in phase
 					// 5.
 					phase = 5;//back to the map
 				}
 				else if (MPointerInGameButton(dgbPopUpBtnRetry))
 				{
-					sfx.Play(0, false, sfxvol);
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 					//go to game again
 					Ads_ShowInterstitial(CBLocation.GameOver);
 					phase++;
@@ -349,7 +349,7 @@ public partial class GameController : MonoBehaviour
 			{
 				if (MPointerInGameButton(dgbInterfaceDownPowerUpBtnDoIt))
 				{
-					sfx.Play(0, false, sfxvol);
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 					//GoGoGo
 					//hide everything
 					SM.DestroySprite(dspPowerUpPointer);
@@ -368,7 +368,7 @@ public partial class GameController : MonoBehaviour
 				}
 				else if(MPointerInGameButton(dgbInterfaceDownPowerUpBtnDont))
 				{
-					sfx.Play(0, false, sfxvol);
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 					phase = 1000;
 				}
 				else if(MPointerInSprite(dspInterfaceDownPowerUp[activepowerup]))
@@ -777,7 +777,7 @@ public partial class GameController : MonoBehaviour
 						// was already at zero.
 						if(nReqRes[basketflowercolor].Value == 0 && oldvalue != 0)
 						{
-							sfx.Play(18, false, sfxvol);
+							sfx.Play((int)ENUM.SFX.SFX_REQRESCOLLECTED, false, sfxvol);
 						}
 					}
 					AddScore(SPF_BASE * basketcount);
@@ -813,7 +813,7 @@ public partial class GameController : MonoBehaviour
 					dspInterfaceDownPowerUp[i].Fade(1, 0, 0.5f, ENUM.SAEB.SAEB_DISABLE);
 				}
 			}
-			sfx.Play(31, false, sfxvol);
+			sfx.Play((int)ENUM.SFX.SFX_BUGSPLAT, false, sfxvol);
 			gptimer = 0.4f;
 			phase++;
 		}
@@ -942,13 +942,13 @@ public partial class GameController : MonoBehaviour
 			{
 				if (MPointerInSprite(dspPopUpBtnClose))
 				{
-					sfx.Play(0, false, sfxvol);
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 					PopUpSlideOut();
 					phase++;
 				}
 				else if(MPointerInGameButton(dgbPopUpBtnPlay))
 				{
-					sfx.Play(0, false, sfxvol);
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 					phase = 5;//to the game
 				}
 			}

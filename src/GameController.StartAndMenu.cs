@@ -243,7 +243,7 @@ public partial class GameController : MonoBehaviour
 		//region Sound Controllers
 		mus = new GameObject().AddComponent<SoundController>();
 		mus.name = "SndCtrl mus";
-		// The sound index is padded with zeros, so sfx.Play(7) loads "snd/s007" and music 3 loads
+		// The sound index is padded with zeros, so sfx.Play((int)ENUM.SFX.SFX_MATCHSPADE) loads "snd/s007" and music 3 loads
 		// "snd/m03".
 		mus.formatstring = "snd/m{0:d2}";
 		mus.priority = 0;
@@ -395,7 +395,7 @@ public partial class GameController : MonoBehaviour
 			{
 				if (MPointerInGameButton(dgbMMBtnPlay,false))
 				{
-					sfx.Play(0, false, sfxvol);
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 					FreeMainMenu();
 					InitMap(); AdjustMapPosToLevel(nextlevel);
 				}
@@ -414,7 +414,7 @@ public partial class GameController : MonoBehaviour
 				{
 					if (lmbpressed)
 					{
-						sfx.Play(1, false, sfxvol);
+						sfx.Play((int)ENUM.SFX.SFX_CLOSEPOPUP, false, sfxvol);
 						FreeMainMenu();
 						nextgs = GS.GS_MENU;
 						InitUnlockScreen();
@@ -430,7 +430,7 @@ public partial class GameController : MonoBehaviour
 			}
 			if (pressedSettingsBtn)
 			{
-				sfx.Play(0, false, sfxvol);
+				sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 				dspMMBtnSettings.ScaleListSet(BTNJUMPLIST);
 				dspMMBtnSettings.ScaleListExecute(ENUM.SAEB.SAEB_STOP); 
 				PopUpSlideIn(false);
@@ -452,7 +452,7 @@ public partial class GameController : MonoBehaviour
 			{
 				if (MPointerInSprite(dspPopUpBtnClose, false))
 				{
-					sfx.Play(0, false, sfxvol);
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 					PopUpSlideOut(); 
 					// Restore main menu
 					dspMMBtnSettings.SetScale(BREATHINGSMALLSCALE); 
@@ -463,7 +463,7 @@ public partial class GameController : MonoBehaviour
 				}
 				else if (MPointerInSprite(dspPopUpBtnMusic, false))
 				{
-					sfx.Play(0, false, sfxvol); 
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol); 
 					// The music toggle also drives the ambient channel. SetVolumeAll changes
 					// sounds that are already playing, while Volume changes later ones.
 					if (musicon) { musicon = false; dspPopUpMusicOff.Enable(); musvol = 0; mus.Volume = musvol; mus.SetVolumeAll(musvol); amb.Volume = musvol; amb.SetVolumeAll(musvol); }
@@ -474,13 +474,13 @@ public partial class GameController : MonoBehaviour
 				{
 					// The click is played before muting and after unmuting, so it is heard in both
 					// directions.
-					if (sfxon) { sfx.Play(0, false, sfxvol); sfxon = false; dspPopUpSoundOff.Enable(); sfxvol = 0; sfx.Volume = sfxvol; sfx.SetVolumeAll(sfxvol); }
-					else { sfxon = true; dspPopUpSoundOff.Disable(); sfxvol = 1; sfx.Volume = sfxvol; sfx.SetVolumeAll(sfxvol); sfx.Play(0, false, sfxvol); }
+					if (sfxon) { sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol); sfxon = false; dspPopUpSoundOff.Enable(); sfxvol = 0; sfx.Volume = sfxvol; sfx.SetVolumeAll(sfxvol); }
+					else { sfxon = true; dspPopUpSoundOff.Disable(); sfxvol = 1; sfx.Volume = sfxvol; sfx.SetVolumeAll(sfxvol); sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol); }
 					SaveGame();
 				}
 				else if (MPointerInGameButton(dgbPopUpBtnHTP, false))
 				{
-					sfx.Play(0, false, sfxvol);
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 					PopUpSlideOut(); phase = 50;
 				}
 				else if (MPointerInGameButton(dgbPopUpBtnExitGame, false))
@@ -684,12 +684,12 @@ public partial class GameController : MonoBehaviour
 			{
 				if (MPointerInSprite(spUnlockClose, false))
 				{
-					sfx.Play(0, false, sfxvol);
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 					FreeUnlockScreen();
 				}
 				else if (MPointerInGameButton(dgbUnlockNow, false) || MPointerInGameButton(dgbUnlockAlreadyPaid, false))
 				{
-					sfx.Play(0, false, sfxvol);
+					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
 					shouldrestore = MPointerInGameButton(dgbUnlockAlreadyPaid, false);
 					if (!unibillReady)
 					{

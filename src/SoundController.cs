@@ -78,11 +78,6 @@ public class SoundController : MonoBehaviour
         }
     }
 
-    public void Play(uint snd, bool loop, float volume, bool destroy = true)
-    {
-        Play((int)snd, loop, volume, destroy);
-    }
-
     // A sound paused here is kept on pausedonelist, so Update does not close it as finished.
     public void Pause(int snd, bool pause)
     {
