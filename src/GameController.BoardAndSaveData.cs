@@ -399,10 +399,7 @@ public partial class GameController : MonoBehaviour {
 				bgconf [5] = FieldExists (i + 1, j + 1);
 				bgconf [6] = FieldExists (i + 1, j - 1);
 				bgconf [7] = FieldExists (i - 1, j - 1);
-				bool done = true;
-				if (!FieldExists (i, j))
-					done = false;
-				if (done) {
+				if (FieldExists (i, j)) {
 					// Само поле 
 					int bgsp;
 					// Alternates two field sprites in a checkerboard pattern. C# % keeps the sign

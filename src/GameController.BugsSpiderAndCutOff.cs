@@ -87,9 +87,9 @@ private bool HandleQueenBugs() {
 	  	  if (FieldExists(i, j)) {
 	  	    if (BoardFields[i, j].Bug > 0) {
 		      if (BoardFields[i, j].Bug == 3) {
-		  	    flyerslist.Add(new PosValue(i, j, (int)3));
+		  	    flyerslist.Add(new PosValue(i, j, 3));
 		      } else if (BoardFields[i, j].Bug == 4) {
-		  	    flyerslist.Add(new PosValue(i, j, (int)4));
+		  	    flyerslist.Add(new PosValue(i, j, 4));
 		      } else {
 		  	    creatorscount++;
 		      }
@@ -600,234 +600,232 @@ private int WebCount() {
   /// </summary>
   private bool CheckCutOff() {
     bool lclcutoff = false;
-    if (!lclcutoff) {
-      int srcpress = 0;
-      int mdsresult = -1;
-      int mdsresultdist = 0;
-      sCoord mdsresultsc = new sCoord(-1, -1);
-      sCoord mdsresultsd = new sCoord(-1, -1);
-      CalcCutOffPressure();
-      // For each empty cut-off field, the scan looks along the j axis both ways for the neighbour
-      // with the highest pressure. On a tie the nearer one wins.
-      for (int i = BOARDHF - 1; i >= 0; i--) {
-        for (int j = 0; j < BOARDWF; j++) {
-          if (BoardCutOffFieldExists[i, j] && BoardFields[i, j].Flower < 0) {
-            int lclsrcpress = BoardCutOffPressure[i, j];
-            int lclmds = 0;
-            int lclj = j;
-            int lcldist = 0;
-            int curi = i, curj = j;
-            int dltj;
-            int idir = 1;
-            while (true) {
-              curi += DIRCORDELTA[idir, 0];
-              curj += DIRCORDELTA[idir, 1];
-              if (FieldExists(curi, curj)) {
-                if (BoardCutOffFieldExists[curi, curj]) {
-                  dltj = Mathf.Abs(j - curj);
-                  if (BoardCutOffPressure[curi, curj] > lclsrcpress || (BoardCutOffPressure[curi, curj] == lclsrcpress && dltj < lcldist)) {
-                    lclsrcpress = BoardCutOffPressure[curi, curj];
-                    lclmds = idir;
-                    lclj = curj;
-                    lcldist = dltj;
-                  }
-                } else {
-                  break;
+    int srcpress = 0;
+    int mdsresult = -1;
+    int mdsresultdist = 0;
+    sCoord mdsresultsc = new sCoord(-1, -1);
+    sCoord mdsresultsd = new sCoord(-1, -1);
+    CalcCutOffPressure();
+    // For each empty cut-off field, the scan looks along the j axis both ways for the neighbour
+    // with the highest pressure. On a tie the nearer one wins.
+    for (int i = BOARDHF - 1; i >= 0; i--) {
+      for (int j = 0; j < BOARDWF; j++) {
+        if (BoardCutOffFieldExists[i, j] && BoardFields[i, j].Flower < 0) {
+          int lclsrcpress = BoardCutOffPressure[i, j];
+          int lclmds = 0;
+          int lclj = j;
+          int lcldist = 0;
+          int curi = i, curj = j;
+          int dltj;
+          int idir = 1;
+          while (true) {
+            curi += DIRCORDELTA[idir, 0];
+            curj += DIRCORDELTA[idir, 1];
+            if (FieldExists(curi, curj)) {
+              if (BoardCutOffFieldExists[curi, curj]) {
+                dltj = Mathf.Abs(j - curj);
+                if (BoardCutOffPressure[curi, curj] > lclsrcpress || (BoardCutOffPressure[curi, curj] == lclsrcpress && dltj < lcldist)) {
+                  lclsrcpress = BoardCutOffPressure[curi, curj];
+                  lclmds = idir;
+                  lclj = curj;
+                  lcldist = dltj;
                 }
               } else {
                 break;
               }
+            } else {
+              break;
             }
-            curi = i;
-            curj = j;
-            idir = 3;
-            while (true) {
-              curi += DIRCORDELTA[idir, 0];
-              curj += DIRCORDELTA[idir, 1];
-              if (FieldExists(curi, curj)) {
-                if (BoardCutOffFieldExists[curi, curj]) {
-                  dltj = Mathf.Abs(j - curj);
-                  if (BoardCutOffPressure[curi, curj] > lclsrcpress || (BoardCutOffPressure[curi, curj] == lclsrcpress && dltj < lcldist)) {
-                    lclsrcpress = BoardCutOffPressure[curi, curj];
-                    lclmds = idir;
-                    lclj = curj;
-                    lcldist = dltj;
-                  }
-                } else {
-                  break;
+          }
+          curi = i;
+          curj = j;
+          idir = 3;
+          while (true) {
+            curi += DIRCORDELTA[idir, 0];
+            curj += DIRCORDELTA[idir, 1];
+            if (FieldExists(curi, curj)) {
+              if (BoardCutOffFieldExists[curi, curj]) {
+                dltj = Mathf.Abs(j - curj);
+                if (BoardCutOffPressure[curi, curj] > lclsrcpress || (BoardCutOffPressure[curi, curj] == lclsrcpress && dltj < lcldist)) {
+                  lclsrcpress = BoardCutOffPressure[curi, curj];
+                  lclmds = idir;
+                  lclj = curj;
+                  lcldist = dltj;
                 }
               } else {
                 break;
               }
+            } else {
+              break;
             }
-            // Across all fields, the strongest source wins; on a tie, the closer one wins.
-            if (lclsrcpress > 0) {
-              if (lclsrcpress > srcpress || (lclsrcpress == srcpress && lcldist < mdsresultdist)) {
-                srcpress = lclsrcpress;
-                mdsresult = lclmds;
-                mdsresultsc = new sCoord(i, lclj);
-                mdsresultsd = new sCoord(i, j);
-                mdsresultdist = lcldist;
-              }
+          }
+          // Across all fields, the strongest source wins; on a tie, the closer one wins.
+          if (lclsrcpress > 0) {
+            if (lclsrcpress > srcpress || (lclsrcpress == srcpress && lcldist < mdsresultdist)) {
+              srcpress = lclsrcpress;
+              mdsresult = lclmds;
+              mdsresultsc = new sCoord(i, lclj);
+              mdsresultsd = new sCoord(i, j);
+              mdsresultdist = lcldist;
             }
           }
         }
       }
-      if (srcpress > 0) {
-        lclcutoff = true;
-        // Without a side offset (mdsresult 0 or distance 0), every empty field in the source's
-        // column, from i down to 0, pulls the nearest flower below it, in direction 0.
-        if (mdsresult == 0 || mdsresultdist == 0) {
-          int srcpressroad = mdsresultsc.j;
-          for (int dcl = mdsresultsc.i; dcl >= 0; dcl--) {
-            if (BoardCutOffFieldExists[dcl, srcpressroad] && BoardFields[dcl, srcpressroad].Flower < 0) {
-              int dcs = dcl, ddt = srcpressroad;
-              int idir = 0;
-              bool dstexists = false;
-              while (true) {
-                dcs += DIRCORDELTA[idir, 0];
-                ddt += DIRCORDELTA[idir, 1];
-                if (FieldExists(dcs, ddt)) {
-                  if (BoardCutOffFieldExists[dcs, ddt]) {
-                    if (BoardFields[dcs, ddt].Flower >= 0) {
-                      dstexists = true;
-                      break;
-                    }
-                  } else {
+    }
+    if (srcpress > 0) {
+      lclcutoff = true;
+      // Without a side offset (mdsresult 0 or distance 0), every empty field in the source's
+      // column, from i down to 0, pulls the nearest flower below it, in direction 0.
+      if (mdsresult == 0 || mdsresultdist == 0) {
+        int srcpressroad = mdsresultsc.j;
+        for (int dcl = mdsresultsc.i; dcl >= 0; dcl--) {
+          if (BoardCutOffFieldExists[dcl, srcpressroad] && BoardFields[dcl, srcpressroad].Flower < 0) {
+            int dcs = dcl, ddt = srcpressroad;
+            int idir = 0;
+            bool dstexists = false;
+            while (true) {
+              dcs += DIRCORDELTA[idir, 0];
+              ddt += DIRCORDELTA[idir, 1];
+              if (FieldExists(dcs, ddt)) {
+                if (BoardCutOffFieldExists[dcs, ddt]) {
+                  if (BoardFields[dcs, ddt].Flower >= 0) {
+                    dstexists = true;
                     break;
                   }
                 } else {
                   break;
                 }
-              }
-              if (dstexists) {
-                lclcutoff = true;
-                AddFeedItem(dcs, ddt, dcl, srcpressroad, true);
+              } else {
+                break;
               }
             }
-          }
-        } else {
-          // Otherwise the scan walks from the empty field in the chosen direction to the first
-          // flower. The walk has no bounds check, so a flower must lie that way.
-          int d1 = mdsresultsd.i;
-          int d2 = mdsresultsd.j;
-          int srcpressroad2 = d1;
-          int curj = d2;
-          bool lstfnd = false;
-          while (!lstfnd) {
-            srcpressroad2 += DIRCORDELTA[mdsresult, 0];
-            curj += DIRCORDELTA[mdsresult, 1];
-            if (BoardFields[srcpressroad2, curj].Flower >= 0) {
-              AddFeedItem(srcpressroad2, curj, d1, d2, true);
-              lstfnd = true;
+            if (dstexists) {
+              lclcutoff = true;
+              AddFeedItem(dcs, ddt, dcl, srcpressroad, true);
             }
           }
         }
       } else {
-        // With no pressure at all, the fallback works row by row from column 4 outward.
-        for (int i = BOARDHF - 1; i >= 0; i--) {
-          bool okflag = false;
-          if (BoardCutOffFieldExists[i, 4]) {
-            if (BoardFields[i, 4].Flower < 0) {
-              int cnt1 = 0, cnt2 = 0;
-              int curi = i;
-              int curj = 4;
-              int dir_lclj = 3;
-              bool endcountthis = false;
-              while (!endcountthis) { // count adjacents
-                curj += DIRCORDELTA[dir_lclj, 1];
-                if (FieldExists(curi, curj) && BoardCutOffFieldExists[curi, curj]) {
-                  if (BoardFields[curi, curj].Flower >= 0) {
-                    cnt1++;
-                  }
-                } else {
-                  endcountthis = true;
+        // Otherwise the scan walks from the empty field in the chosen direction to the first
+        // flower. The walk has no bounds check, so a flower must lie that way.
+        int d1 = mdsresultsd.i;
+        int d2 = mdsresultsd.j;
+        int srcpressroad2 = d1;
+        int curj = d2;
+        bool lstfnd = false;
+        while (!lstfnd) {
+          srcpressroad2 += DIRCORDELTA[mdsresult, 0];
+          curj += DIRCORDELTA[mdsresult, 1];
+          if (BoardFields[srcpressroad2, curj].Flower >= 0) {
+            AddFeedItem(srcpressroad2, curj, d1, d2, true);
+            lstfnd = true;
+          }
+        }
+      }
+    } else {
+      // With no pressure at all, the fallback works row by row from column 4 outward.
+      for (int i = BOARDHF - 1; i >= 0; i--) {
+        bool okflag = false;
+        if (BoardCutOffFieldExists[i, 4]) {
+          if (BoardFields[i, 4].Flower < 0) {
+            int cnt1 = 0, cnt2 = 0;
+            int curi = i;
+            int curj = 4;
+            int dir_lclj = 3;
+            bool endcountthis = false;
+            while (!endcountthis) { // count adjacents
+              curj += DIRCORDELTA[dir_lclj, 1];
+              if (FieldExists(curi, curj) && BoardCutOffFieldExists[curi, curj]) {
+                if (BoardFields[curi, curj].Flower >= 0) {
+                  cnt1++;
                 }
+              } else {
+                endcountthis = true;
+              }
+            }
+            curj = 4;
+            dir_lclj = 1;
+            endcountthis = false;
+            while (!endcountthis) { // count adjacents
+              curj += DIRCORDELTA[dir_lclj, 1];
+              if (FieldExists(curi, curj) && BoardCutOffFieldExists[curi, curj]) {
+                if (BoardFields[curi, curj].Flower >= 0) {
+                  cnt2++;
+                }
+              } else {
+                endcountthis = true;
+              }
+            }
+            // The side with more flowers feeds; on a tie, direction 3 is used.
+            if (cnt1 > 0 || cnt2 > 0) {
+              dir_lclj = 3;
+              if (cnt1 < cnt2) {
+                dir_lclj = 1;
               }
               curj = 4;
-              dir_lclj = 1;
               endcountthis = false;
-              while (!endcountthis) { // count adjacents
+              while (!endcountthis) { // mark
                 curj += DIRCORDELTA[dir_lclj, 1];
-                if (FieldExists(curi, curj) && BoardCutOffFieldExists[curi, curj]) {
-                  if (BoardFields[curi, curj].Flower >= 0) {
-                    cnt2++;
-                  }
-                } else {
+                if (FieldExists(curi, curj) && BoardCutOffFieldExists[curi, curj] && BoardFields[curi, curj].Flower >= 0) {
+                  AddFeedItem(curi, curj, i, 4, true);
+                  lclcutoff = true;
+                  okflag = true;
                   endcountthis = true;
-                }
-              }
-              // The side with more flowers feeds; on a tie, direction 3 is used.
-              if (cnt1 > 0 || cnt2 > 0) {
-                dir_lclj = 3;
-                if (cnt1 < cnt2) {
-                  dir_lclj = 1;
-                }
-                curj = 4;
-                endcountthis = false;
-                while (!endcountthis) { // mark
-                  curj += DIRCORDELTA[dir_lclj, 1];
-                  if (FieldExists(curi, curj) && BoardCutOffFieldExists[curi, curj] && BoardFields[curi, curj].Flower >= 0) {
-                    AddFeedItem(curi, curj, i, 4, true);
-                    lclcutoff = true;
-                    okflag = true;
-                    endcountthis = true;
-                  }
                 }
               }
             }
           }
-          if (!okflag) {
-            int curi;
-            bool ok1 = false, ok2 = false;
-            for (int dji = 1; dji <= 4; dji++) { // two tests
-              if (!ok1) {
-                curi = 4 - dji;
-                if (FieldExists(i, curi) && BoardCutOffFieldExists[i, curi]) {
-                  if (dji > 1 && BoardFields[i, curi].Flower >= 0) {
-                    int srcpressroad2 = -1;
-                    for (int ddt = curi + 1; ddt < 4; ddt++) {
-                      if (BoardFields[i, ddt].Flower < 0) {
-                        srcpressroad2 = ddt;
-                      } else {
-                        break;
-                      }
-                    }
-                    if (srcpressroad2 >= 0) {
-                      AddFeedItem(i, curi, i, srcpressroad2, true);
-                      lclcutoff = true;
-                      ok1 = true;
+        }
+        if (!okflag) {
+          int curi;
+          bool ok1 = false, ok2 = false;
+          for (int dji = 1; dji <= 4; dji++) { // two tests
+            if (!ok1) {
+              curi = 4 - dji;
+              if (FieldExists(i, curi) && BoardCutOffFieldExists[i, curi]) {
+                if (dji > 1 && BoardFields[i, curi].Flower >= 0) {
+                  int srcpressroad2 = -1;
+                  for (int ddt = curi + 1; ddt < 4; ddt++) {
+                    if (BoardFields[i, ddt].Flower < 0) {
+                      srcpressroad2 = ddt;
+                    } else {
+                      break;
                     }
                   }
-                } else {
-                  ok1 = true;
+                  if (srcpressroad2 >= 0) {
+                    AddFeedItem(i, curi, i, srcpressroad2, true);
+                    lclcutoff = true;
+                    ok1 = true;
+                  }
                 }
+              } else {
+                ok1 = true;
               }
-              if (!ok2) {
-                curi = 4 + dji;
-                if (FieldExists(i, curi) && BoardCutOffFieldExists[i, curi]) {
-                  if (dji > 1 && BoardFields[i, curi].Flower >= 0) {
-                    int srcpressroad2 = -1;
-                    for (int ddt = curi - 1; ddt > 4; ddt--) {
-                      if (BoardFields[i, ddt].Flower < 0) {
-                        srcpressroad2 = ddt;
-                      } else {
-                        break;
-                      }
-                    }
-                    if (srcpressroad2 >= 0) {
-                      AddFeedItem(i, curi, i, srcpressroad2, true);
-                      lclcutoff = true;
-                      ok2 = true;
+            }
+            if (!ok2) {
+              curi = 4 + dji;
+              if (FieldExists(i, curi) && BoardCutOffFieldExists[i, curi]) {
+                if (dji > 1 && BoardFields[i, curi].Flower >= 0) {
+                  int srcpressroad2 = -1;
+                  for (int ddt = curi - 1; ddt > 4; ddt--) {
+                    if (BoardFields[i, ddt].Flower < 0) {
+                      srcpressroad2 = ddt;
+                    } else {
+                      break;
                     }
                   }
-                } else {
-                  ok2 = true;
+                  if (srcpressroad2 >= 0) {
+                    AddFeedItem(i, curi, i, srcpressroad2, true);
+                    lclcutoff = true;
+                    ok2 = true;
+                  }
                 }
+              } else {
+                ok2 = true;
               }
-              if (ok1 && ok2) {
-                break;
-              }
+            }
+            if (ok1 && ok2) {
+              break;
             }
           }
         }

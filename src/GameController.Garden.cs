@@ -514,7 +514,7 @@ private void FrameMove_Garden_Completed()
                 MapMoveAvatarSrc=dspMapGardens[curgarden].transform.localPosition+MAPAVATAROFFSET;
                 MapMoveAvatarDest=dspMapLevels[nextlevel].transform.localPosition+MAPAVATAROFFSET;
                 MapMoveAvatarToLevel=true;
-                dspMapAvatar.SetPosVec(new Vector3(Gardens[curgarden].MapX,Gardens[curgarden].MapY)*(float)HILOMULT+MAPAVATAROFFSET);
+                dspMapAvatar.SetPosVec(new Vector3(Gardens[curgarden].MapX,Gardens[curgarden].MapY)*HILOMULT+MAPAVATAROFFSET);
                 continuetonextlevel=true;
                 phase=30;
                 return;
@@ -582,7 +582,7 @@ private void GardenInit()
     AnchorGardenTools.transform.localScale=SCALEONE;
 
     dspGardenToolClear=SM.CreateSpriteFromAtlas("GardenToolClear",alGarden,dspGardenInterfaceDown.transform,1,0,0);
-    dspGardenToolClear.SetPosVec(new Vector3(-281.0f*(float)HILOMULT,GARDENTOOLSPOS.y));
+    dspGardenToolClear.SetPosVec(new Vector3(-281.0f*HILOMULT,GARDENTOOLSPOS.y));
 
     dspGardenSelectMarker=SM.CreateSpriteFromAtlas("GardenSelectMarker",alGarden,dspGardenInterfaceDown.transform,1,0,0);
     dspGardenSelectMarker.Disable();

@@ -165,10 +165,7 @@ public partial class GameController : MonoBehaviour {
 			dspMsgBoard = SM.CreateSpriteFromAtlas("MessageBoard", alMsg, AnchorCenterScaled.transform, 1, 0, 0);
 			dspMsgBoard.SetPosVec(MSGPOSABOVE);
 
-			string atlasid=string.Empty;
-			atlasid = "MessageTextLevelCompleted";
-
-			dspMsgText = SM.CreateSpriteFromAtlas(atlasid, alMsg, dspMsgBoard.transform, 1, 0, 0);
+			dspMsgText = SM.CreateSpriteFromAtlas("MessageTextLevelCompleted", alMsg, dspMsgBoard.transform, 1, 0, 0);
 			dspMsgText.SetMasterScale(SCALEONE*1.33f);
 			
 			dspMsgBoard.MoveListSet(CreateOscillateInListV(dspMsgBoard.transform.localPosition, Vector3.zero, 0.3f));
@@ -249,12 +246,12 @@ public partial class GameController : MonoBehaviour {
 				// Crossing the first star threshold places the bar past the first marker in
 				// proportion to the overflow. Example: StarScore {100,300,600}, Score 150 gives
 				// STAR1SCOREBARSCALE + 50/200 of the gap to STAR2SCOREBARSCALE.
-				scale = STAR1SCOREBARSCALE+((float)Score-(float)Levels[curlevel].StarScore[0])/((float)(Levels[curlevel].StarScore[1]-Levels[curlevel].StarScore[0])) * (STAR2SCOREBARSCALE-STAR1SCOREBARSCALE);
+				scale = STAR1SCOREBARSCALE+((float)Score-Levels[curlevel].StarScore[0])/(Levels[curlevel].StarScore[1]-Levels[curlevel].StarScore[0]) * (STAR2SCOREBARSCALE-STAR1SCOREBARSCALE);
 			}
 			else {
 				// Below the first star the fill is linear from zero. Example: threshold 100 and
 				// Score 50 gives half of STAR1SCOREBARSCALE.
-				scale = (float)Score/(float)Levels[curlevel].StarScore[0] * STAR1SCOREBARSCALE;
+				scale = (float)Score/Levels[curlevel].StarScore[0] * STAR1SCOREBARSCALE;
 			}
 		}
 		else
@@ -263,10 +260,10 @@ public partial class GameController : MonoBehaviour {
 				sfx.Play((int)ENUM.SFX.SFX_SHOWSTAR, false, sfxvol);
 				curlevelstars++;
 				ShowInterfaceStar(2);
-				scale = STAR2SCOREBARSCALE+((float)Score-(float)Levels[curlevel].StarScore[1])/(float)(Levels[curlevel].StarScore[2]-Levels[curlevel].StarScore[1]) * (1.0f-STAR2SCOREBARSCALE);
+				scale = STAR2SCOREBARSCALE+((float)Score-Levels[curlevel].StarScore[1])/(Levels[curlevel].StarScore[2]-Levels[curlevel].StarScore[1]) * (1.0f-STAR2SCOREBARSCALE);
 			}
 			else {
-				scale = STAR1SCOREBARSCALE+((float)Score-(float)Levels[curlevel].StarScore[0])/(float)(Levels[curlevel].StarScore[1]-Levels[curlevel].StarScore[0]) * (STAR2SCOREBARSCALE-STAR1SCOREBARSCALE);
+				scale = STAR1SCOREBARSCALE+((float)Score-Levels[curlevel].StarScore[0])/(Levels[curlevel].StarScore[1]-Levels[curlevel].StarScore[0]) * (STAR2SCOREBARSCALE-STAR1SCOREBARSCALE);
 			}
 		}
 		else
@@ -280,7 +277,7 @@ public partial class GameController : MonoBehaviour {
 				scale = 1;
 			}
 			else {
-				scale = STAR2SCOREBARSCALE+((float)Score-(float)Levels[curlevel].StarScore[1])/(float)(Levels[curlevel].StarScore[2]-Levels[curlevel].StarScore[1]) * (1.0f-STAR2SCOREBARSCALE);
+				scale = STAR2SCOREBARSCALE+((float)Score-Levels[curlevel].StarScore[1])/(Levels[curlevel].StarScore[2]-Levels[curlevel].StarScore[1]) * (1.0f-STAR2SCOREBARSCALE);
 			}
 		}
 		// The clamp keeps the bar from overshooting when Score runs past the next threshold within
@@ -307,7 +304,7 @@ public partial class GameController : MonoBehaviour {
 				// val is the fraction of the path travelled. The number fades in over the first
 				// 20% and fades out over the last 20%. Example: val 0.1 gives alpha 0.5, and val
 				// 0.9 gives alpha 0.5.
-				float val= dist/(float)totaldist;
+				float val= dist/totaldist;
 				if(val<0.2f) {
 					num.SetAlpha(val/0.2f);
 				}

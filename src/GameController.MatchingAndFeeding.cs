@@ -219,7 +219,7 @@ public partial class GameController : MonoBehaviour
 					bool ascending = true;
 					// The fly order follows the goal counter's side. If the counter sits left of
 					// the match, fields are sorted descending so the nearest flowers leave first.
-					if (GoalRequiredResources.ContainsKey(flower) && ((Component)dspReqRes[flower]).transform.position.x < ((Component)dspBoardBG[mi, mj]).transform.position.x) {
+					if (GoalRequiredResources.ContainsKey(flower) && dspReqRes[flower].transform.position.x < dspBoardBG[mi, mj].transform.position.x) {
 						ascending = false;
 					}
 					if (ascending) {
@@ -326,7 +326,7 @@ public partial class GameController : MonoBehaviour
 			gptimer -= dt;
 			if (gptimer <= 0f) {
 				foreach (KeyValuePair<sCoord, PosValue> entry in FlowersToMatch) {
-					MatchFlower(entry.Key.i, entry.Key.j, entry.Value.m_value, entry.Value.i, (float)entry.Value.j / 1000f);
+					MatchFlower(entry.Key.i, entry.Key.j, entry.Value.m_value, entry.Value.i, entry.Value.j / 1000f);
 				}
 				foreach (KeyValuePair<sCoord, PosValue> web in RemovedWebs) {
 					BoardFields[web.Key.i, web.Key.j].Flower = -1;

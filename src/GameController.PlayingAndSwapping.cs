@@ -228,13 +228,10 @@ public partial class GameController : MonoBehaviour {
 
 				if(msovfldi>=0)
 				{
-					bool swapin=false;
 					// A click on a field counts as a swap only if that field is in Moves.
 					for(int i=0;i<Moves.Count;i++) {
 						if(msovfldi == Moves[i].i) {
 							if(msovfldj == Moves[i].j) {
-								swapin = true;
-
 								ss = SS.SS_PLAYING_SWAPPING;
 								phase = 0;
 								
@@ -290,7 +287,7 @@ public partial class GameController : MonoBehaviour {
             dspMsgGoals[k] = SM.CreateSpriteFromAtlas(nm,alMsg,
               dspMsgBoard.transform,
               1);
-            dspMsgGoals[k].SetPosVec(stind + (((float)k)*diff));
+            dspMsgGoals[k].SetPosVec(stind + k*diff);
           }
           else {
             break;
@@ -396,7 +393,7 @@ public partial class GameController : MonoBehaviour {
         dspMsgBoard = null;
         for(int i=0;i<3;i++) {dspMsgGoals[i] = null; }
 
-        if(Levels[curlevel].GoalRemoveBugs == true) {
+        if(Levels[curlevel].GoalRemoveBugs) {
           phase ++;
         }
         else {

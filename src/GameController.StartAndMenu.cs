@@ -14,7 +14,7 @@ public partial class GameController : MonoBehaviour
 		SCRASPECT = SCRW / SCRH;
 		curscrw = Screen.width;
 		curscrh = Screen.height;
-		curaspect = (float)curscrw / (float)curscrh;
+		curaspect = (float)curscrw / curscrh;
 		// High-res mode needs at least 1.2 times the design resolution on both axes. It then
 		// doubles SCRW and SCRH and sets HILOMULT to 2, so every later pixel constant multiplied
 		// by HILOMULT uses the doubled art.
@@ -28,13 +28,13 @@ public partial class GameController : MonoBehaviour
 		}
 		// An orthographic size of half of SCRH makes the camera show exactly SCRH world units
 		// vertically, so one world unit equals one design pixel (or one HI pixel).
-		Camera.main.orthographicSize = (float) SCRH / 2;
+		Camera.main.orthographicSize = SCRH / 2;
 		// 0. Calculate SCALE factor
 		// SCRW and SCRH reflect the traditional resolution of the game
 		// Get the scaling factor from the width it has to fit into
 		SCALEX = curscrw / SCRW;
 		SCALEY = curscrh / SCRH;
-		SCALE = (float) 1;
+		SCALE = 1;
 		// SCALE drops below 1 only when the screen is narrower than the design aspect, so the
 		// layout shrinks to fit the width. For example, a 0.75 aspect screen against a 1.333
 		// design aspect gives SCALE = 0.5625. Wider screens keep SCALE at 1 and show extra space
@@ -278,16 +278,12 @@ public partial class GameController : MonoBehaviour
 	void Update()
 	{
 		dt = Time.deltaTime;
-		bool strval = true;
-		if (strval)
-		{
-			// Mouse state is sampled once per frame before FrameMove, so every state handler sees
-			// the same press and release.
-			mpointer = Input.mousePosition;
-			lmbpressed = Input.GetMouseButtonDown(0);
-			lmbisdown = Input.GetMouseButton(0);
-			lmbreleased = Input.GetMouseButtonUp(0);
-		}
+		// Mouse state is sampled once per frame before FrameMove, so every state handler sees the
+		// same press and release.
+		mpointer = Input.mousePosition;
+		lmbpressed = Input.GetMouseButtonDown(0);
+		lmbisdown = Input.GetMouseButton(0);
+		lmbreleased = Input.GetMouseButtonUp(0);
 		mposw = Camera.main.ScreenToWorldPoint(mpointer);
 		// The camera z is dropped so hit tests against sprites in the z = 0 plane work.
 		mposw.z = 0;
