@@ -1,4 +1,7 @@
-public partial class GameController : UnityEngine.MonoBehaviour {
+using UnityEngine;
+using System.Collections.Generic;
+
+public partial class GameController : MonoBehaviour {
     /// <summary>
     /// Returns true only while a cloud is being dragged and has not yet passed the swipe threshold.
     /// Every other path, including clouds switched off, returns false.
@@ -10,9 +13,9 @@ public partial class GameController : UnityEngine.MonoBehaviour {
                 // Clouds spawn on a random timer. The placement ranges keep the whole GARDENCLOUDH
                 // by GARDENCLOUDW cloud inside the garden grid; Random.Range with ints excludes
                 // the upper bound, hence the +1.
-                cloudstimer = UnityEngine.Random.Range(cloudsintervalmin, cloudsintervalmax);
-                int cloudI = UnityEngine.Random.Range(0, GARDENHF - GARDENCLOUDH + 1);
-                int cloudJ = UnityEngine.Random.Range(0, GARDENWF - GARDENCLOUDW + 1);
+                cloudstimer = Random.Range(cloudsintervalmin, cloudsintervalmax);
+                int cloudI = Random.Range(0, GARDENHF - GARDENCLOUDH + 1);
+                int cloudJ = Random.Range(0, GARDENWF - GARDENCLOUDW + 1);
                 GardenCreateCloud(cloudI, cloudJ);
             }
             if (swipingcloud >= 0) {
@@ -24,8 +27,8 @@ public partial class GameController : UnityEngine.MonoBehaviour {
                     float swipeDx = mposw.x - cloudswipestartpos.x;
                     // A drag of half a garden field width in either direction counts as a swipe.
                     // The cloud then flies a full screen width that way and fades out.
-                    if (UnityEngine.Mathf.Abs(swipeDx) >= GARDENFIELDW * 0.5f) {
-                        gardenclouds[swipingcloud].m_sprite.Move(gardenclouds[swipingcloud].m_sprite.transform.localPosition, gardenclouds[swipingcloud].m_pos + new UnityEngine.Vector3(UnityEngine.Mathf.Sign(swipeDx) * SCRW, 0f), 0.2f, ENUM.SAEB.SAEB_STOP);
+                    if (Mathf.Abs(swipeDx) >= GARDENFIELDW * 0.5f) {
+                        gardenclouds[swipingcloud].m_sprite.Move(gardenclouds[swipingcloud].m_sprite.transform.localPosition, gardenclouds[swipingcloud].m_pos + new Vector3(Mathf.Sign(swipeDx) * SCRW, 0f), 0.2f, ENUM.SAEB.SAEB_STOP);
                         gardenclouds[swipingcloud].m_sprite.Fade(1f, 0f, 0.21f, ENUM.SAEB.SAEB_STOP);
                         // The cloud leaves the list at once, though its sprite still animates.
                         // Because of this, swipingcloud must be reset so it does not point at a
@@ -34,7 +37,7 @@ public partial class GameController : UnityEngine.MonoBehaviour {
                         gardenclouds.RemoveAt(swipingcloud);
                         swipingcloud = -1;
                     } else {
-                        gardenclouds[swipingcloud].m_sprite.SetPosVec(gardenclouds[swipingcloud].m_pos + new UnityEngine.Vector3(swipeDx, 0f));
+                        gardenclouds[swipingcloud].m_sprite.SetPosVec(gardenclouds[swipingcloud].m_pos + new Vector3(swipeDx, 0f));
                         return true;
                     }
                 }
@@ -93,7 +96,7 @@ public partial class GameController : UnityEngine.MonoBehaviour {
         } else if (phase == 2) {
             // Phase 2 waits for the background fade to finish before starting the particles.
             if (!dspMMBG.m_Fading) {
-                psPopUpTwinkleBooster = (UnityEngine.ParticleSystem)UnityEngine.Object.Instantiate(refParticles_TwinkleStar, new UnityEngine.Vector3(0f, 0f), UnityEngine.Quaternion.identity);
+                psPopUpTwinkleBooster = (ParticleSystem)Object.Instantiate(refParticles_TwinkleStar, new Vector3(0f, 0f), Quaternion.identity);
                 psPopUpTwinkleBooster.renderer.sortingLayerID = 8;
                 psPopUpTwinkleBooster.transform.localScale = SCALEONE * 3f;
                 psPopUpTwinkleBooster.startSpeed *= HILOMULT;
@@ -108,7 +111,7 @@ public partial class GameController : UnityEngine.MonoBehaviour {
                 phase++;
             }
         } else if (phase == 4 && lmbpressed) {
-            UnityEngine.Object.Destroy(psPopUpTwinkleBooster.gameObject);
+            Object.Destroy(psPopUpTwinkleBooster.gameObject);
             psPopUpTwinkleBooster = null;
             SM.DestroySprite(dspMMBG);
             dspMMBG = null;
@@ -127,7 +130,7 @@ public partial class GameController : UnityEngine.MonoBehaviour {
                 }
             }
         }
-        System.Collections.Generic.List<GameController.PosValue> pending = new System.Collections.Generic.List<GameController.PosValue>();
+        List<PosValue> pending = new List<PosValue>();
         bool anyUnfed = true;
         bool changed = true;
         // Fixed-point pass: each round links fields that touch a spawner or an already-fed field.
@@ -153,7 +156,7 @@ public partial class GameController : UnityEngine.MonoBehaviour {
                             // A greenhouse neighbour never feeds, even when it is a spawner or
                             // already has a direction.
                             if (FieldExists(ni, nj) && (BoardFields[ni, nj].Spawner || BoardFields[ni, nj].FeederDir >= 0) && !BoardFields[ni, nj].Greenhouse) {
-                                pending.Add(new GameController.PosValue(row, col, dir));
+                                pending.Add(new PosValue(row, col, dir));
                                 changed = true;
                                 break;
                             }
@@ -245,7 +248,7 @@ public partial class GameController : UnityEngine.MonoBehaviour {
 
     private void InitMap() {
         DefaultMaterial = matSprite;
-        AnchorMap.transform.localPosition = new UnityEngine.Vector3(0f, MapY);
+        AnchorMap.transform.localPosition = new Vector3(0f, MapY);
         float bgWidth = 1024f;
         float bgHeight = 1024f;
         for (int index = 0; index < NUMMAPBGS; index++) {
@@ -255,9 +258,9 @@ public partial class GameController : UnityEngine.MonoBehaviour {
             dspMapBG[index].SetPos(0f, index * SCRH, 0f);
         }
         dspMapPointer = SM.CreateSpriteFromAtlas("MapPointer", alMap, AnchorMap.transform, 1, 0f, 0f);
-        dspMapPointer.SetMasterScale(new UnityEngine.Vector3(1.8f, 1.1f));
+        dspMapPointer.SetMasterScale(new Vector3(1.8f, 1.1f));
         dspMapPointer.SetAlpha(0.7f);
-        dspMapPointer.Scale(new UnityEngine.Vector3(1.2f, 1.2f), new UnityEngine.Vector3(1.4f, 1.4f), 0.4f, ENUM.SAEB.SAEB_PINGPONG);
+        dspMapPointer.Scale(new Vector3(1.2f, 1.2f), new Vector3(1.4f, 1.4f), 0.4f, ENUM.SAEB.SAEB_PINGPONG);
         string badge;
         for (int level = 1; level <= NUMLEVELS; level++) {
             if (level <= nextlevel) {
@@ -309,14 +312,14 @@ public partial class GameController : UnityEngine.MonoBehaviour {
         // garden's badge instead of a level badge.
         if (nextlevel == nextgarden * LEVELSPERSTAGE) {
             dspMapPointer.SetPos(Gardens[nextgarden].MapX * HILOMULT, Gardens[nextgarden].MapY * HILOMULT, 0f);
-            dspMapAvatar.SetPosVec(new UnityEngine.Vector3(Gardens[nextgarden].MapX, Gardens[nextgarden].MapY) * HILOMULT + MAPAVATAROFFSET);
+            dspMapAvatar.SetPosVec(new Vector3(Gardens[nextgarden].MapX, Gardens[nextgarden].MapY) * HILOMULT + MAPAVATAROFFSET);
         } else {
             dspMapPointer.SetPos(Levels[nextlevel].MapX * HILOMULT, Levels[nextlevel].MapY * HILOMULT, 0f);
-            dspMapAvatar.SetPosVec(new UnityEngine.Vector3(Levels[nextlevel].MapX, Levels[nextlevel].MapY) * HILOMULT + MAPAVATAROFFSET);
+            dspMapAvatar.SetPosVec(new Vector3(Levels[nextlevel].MapX, Levels[nextlevel].MapY) * HILOMULT + MAPAVATAROFFSET);
         }
         dspMMBtnSettings = SM.CreateSpriteFromAtlas("MMBtnSettings", alMap, AnchorBL.transform, 1, 0f, 0f);
-        dspMMBtnSettings.SetMasterScale(new UnityEngine.Vector3(1f / SCALE, 1f / SCALE));
-        dspMMBtnSettings.SetPosVec(new UnityEngine.Vector3(70f, 65f) * HILOMULT);
+        dspMMBtnSettings.SetMasterScale(new Vector3(1f / SCALE, 1f / SCALE));
+        dspMMBtnSettings.SetPosVec(new Vector3(70f, 65f) * HILOMULT);
         // Music restarts only when switching from another track. It fades in only when the current
         // volume differs from musvol.
         if (curmusic != (int)ENUM.MUS.MUS_MAINMENU) {
@@ -326,8 +329,8 @@ public partial class GameController : UnityEngine.MonoBehaviour {
                 mus.FadeIn(curmusic, MUSFADEDUR);
             }
         }
-        gs = GameController.GS.GS_MAP;
-        ss = GameController.SS.SS_MAP_NORMAL;
+        gs = GS.GS_MAP;
+        ss = SS.SS_MAP_NORMAL;
         phase = 0;
     }
 
@@ -370,7 +373,7 @@ public partial class GameController : UnityEngine.MonoBehaviour {
             y = MapMaxY - MAPBORDER;
         }
         MapY = y;
-        AnchorMap.transform.localPosition = new UnityEngine.Vector3(0f, MapY);
+        AnchorMap.transform.localPosition = new Vector3(0f, MapY);
     }
 
     private void PlayCurrentLevel() {
@@ -380,8 +383,8 @@ public partial class GameController : UnityEngine.MonoBehaviour {
         alGreenhouses.TempDisable();
         alPluses.TempDisable();
         alBugs.TempDisable();
-        gs = GameController.GS.GS_PLAYING;
-        ss = GameController.SS.SS_PLAYING_NORMAL;
+        gs = GS.GS_PLAYING;
+        ss = SS.SS_PLAYING_NORMAL;
         phase = 10;
     }
 
@@ -416,17 +419,17 @@ public partial class GameController : UnityEngine.MonoBehaviour {
         dspSBG.SetMasterScale(SCALEONE * HILOMULT);
         DefaultMaterial = matSpriteAction;
         dspInterfaceUp = SM.CreateSpriteFromAtlas("InterfaceUpBGLeft", alInterface, AnchorTL.transform, 0, 0f, 0f);
-        dspInterfaceUp.SetPosVec(new UnityEngine.Vector3(0f, 202f) * HILOMULT);
+        dspInterfaceUp.SetPosVec(new Vector3(0f, 202f) * HILOMULT);
         dspInterfaceUpSky = SM.CreateSpriteFromAtlas("InterfaceUpBGSky", alInterface, dspInterfaceUp.transform, 0, 0f, 0f);
-        dspInterfaceUpSky.SetMasterScale(new UnityEngine.Vector3(96f, 23f));
+        dspInterfaceUpSky.SetMasterScale(new Vector3(96f, 23f));
         // The sky must sit behind the other interface pieces, even though it is a child of
         // dspInterfaceUp.
         alInterface.SendToBack(dspInterfaceUpSky);
         dspInterfaceUpRight = SM.CreateSpriteFromAtlas("InterfaceUpBGRight", alInterface, dspInterfaceUp.transform, 0, 0f, 0f);
-        dspInterfaceUpRight.SetPosVec(new UnityEngine.Vector3(560f, 0f) * HILOMULT);
+        dspInterfaceUpRight.SetPosVec(new Vector3(560f, 0f) * HILOMULT);
         dspInterfaceUpBoard = SM.CreateSpriteFromAtlas("InterfaceUpBoard", alInterface, dspInterfaceUp.transform, 1, 0f, 0f);
-        dspInterfaceUpBoard.SetPosVec(new UnityEngine.Vector3(418f, -97f) * HILOMULT);
-        System.Collections.Generic.List<int> flowers = new System.Collections.Generic.List<int>();
+        dspInterfaceUpBoard.SetPosVec(new Vector3(418f, -97f) * HILOMULT);
+        List<int> flowers = new List<int>();
         for (int flower = 0; flower < MAXFLOWERS; flower++) {
             if (Levels[curlevel].IncludeFlowers[flower]) {
                 flowers.Add(flower);
@@ -455,17 +458,17 @@ public partial class GameController : UnityEngine.MonoBehaviour {
             }
         }
         dspWateringCanCollected = SM.CreateSpriteFromAtlas("WateringCanCollected", alInterface, dspInterfaceUp.transform, 2, 0.5f, 0f);
-        dspWateringCanCollected.SetPosVec(new UnityEngine.Vector3(94f, -144f) * HILOMULT);
+        dspWateringCanCollected.SetPosVec(new Vector3(94f, -144f) * HILOMULT);
         if (!wateringcancollected) {
             dspWateringCanCollected.Disable();
         }
         dspSpadeCollected = SM.CreateSpriteFromAtlas("SpadeCollected", alInterface, dspInterfaceUp.transform, 2, 0.5f, 0f);
-        dspSpadeCollected.SetPosVec(new UnityEngine.Vector3(34f, -181f) * HILOMULT);
+        dspSpadeCollected.SetPosVec(new Vector3(34f, -181f) * HILOMULT);
         if (!spadecollected) {
             dspSpadeCollected.Disable();
         }
         dspRocksCollected = SM.CreateSpriteFromAtlas("RocksCollected", alInterface, dspInterfaceUp.transform, 2, 0.5f, 0f);
-        dspRocksCollected.SetPosVec(new UnityEngine.Vector3(76f, -180f) * HILOMULT);
+        dspRocksCollected.SetPosVec(new Vector3(76f, -180f) * HILOMULT);
         if (!rockscollected) {
             dspRocksCollected.Disable();
         }
@@ -474,27 +477,27 @@ public partial class GameController : UnityEngine.MonoBehaviour {
         if (numreqres > 0) {
             // Required-resource icons are centred as a row: the start point is shifted back by
             // half of (count - 1) spacings. With 3 icons, it starts one spacing left of centre.
-            UnityEngine.Vector3 reqResPos = (new UnityEngine.Vector3(0f, 9f) - (numreqres - 1) / 2f * REQRESSPACING) * HILOMULT;
-            foreach (System.Collections.Generic.KeyValuePair<int, int> pair in Levels[curlevel].GoalRequireResource) {
+            Vector3 reqResPos = (new Vector3(0f, 9f) - (numreqres - 1) / 2f * REQRESSPACING) * HILOMULT;
+            foreach (KeyValuePair<int, int> pair in Levels[curlevel].GoalRequireResource) {
                 GoalRequiredResources[pair.Key] = pair.Value;
                 DKSprite reqResSprite = SM.CreateSpriteFromAtlas(string.Format("FlowerNeeded{0:d2}", pair.Key), alInterface, dspInterfaceUpBoard.transform, 1, 0f, 0f);
                 reqResSprite.name = string.Format("spReqRes{0}", pair.Key);
                 reqResSprite.SetPosVec(reqResPos);
                 dspReqRes[pair.Key] = reqResSprite;
-                nReqRes[pair.Key] = CreateNumber(2, "Digit_Needed_", alInterface, new UnityEngine.Vector3(0f, -60f) * HILOMULT, pair.Value, reqResSprite.transform, -0.5f);
+                nReqRes[pair.Key] = CreateNumber(2, "Digit_Needed_", alInterface, new Vector3(0f, -60f) * HILOMULT, pair.Value, reqResSprite.transform, -0.5f);
                 nReqRes[pair.Key].name = "nReqRes[" + pair.Key + "]";
                 reqResPos += REQRESSPACING * HILOMULT;
             }
         }
         ldNextFlower = new LoadedDie(weights);
         dspMovesBlink = SM.CreateSpriteFromAtlas("MapPointer", alInterface, dspInterfaceUp.transform, 1, 0f, 0f);
-        dspMovesBlink.SetPosVec(new UnityEngine.Vector3(678f, -124f) * HILOMULT);
+        dspMovesBlink.SetPosVec(new Vector3(678f, -124f) * HILOMULT);
         dspMovesBlink.Disable();
         MovesLeft = Levels[curlevel].Moves;
-        nMovesLeft = CreateNumber(2, "Digit_Needed_", alInterface, new UnityEngine.Vector3(678f, -124f) * HILOMULT, MovesLeft, dspInterfaceUp.transform, -0.5f);
+        nMovesLeft = CreateNumber(2, "Digit_Needed_", alInterface, new Vector3(678f, -124f) * HILOMULT, MovesLeft, dspInterfaceUp.transform, -0.5f);
         nMovesLeft.name = "nMovesLeft";
         dspScoreBar = SM.CreateSpriteFromAtlas("StarFiller", alInterface, dspInterfaceUp.transform, 2, 0f, 0f);
-        dspScoreBar.SetPosVec(new UnityEngine.Vector3(603f, -57f) * HILOMULT);
+        dspScoreBar.SetPosVec(new Vector3(603f, -57f) * HILOMULT);
         for (int star = 0; star < 3; star++) {
             dspInterfaceStars[star] = SM.CreateSpriteFromAtlas("InterfaceUpStar", alInterface, dspInterfaceUp.transform, 1, 0f, 0f);
             dspInterfaceStars[star].SetPosVec(INTERFACESTARCOORDS[star] * HILOMULT);
@@ -502,7 +505,7 @@ public partial class GameController : UnityEngine.MonoBehaviour {
         }
         curlevelstars = 0;
         Score = 0;
-        nScore = CreateNumber(MAXSCOREDIGITS, "Digit_Needed_", alInterface, new UnityEngine.Vector3(114f, 64f) * HILOMULT, Score, dspInterfaceUpBoard.transform, -1f);
+        nScore = CreateNumber(MAXSCOREDIGITS, "Digit_Needed_", alInterface, new Vector3(114f, 64f) * HILOMULT, Score, dspInterfaceUpBoard.transform, -1f);
         nScore.name = "nScore";
         nScore.SetMasterScale(SCALEONE * 0.7f);
         UpdateScoreBar();
@@ -510,22 +513,22 @@ public partial class GameController : UnityEngine.MonoBehaviour {
             CollectedFlowers[flower] = 0;
         }
         dspInterfaceUpGrass = SM.CreateSpriteFromAtlas("InterfaceUpBGGrass", alInterface, dspInterfaceUp.transform, 0, 0f, 0f);
-        dspInterfaceUpGrass.SetPosVec(new UnityEngine.Vector3(0f, -168f) * HILOMULT);
+        dspInterfaceUpGrass.SetPosVec(new Vector3(0f, -168f) * HILOMULT);
         dspInterfaceDownAnchor = SM.CreateSpriteFromAtlas("Dummy0", alInterface, AnchorBL.transform, 0, 0f, 0f);
         dspInterfaceDownAnchor.name = "spInterfaceDownAnchor";
         dspInterfaceDownAnchor.SetPos(0f, -1f, 0f);
         dspInterfaceDownAnchor.Disable();
         dspInterfaceDown = SM.CreateSpriteFromAtlas("MessageBoard", alInterface, dspInterfaceDownAnchor.transform, 1, 0f, 0f);
         dspInterfaceDown.name = "spInterfaceDown";
-        dspInterfaceDown.SetMasterScale(new UnityEngine.Vector3(1f, 0.8f));
-        dspInterfaceDown.SetPosVec(new UnityEngine.Vector3(SCRW / 2f, -73f * HILOMULT));
+        dspInterfaceDown.SetMasterScale(new Vector3(1f, 0.8f));
+        dspInterfaceDown.SetPosVec(new Vector3(SCRW / 2f, -73f * HILOMULT));
         dspInGameSettings = SM.CreateSpriteFromAtlas("MMBtnSettings", alInterface, dspInterfaceDownAnchor.transform, 1, 0f, 0f);
-        dspInGameSettings.SetPosVec(new UnityEngine.Vector3(59f, -51f) * HILOMULT);
+        dspInGameSettings.SetPosVec(new Vector3(59f, -51f) * HILOMULT);
         dspInterfaceDownHand = SM.CreateSpriteFromAtlas("InterfaceDownHand", alInterface, dspInterfaceDownAnchor.transform, 0, 0f, 0f);
-        dspInterfaceDownHand.SetPosVec(new UnityEngine.Vector3(115f, 0f) * HILOMULT);
+        dspInterfaceDownHand.SetPosVec(new Vector3(115f, 0f) * HILOMULT);
         for (int powerUp = 0; powerUp < NUMPOWERUPS; powerUp++) {
             dspInterfaceDownPowerUpBG[powerUp] = SM.CreateSpriteFromAtlas("PowerUpBG", alInterface, dspInterfaceDownAnchor.transform, 1, 0f, 0f);
-            dspInterfaceDownPowerUpBG[powerUp].SetPosVec(new UnityEngine.Vector3(305f + powerUp * 103f, -48f) * HILOMULT);
+            dspInterfaceDownPowerUpBG[powerUp].SetPosVec(new Vector3(305f + powerUp * 103f, -48f) * HILOMULT);
             dspInterfaceDownPowerUp[powerUp] = SM.CreateSpriteFromAtlas("PowerUp" + powerUp, alInterface, dspInterfaceDownPowerUpBG[powerUp].transform, 1, 0f, 0f);
             dspInterfaceDownPowerUpLock[powerUp] = SM.CreateSpriteFromAtlas("PowerUpPadlock", alInterface, dspInterfaceDownPowerUpBG[powerUp].transform, 1, 0f, 0f);
             if (POWERUPENABLEDFROMLEVEL[powerUp] > curlevel) {
@@ -534,9 +537,9 @@ public partial class GameController : UnityEngine.MonoBehaviour {
                 dspInterfaceDownPowerUpLock[powerUp].Disable();
             }
         }
-        dgbInterfaceDownPowerUpBtnDont = CreateGameButton("PowerUpBtnDont", "ButtonRed", alInterface, dspInterfaceDownAnchor.transform, new UnityEngine.Vector3(152f, -56f) * HILOMULT);
+        dgbInterfaceDownPowerUpBtnDont = CreateGameButton("PowerUpBtnDont", "ButtonRed", alInterface, dspInterfaceDownAnchor.transform, new Vector3(152f, -56f) * HILOMULT);
         dgbInterfaceDownPowerUpBtnDont.Disable();
-        dgbInterfaceDownPowerUpBtnDoIt = CreateGameButton("PowerUpBtnDoIt", "ButtonGreen", alInterface, dspInterfaceDownAnchor.transform, new UnityEngine.Vector3(615f, -56f) * HILOMULT);
+        dgbInterfaceDownPowerUpBtnDoIt = CreateGameButton("PowerUpBtnDoIt", "ButtonGreen", alInterface, dspInterfaceDownAnchor.transform, new Vector3(615f, -56f) * HILOMULT);
         dgbInterfaceDownPowerUpBtnDoIt.Disable();
         // The board is regenerated until InitHand accepts it. If no layout is ever accepted, this
         // never returns.

@@ -60,7 +60,7 @@ public partial class GameController : MonoBehaviour
 							specialObject.name = string.Format("Special Fiver at [{0},{1}]", fiverI, fiverJ);
 							specialObject.transform.parent = AnchorBoard.transform;
 							specialObject.transform.localScale = SCALEONE;
-							specialObject.transform.localPosition = UnityEngine.Vector3.zero;
+							specialObject.transform.localPosition = Vector3.zero;
 							Fiver fiver = specialObject.AddComponent<Fiver>();
 							fiver.Init(fiverI, fiverJ, FlowerColor(flower));
 							SpecialsActive.Add(fiver);
@@ -82,7 +82,7 @@ public partial class GameController : MonoBehaviour
 								specialObject.name = string.Format("Special Fiver at [{0},{1}]", fiverI, fiverJ);
 								specialObject.transform.parent = AnchorBoard.transform;
 								specialObject.transform.localScale = SCALEONE;
-								specialObject.transform.localPosition = UnityEngine.Vector3.zero;
+								specialObject.transform.localPosition = Vector3.zero;
 								Fiver fiver = specialObject.AddComponent<Fiver>();
 								fiver.Init(fiverI, fiverJ, FlowerColor(flower));
 								SpecialsActive.Add(fiver);
@@ -132,7 +132,7 @@ public partial class GameController : MonoBehaviour
 							specialObject.name = string.Format("Special Fiver at [{0},{1}]", fiverI, fiverJ);
 							specialObject.transform.parent = AnchorBoard.transform;
 							specialObject.transform.localScale = SCALEONE;
-							specialObject.transform.localPosition = UnityEngine.Vector3.zero;
+							specialObject.transform.localPosition = Vector3.zero;
 							Fiver fiver = specialObject.AddComponent<Fiver>();
 							fiver.Init(fiverI, fiverJ, FlowerColor(flower));
 							SpecialsActive.Add(fiver);
@@ -487,7 +487,7 @@ public partial class GameController : MonoBehaviour
 					}
 				}
 				foreach (FeedItem feed in Feeds) {
-					feed.path = new Stack<UnityEngine.Vector3>();
+					feed.path = new Stack<Vector3>();
 					int pi = feed.dst.i;
 					int pj = feed.dst.j;
 					feed.path.Push(BoardCor2FlwPos(pi, pj));
@@ -543,7 +543,7 @@ public partial class GameController : MonoBehaviour
 			foreach (FeedItem feed in Feeds) {
 				int fi = feed.dst.i;
 				int fj = feed.dst.j;
-				UnityEngine.Vector3 newPos = dspFlowers[fi, fj].transform.localPosition + feed.curdir * feedspeed * dt;
+				Vector3 newPos = dspFlowers[fi, fj].transform.localPosition + feed.curdir * feedspeed * dt;
 				if (newPos.y <= feed.spawnery) {
 					dspFlowers[fi, fj].SetAlpha(1f);
 				} else {
@@ -554,13 +554,13 @@ public partial class GameController : MonoBehaviour
 						dspFlowers[fi, fj].SetAlpha(Mathf.Abs(distAboveSpawner - FEEDFLOWERALPHADISTMULT * FIELDH) / (FEEDFLOWERALPHADISTMULT * FIELDH));
 					}
 				}
-				UnityEngine.Vector3 toTarget = feed.path.Peek() - newPos;
-				UnityEngine.Vector3 toTargetDir = toTarget;
+				Vector3 toTarget = feed.path.Peek() - newPos;
+				Vector3 toTargetDir = toTarget;
 				toTargetDir.Normalize();
 				// A negative dot product means the flower overshot its waypoint. It snaps to the
 				// waypoint and carries the leftover distance along the next leg so its speed stays
 				// smooth.
-				if (UnityEngine.Vector3.Dot(feed.curdir, toTargetDir) < 0f) {
+				if (Vector3.Dot(feed.curdir, toTargetDir) < 0f) {
 					dspFlowers[fi, fj].SetPosVec(feed.path.Pop());
 					if (feed.path.Count > 0) {
 						feed.curdir = feed.path.Peek() - dspFlowers[fi, fj].transform.localPosition;
@@ -578,11 +578,11 @@ public partial class GameController : MonoBehaviour
 							// odd directions squash the height.
 							bounceDir = OPPOSITEDIR[bounceDir];
 							dspFlowers[fi, fj].Move(dspFlowers[fi, fj].transform.localPosition, dspFlowers[fi, fj].transform.localPosition + DIRWORLDVEC[bounceDir] * (10f * HILOMULT), BTNJUMPPARTDUR, ENUM.SAEB.SAEB_PINGPONG1);
-							UnityEngine.Vector3 squash;
+							Vector3 squash;
 							if (bounceDir % 2 == 0) {
-								squash = new UnityEngine.Vector3(1f, 0.8f);
+								squash = new Vector3(1f, 0.8f);
 							} else {
-								squash = new UnityEngine.Vector3(0.8f, 1f);
+								squash = new Vector3(0.8f, 1f);
 							}
 							dspFlowers[fi, fj].Scale(SCALEONE * 1f, squash, BTNJUMPPARTDUR, ENUM.SAEB.SAEB_PINGPONG1);
 						}
