@@ -84,12 +84,12 @@ public class DKNumber : MonoBehaviour
 
 		// Align scales the total width: two 20-wide digits with -0.5 start at -20, so their
 		// centres land at -10 and 10.
-		curpos = new Vector3(GameController.Instance.Floor(len * m_align), 0);
+		curpos = new Vector3(GameController.Instance.Round(len * m_align), 0);
 		for (i=m_maxlen-m_len;i<m_maxlen;++i)
 		{
-			curpos += new Vector3(GameController.Instance.Floor(m_Digits[i].m_Width * 0.5f), 0);
+			curpos += new Vector3(GameController.Instance.Round(m_Digits[i].m_Width * 0.5f), 0);
 			m_Digits[i].SetPosVec(curpos);
-			curpos += new Vector3(GameController.Instance.Floor(m_Digits[i].m_Width * 0.5f), 0);
+			curpos += new Vector3(GameController.Instance.Round(m_Digits[i].m_Width * 0.5f), 0);
 		}
 	}
 

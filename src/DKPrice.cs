@@ -72,7 +72,7 @@ public class DKPrice : MonoBehaviour
         // Cents as an integer padded to at least four digits, e.g. 3.5 becomes "0350" and 12.34
         // becomes "1234". Values of 100 or more give five or more characters and only the first
         // four are shown.
-        string val = string.Format("{0:d4}", (int)GameController.Instance.Floor(m_value * 100));
+        string val = string.Format("{0:d4}", (int)GameController.Instance.Round(m_value * 100));
         float offset = 0;
         startind = 0;
         // A leading zero hides the first slot and shifts the dollar sign right by one, so "0350"
@@ -105,14 +105,14 @@ public class DKPrice : MonoBehaviour
         offset += m_Digits[5].m_Width;
 
         //set digit positions based on align
-        Vector3 cursor = m_pos + new Vector3(GameController.Instance.Floor(offset * m_align * m_scale), 0);
+        Vector3 cursor = m_pos + new Vector3(GameController.Instance.Round(offset * m_align * m_scale), 0);
         // Each digit is centred by moving half its width before placing it and half after, so
         // digits of different widths sit edge to edge.
         for (int i = startind; i < 6; i++)
         {
-            cursor += new Vector3(GameController.Instance.Floor(m_Digits[i].m_Width * 0.5f * m_scale), 0);
+            cursor += new Vector3(GameController.Instance.Round(m_Digits[i].m_Width * 0.5f * m_scale), 0);
             m_Digits[i].SetPosVec(cursor);
-            cursor += new Vector3(GameController.Instance.Floor(m_Digits[i].m_Width * 0.5f * m_scale), 0);
+            cursor += new Vector3(GameController.Instance.Round(m_Digits[i].m_Width * 0.5f * m_scale), 0);
         }
     }
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 public class DKSpline : MonoBehaviour
 {
-    Transform Object;
+    Transform target;
     int numpoints;
     int numsegments;
     float totaltime;
@@ -20,7 +20,7 @@ public class DKSpline : MonoBehaviour
     #region Public API
     public void Init(Transform trans, List<Vector3> originalpoints, float ttime)
     {
-        Object = trans;
+        target = trans;
         totaltime = ttime;
 
         //normalize numpoints
@@ -64,7 +64,7 @@ public class DKSpline : MonoBehaviour
                 {
                     // Snapping to the last node makes sure the path ends exactly on it, whatever
                     // the frame timing.
-                    Object.position = nodes[numpoints - 1, 0];
+                    target.position = nodes[numpoints - 1, 0];
                     completed = true;
                     phase = 100; //sleeping phase
                 }
@@ -86,7 +86,7 @@ public class DKSpline : MonoBehaviour
                 ctrlt2 = t * t * t - 2 * t * t + t;
                 ctrlt3 = t * t * t - t * t;
                 Vector3 pos = nodes[cursegment, 0] * ctrlt0 + nodes[cursegment + 1, 0] * ctrlt1 + nodes[cursegment, 1] * ctrlt2 + nodes[cursegment + 1, 1] * ctrlt3;
-                Object.position = pos;
+                target.position = pos;
             }
         }
     }

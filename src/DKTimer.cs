@@ -116,13 +116,13 @@ public class DKTimer : MonoBehaviour {
             poff += dx;
 
                 // An align of -0.5 shifts the start left by half the total width, which centres
-                // the row on m_pos. Each digit is placed at the middle of its own width, floored
+                // the row on m_pos. Each digit is placed at the middle of its own width, rounded
                 // so it stays on whole pixels.
-                Vector3 pp = (m_pos) + new Vector3(GameController.Instance.Floor(poff * m_align * m_scale), 0);
+                Vector3 pp = (m_pos) + new Vector3(GameController.Instance.Round(poff * m_align * m_scale), 0);
                 for (int j = 0; j < m_len; j++) {
-                    pp += new Vector3(GameController.Instance.Floor(m_Digits[j].m_Width * 0.5f * m_scale), 0);
+                    pp += new Vector3(GameController.Instance.Round(m_Digits[j].m_Width * 0.5f * m_scale), 0);
                     m_Digits[j].SetPosVec(pp);
-                    pp += new Vector3(GameController.Instance.Floor(m_Digits[j].m_Width * 0.5f * m_scale), 0);
+                    pp += new Vector3(GameController.Instance.Round(m_Digits[j].m_Width * 0.5f * m_scale), 0);
                 }
         } else if (m_maxlen == 6) {
         }

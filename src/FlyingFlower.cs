@@ -88,11 +88,11 @@ public class FlyingFlower : MonoBehaviour {
             if (req) {
                 // The sound plays only on the transition to zero, not when the goal was already
                 // met. The goal is clamped at 0 so that extra flowers do not drive it negative.
-                int tmp = GC.nReqRes[flw].Value;
+                int oldvalue = GC.nReqRes[flw].Value;
                 GC.GoalRequiredResources[flw] -= amt;
                 if (GC.GoalRequiredResources[flw] < 0) GC.GoalRequiredResources[flw] = 0;
                 GC.nReqRes[flw].Value = GC.GoalRequiredResources[flw];
-                if (GC.nReqRes[flw].Value == 0 && tmp != 0)
+                if (GC.nReqRes[flw].Value == 0 && oldvalue != 0)
                     GC.sfx.Play((int)ENUM.SFX.SFX_REQRESCOLLECTED, false, GC.sfxvol, true);
             }
             GC.AddScore(score);

@@ -378,10 +378,10 @@ public partial class GameController : MonoBehaviour {
 		return btn;
 	}
 
-    public DKSpline CreateSpline (Transform Object, List<Vector3> points, float time) {
+    public DKSpline CreateSpline (Transform target, List<Vector3> points, float time) {
         GameObject instance = new GameObject ("Spline");
         DKSpline spl = instance.AddComponent<DKSpline> ();
-        spl.Init (Object, points, time);
+        spl.Init (target, points, time);
         return spl;
     }
 
@@ -661,8 +661,8 @@ public partial class GameController : MonoBehaviour {
 		return vin * HILOMULT;
 	}
 
-	public float Floor(float value) {
-		// Despite its name, this rounds to the nearest integer: 2.5 gives 3 and -2.5 gives -2.
+	public float Round(float value) {
+		// Rounds to the nearest integer, halves upward: 2.5 gives 3 and -2.5 gives -2.
 		return Mathf.Floor (value + .5f);
 	}
 

@@ -248,7 +248,7 @@ private bool HandleSpider() {
     bool exists = false;
     sCoord scsp = new sCoord(-1, -1);
     int minsteps = 1000;
-    List<PosValue> spdrfldlstpv = new List<PosValue>();
+    List<PosValue> webtargets = new List<PosValue>();
     for (int i = 0; i < BOARDHF; i++) {
       for (int j = 0; j < BOARDWF; j++) {
         if (FieldExists(i, j)) {
@@ -258,7 +258,7 @@ private bool HandleSpider() {
           if (!field.Cobweb && !field.Greenhouse && field.Bug == 0 && !field.Spawner
 		  && (FlowerSet(field.Flower) == FLOWERSET_REGULAR || field.Flower < 0)) {
 		    int steps = Mathf.Abs(scSpider.i - i) + Mathf.Abs(scSpider.j - j);
-		    spdrfldlstpv.Add(new PosValue(i, j, steps));
+		    webtargets.Add(new PosValue(i, j, steps));
 		    exists = true;
 		    if (steps < minsteps) {
 			  minsteps = steps;
@@ -268,7 +268,7 @@ private bool HandleSpider() {
       }
     }
     if (exists) {
-      foreach (PosValue pv in spdrfldlstpv) {
+      foreach (PosValue pv in webtargets) {
         // Only the fields at the minimum distance are kept, and one is picked at random. Example:
         // with steps 2, 2 and 5, one of the two fields at distance 2 is chosen.
         if (pv.m_value > minsteps) {
@@ -276,15 +276,15 @@ private bool HandleSpider() {
         }
       }
       foreach (PosValue pv in killlistpv) {
-      spdrfldlstpv.Remove(pv);
+      webtargets.Remove(pv);
       }
       // killlistpv is a shared list, so it must be emptied after use.
       killlistpv.Clear();
-      if (spdrfldlstpv.Count == 1) {
-				scsp = new sCoord(spdrfldlstpv[0].i, spdrfldlstpv[0].j);
+      if (webtargets.Count == 1) {
+				scsp = new sCoord(webtargets[0].i, webtargets[0].j);
 			} else {
-				int rnd = UnityEngine.Random.Range(0, spdrfldlstpv.Count);
-				scsp = new sCoord(spdrfldlstpv[rnd].i, spdrfldlstpv[rnd].j);
+				int rnd = UnityEngine.Random.Range(0, webtargets.Count);
+				scsp = new sCoord(webtargets[rnd].i, webtargets[rnd].j);
 			}
       FindPath(scSpider, scsp);
       scSpider = scsp;
@@ -677,18 +677,18 @@ private int WebCount() {
       // Without a side offset (mdsresult 0 or distance 0), every empty field in the source's
       // column, from i down to 0, pulls the nearest flower below it, in direction 0.
       if (mdsresult == 0 || mdsresultdist == 0) {
-        int srcpressroad = mdsresultsc.j;
-        for (int dcl = mdsresultsc.i; dcl >= 0; dcl--) {
-          if (BoardCutOffFieldExists[dcl, srcpressroad] && BoardFields[dcl, srcpressroad].Flower < 0) {
-            int dcs = dcl, ddt = srcpressroad;
+        int srcj = mdsresultsc.j;
+        for (int dsti = mdsresultsc.i; dsti >= 0; dsti--) {
+          if (BoardCutOffFieldExists[dsti, srcj] && BoardFields[dsti, srcj].Flower < 0) {
+            int curi = dsti, curj = srcj;
             int idir = 0;
             bool dstexists = false;
             while (true) {
-              dcs += DIRCORDELTA[idir, 0];
-              ddt += DIRCORDELTA[idir, 1];
-              if (FieldExists(dcs, ddt)) {
-                if (BoardCutOffFieldExists[dcs, ddt]) {
-                  if (BoardFields[dcs, ddt].Flower >= 0) {
+              curi += DIRCORDELTA[idir, 0];
+              curj += DIRCORDELTA[idir, 1];
+              if (FieldExists(curi, curj)) {
+                if (BoardCutOffFieldExists[curi, curj]) {
+                  if (BoardFields[curi, curj].Flower >= 0) {
                     dstexists = true;
                     break;
                   }
@@ -701,23 +701,23 @@ private int WebCount() {
             }
             if (dstexists) {
               lclcutoff = true;
-              AddFeedItem(dcs, ddt, dcl, srcpressroad, true);
+              AddFeedItem(curi, curj, dsti, srcj, true);
             }
           }
         }
       } else {
         // Otherwise the scan walks from the empty field in the chosen direction to the first
         // flower. The walk has no bounds check, so a flower must lie that way.
-        int d1 = mdsresultsd.i;
-        int d2 = mdsresultsd.j;
-        int srcpressroad2 = d1;
-        int curj = d2;
+        int dsti = mdsresultsd.i;
+        int dstj = mdsresultsd.j;
+        int curi = dsti;
+        int curj = dstj;
         bool lstfnd = false;
         while (!lstfnd) {
-          srcpressroad2 += DIRCORDELTA[mdsresult, 0];
+          curi += DIRCORDELTA[mdsresult, 0];
           curj += DIRCORDELTA[mdsresult, 1];
-          if (BoardFields[srcpressroad2, curj].Flower >= 0) {
-            AddFeedItem(srcpressroad2, curj, d1, d2, true);
+          if (BoardFields[curi, curj].Flower >= 0) {
+            AddFeedItem(curi, curj, dsti, dstj, true);
             lstfnd = true;
           }
         }
@@ -777,23 +777,23 @@ private int WebCount() {
           }
         }
         if (!okflag) {
-          int curi;
+          int curj;
           bool ok1 = false, ok2 = false;
-          for (int dji = 1; dji <= 4; dji++) { // two tests
+          for (int dist = 1; dist <= 4; dist++) { // two tests
             if (!ok1) {
-              curi = 4 - dji;
-              if (FieldExists(i, curi) && BoardCutOffFieldExists[i, curi]) {
-                if (dji > 1 && BoardFields[i, curi].Flower >= 0) {
-                  int srcpressroad2 = -1;
-                  for (int ddt = curi + 1; ddt < 4; ddt++) {
-                    if (BoardFields[i, ddt].Flower < 0) {
-                      srcpressroad2 = ddt;
+              curj = 4 - dist;
+              if (FieldExists(i, curj) && BoardCutOffFieldExists[i, curj]) {
+                if (dist > 1 && BoardFields[i, curj].Flower >= 0) {
+                  int dstj = -1;
+                  for (int j = curj + 1; j < 4; j++) {
+                    if (BoardFields[i, j].Flower < 0) {
+                      dstj = j;
                     } else {
                       break;
                     }
                   }
-                  if (srcpressroad2 >= 0) {
-                    AddFeedItem(i, curi, i, srcpressroad2, true);
+                  if (dstj >= 0) {
+                    AddFeedItem(i, curj, i, dstj, true);
                     lclcutoff = true;
                     ok1 = true;
                   }
@@ -803,19 +803,19 @@ private int WebCount() {
               }
             }
             if (!ok2) {
-              curi = 4 + dji;
-              if (FieldExists(i, curi) && BoardCutOffFieldExists[i, curi]) {
-                if (dji > 1 && BoardFields[i, curi].Flower >= 0) {
-                  int srcpressroad2 = -1;
-                  for (int ddt = curi - 1; ddt > 4; ddt--) {
-                    if (BoardFields[i, ddt].Flower < 0) {
-                      srcpressroad2 = ddt;
+              curj = 4 + dist;
+              if (FieldExists(i, curj) && BoardCutOffFieldExists[i, curj]) {
+                if (dist > 1 && BoardFields[i, curj].Flower >= 0) {
+                  int dstj = -1;
+                  for (int j = curj - 1; j > 4; j--) {
+                    if (BoardFields[i, j].Flower < 0) {
+                      dstj = j;
                     } else {
                       break;
                     }
                   }
-                  if (srcpressroad2 >= 0) {
-                    AddFeedItem(i, curi, i, srcpressroad2, true);
+                  if (dstj >= 0) {
+                    AddFeedItem(i, curj, i, dstj, true);
                     lclcutoff = true;
                     ok2 = true;
                   }

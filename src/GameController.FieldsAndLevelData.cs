@@ -154,7 +154,7 @@ public partial class GameController : MonoBehaviour {
 		// If not found, search for next available flower
 		// If none found, return false, ending current level
 		
-		bool nomatch = false;
+		bool movefound = false;
 		int c = 0;
 		int f = -1;
 		for (int i = 0; i < SpawningFlowers.Length; i++)
@@ -171,8 +171,7 @@ public partial class GameController : MonoBehaviour {
 		{
 			if (FindMoves() > 0)
 			{
-				// Here nomatch means a move was found; the name reads the other way round.
-				nomatch = true;
+				movefound = true;
 				break;
 			}
 			else
@@ -185,7 +184,7 @@ public partial class GameController : MonoBehaviour {
 			}
 			c++;
 		}
-		if (nomatch)
+		if (movefound)
 		{
 			if (dspHand == null)
 			{			
@@ -216,7 +215,7 @@ public partial class GameController : MonoBehaviour {
 		// field.
 		CheckForMatches ();
 		Moves.Clear ();
-		int nextflower;
+		int nexti;
 		int nextj;
 		int i, j;
 		for (i = 0; i < BOARDHF; i++)
@@ -234,19 +233,19 @@ public partial class GameController : MonoBehaviour {
 						{
 							if (BoardMatches [i,j,r] > 0)
 							{
-								nextflower = i + DIRCORDELTA[OPPOSITEDIR[r],0];
+								nexti = i + DIRCORDELTA[OPPOSITEDIR[r],0];
 								nextj = j + DIRCORDELTA[OPPOSITEDIR[r],1];
-								if (FieldExists (nextflower, nextj))
+								if (FieldExists (nexti, nextj))
 								{
-									if (BoardFields[nextflower, nextj].Flower >= 0)
+									if (BoardFields[nexti, nextj].Flower >= 0)
 									{
-										if (FlowerIsMobile (BoardFields[nextflower,nextj].Flower))
+										if (FlowerIsMobile (BoardFields[nexti,nextj].Flower))
 										{
-											if (!BoardFields[nextflower,nextj].Greenhouse)
+											if (!BoardFields[nexti,nextj].Greenhouse)
 											{
-												if (!BoardFields[nextflower,nextj].Cobweb)
+												if (!BoardFields[nexti,nextj].Cobweb)
 												{
-													AddMove (new sCoord (nextflower, nextj));
+													AddMove (new sCoord (nexti, nextj));
 												}
 											}
 										}
@@ -261,18 +260,18 @@ public partial class GameController : MonoBehaviour {
 						{
 							if ((!BoardFields[i,j].Greenhouse) && (!BoardFields[i,j].Cobweb))
 							{
-								nextflower = i + DIRCORDELTA[0,0];
+								nexti = i + DIRCORDELTA[0,0];
 								nextj = j + DIRCORDELTA[0,1];
 								bool scheduled = false;
-								if (FieldExists (nextflower, nextj))
+								if (FieldExists (nexti, nextj))
 								{
-									if (FlowerColor (BoardFields[nextflower,nextj].Flower) == FlowerColor (handflower))
+									if (FlowerColor (BoardFields[nexti,nextj].Flower) == FlowerColor (handflower))
 									{
-										nextflower = i + DIRCORDELTA[OPPOSITEDIR[0],0];
+										nexti = i + DIRCORDELTA[OPPOSITEDIR[0],0];
 										nextj = j + DIRCORDELTA[OPPOSITEDIR[0],1];
-										if (FieldExists (nextflower, nextj))
+										if (FieldExists (nexti, nextj))
 										{
-											if (FlowerColor (BoardFields[nextflower,nextj].Flower) ==
+											if (FlowerColor (BoardFields[nexti,nextj].Flower) ==
 											    FlowerColor (handflower))
 											{
 												AddMove (new sCoord (i, j));
@@ -281,19 +280,19 @@ public partial class GameController : MonoBehaviour {
 										}
 									}
 								}
-								nextflower = i + DIRCORDELTA[1,0];
+								nexti = i + DIRCORDELTA[1,0];
 								nextj = j + DIRCORDELTA[1,1];
 								// scheduled only saves the second test. AddMove would drop the
 								// duplicate anyway.
-								if ((FieldExists (nextflower, nextj)) && (!scheduled))
+								if ((FieldExists (nexti, nextj)) && (!scheduled))
 								{
-									if (FlowerColor (BoardFields[nextflower,nextj].Flower) == FlowerColor (handflower))
+									if (FlowerColor (BoardFields[nexti,nextj].Flower) == FlowerColor (handflower))
 									{
-										nextflower = i + DIRCORDELTA[OPPOSITEDIR[1],0];
+										nexti = i + DIRCORDELTA[OPPOSITEDIR[1],0];
 										nextj = j + DIRCORDELTA[OPPOSITEDIR[1],1];
-										if (FieldExists (nextflower, nextj))
+										if (FieldExists (nexti, nextj))
 										{
-											if (FlowerColor (BoardFields[nextflower,nextj].Flower) ==
+											if (FlowerColor (BoardFields[nexti,nextj].Flower) ==
 											    FlowerColor (handflower))
 											{
 												AddMove (new sCoord (i, j));

@@ -265,15 +265,15 @@ public partial class GameController : MonoBehaviour
 				{
 					// Flowers needed per star: with 30 collected flowers and 3 stars, each star
 					// fills after 10 flowers are counted down.
-					tempint1 = m / curlevelstars;
-					tempint2 = tempint1;
+					flowersperstar = m / curlevelstars;
+					flowerstonextstar = flowersperstar;
 				}
-				tempint = 0;
-				tempint3 = 0;
-				tempint4 = 0;
+				countflower = 0;
+				countstar = 0;
+				pointsperflower = 0;
 				// Points added to the pop-up score per counted flower, so the running total
 				// approaches Score as all flowers are counted.
-				if (m > 0) tempint4 = (int)Mathf.Floor((Score / m) + 0.5f);
+				if (m > 0) pointsperflower = (int)Mathf.Floor((Score / m) + 0.5f);
 				
 				gptimer = 0.80f;
 				phase++;
@@ -318,7 +318,7 @@ public partial class GameController : MonoBehaviour
 				if (gptimer <= 0.0f)
 				{
 					//FINISHED
-					if (tempint == REGULARFLOWERS)
+					if (countflower == REGULARFLOWERS)
 					{
 						levelstars[curlevel] = Mathf.Max(levelstars[curlevel], curlevelstars);
 						levelscores[curlevel] = Mathf.Max(levelscores[curlevel], Score);
@@ -343,72 +343,72 @@ public partial class GameController : MonoBehaviour
 						
 						phase++;
 					}
-					else if(Levels[curlevel].IncludeFlowers[tempint])
+					else if(Levels[curlevel].IncludeFlowers[countflower])
 					{
 						// A flower type whose counter reaches zero gets a bounce and is hidden,
 						// then counting moves on to the next type.
-						if (nPopUpCollected[tempint].Value == 0)
+						if (nPopUpCollected[countflower].Value == 0)
 						{
-							dspPopUpCollected[tempint].ScaleListAdd(new Vector3(1.2f, 1.2f), BTNJUMPPARTDUR);
-							dspPopUpCollected[tempint].ScaleListAdd(new Vector3(1f, 1f), BTNJUMPPARTDUR);
-							dspPopUpCollected[tempint].ScaleListExecute();
+							dspPopUpCollected[countflower].ScaleListAdd(new Vector3(1.2f, 1.2f), BTNJUMPPARTDUR);
+							dspPopUpCollected[countflower].ScaleListAdd(new Vector3(1f, 1f), BTNJUMPPARTDUR);
+							dspPopUpCollected[countflower].ScaleListExecute();
 							
-							nPopUpCollected[tempint].Disable();
-							tempint++;
+							nPopUpCollected[countflower].Disable();
+							countflower++;
 						}
 						else
 						{
-							nPopUpScore.Value = nPopUpScore.Value + tempint4;
-							nPopUpCollected[tempint].Value--;
+							nPopUpScore.Value = nPopUpScore.Value + pointsperflower;
+							nPopUpCollected[countflower].Value--;
 							
 							//flying flower creation
-							if ((nPopUpCollected[tempint].Value % 3) == 0)
+							if ((nPopUpCollected[countflower].Value % 3) == 0)
 							{
 								string createtatlasname;
 								DKSprite dspFlyingFlower;
 								
-								createtatlasname = "Flower" + tempint.ToString("00");
+								createtatlasname = "Flower" + countflower.ToString("00");
 								dspFlyingFlower = SM.CreateSpriteFromAtlas(createtatlasname, alPopUp, dspPopUpBG.transform, (int)DEPTH.TOP);
 								
-								dspFlyingFlower.Move(dspPopUpCollected[tempint].transform.localPosition, 
-													dspPopUpStarEmpty[tempint3].transform.localPosition, 
+								dspFlyingFlower.Move(dspPopUpCollected[countflower].transform.localPosition, 
+													dspPopUpStarEmpty[countstar].transform.localPosition, 
 													0.20f, SAEB.SAEB_DISABLE);
 								dspFlyingFlower.Fade(0.8f, 0.2f, 0.2f);
 								
 								dspFlyingFlower.gameObject.AddComponent<CountDownFlower>();
 							}
 							
-							// tempint2 counts down the flowers still needed for the current star
-							// and is reset to tempint1 when a star lights.
-							tempint2--;
-							if (tempint2 == 0)
+							// flowerstonextstar counts down the flowers still needed for the current
+							// star and is reset to flowersperstar when a star lights.
+							flowerstonextstar--;
+							if (flowerstonextstar == 0)
 							{
 								sfx.Play((int)SFX.SFX_SHOWSTAR, false, sfxvol);
-								dspPopUpStar[tempint3].Enable();
-								dspPopUpStar[tempint3].Fade(0f, 1f, 0.2f);
+								dspPopUpStar[countstar].Enable();
+								dspPopUpStar[countstar].Fade(0f, 1f, 0.2f);
 								
 								//burst
 								ParticleSystem psClone = (ParticleSystem)Object.Instantiate(refParticles_BlastRadial);
 								psClone.renderer.sortingLayerID = (int)LAYER.INTERFACE;
-								psClone.transform.position = dspPopUpStar[tempint3].transform.position + new Vector3(0f, 0f, -99f);
+								psClone.transform.position = dspPopUpStar[countstar].transform.position + new Vector3(0f, 0f, -99f);
 								psClone.startSpeed *= HILOMULT;
 								psClone.startSize *= HILOMULT;
 								psClone.Play();
 								Object.Destroy(psClone.gameObject, psClone.duration);
 								
 								//twinkle
-								psPopUpTwinkleStar[tempint3] = (ParticleSystem)Object.Instantiate(refParticles_TwinkleStar);
-								psPopUpTwinkleStar[tempint3].renderer.sortingLayerID = (int)LAYER.INTERFACE;
-								psPopUpTwinkleStar[tempint3].transform.position = dspPopUpStar[tempint3].transform.position + new Vector3(0f, 0f, -99f);
-								psPopUpTwinkleStar[tempint3].startSpeed *= HILOMULT;
-								psPopUpTwinkleStar[tempint3].startSize *= HILOMULT;
-								psPopUpTwinkleStar[tempint3].Play();
+								psPopUpTwinkleStar[countstar] = (ParticleSystem)Object.Instantiate(refParticles_TwinkleStar);
+								psPopUpTwinkleStar[countstar].renderer.sortingLayerID = (int)LAYER.INTERFACE;
+								psPopUpTwinkleStar[countstar].transform.position = dspPopUpStar[countstar].transform.position + new Vector3(0f, 0f, -99f);
+								psPopUpTwinkleStar[countstar].startSpeed *= HILOMULT;
+								psPopUpTwinkleStar[countstar].startSize *= HILOMULT;
+								psPopUpTwinkleStar[countstar].Play();
 								
-								tempint3++;
+								countstar++;
 								// Stars are capped at index 2, so any extra flowers keep lighting
 								// the third star rather than indexing past it.
-								if (tempint3 > 2) tempint3 = 2;
-								tempint2 = tempint1;
+								if (countstar > 2) countstar = 2;
+								flowerstonextstar = flowersperstar;
 							}
 							
 							// A very short delay makes the count-down run about one flower per
@@ -419,7 +419,7 @@ public partial class GameController : MonoBehaviour
 					else
 					{
 						// Flower types the level does not include are skipped without a delay.
-						tempint ++;
+						countflower ++;
 					}
 				}
 			}

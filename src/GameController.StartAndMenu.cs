@@ -125,11 +125,11 @@ public partial class GameController : MonoBehaviour
 		AnchorMap.transform.localPosition = Vector3.zero;
 		//endregion
 		//region Screen Safe Position Constants: PopUpPosBelowScreen, MsgPosAboveScreen
-		POPUPPOSBELOW = new Vector3(0, Floor((-SCRH/2/SCALE) - 445 * HILOMULT));
+		POPUPPOSBELOW = new Vector3(0, Round((-SCRH/2/SCALE) - 445 * HILOMULT));
 		POPUPPOSWITHFB = Vector3.zero;
 		// This is the parking spot for messages above the top edge, the counterpart of
 		// POPUPPOSBELOW.
-		MSGPOSABOVE = new Vector3(0, Floor((SCRH/2/SCALE) + 180.5f * HILOMULT));
+		MSGPOSABOVE = new Vector3(0, Round((SCRH/2/SCALE) + 180.5f * HILOMULT));
 		//endregion
 		//region Board stuff
 		BoardFields = new Field[BOARDHF, BOARDWF];
