@@ -350,7 +350,6 @@ public partial class GameController : MonoBehaviour
 				if (MPointerInGameButton(dgbInterfaceDownPowerUpBtnDoIt))
 				{
 					sfx.Play((int)ENUM.SFX.SFX_CLICK, false, sfxvol);
-					//GoGoGo
 					//hide everything
 					SM.DestroySprite(dspPowerUpPointer);
 					dspPowerUpPointer = null;
@@ -832,7 +831,7 @@ public partial class GameController : MonoBehaviour
 				else
 				{
 					dspBugs[scPowerUpTarget.i, scPowerUpTarget.j].Disable();
-					if (BoardFields[scPowerUpTarget.i, scPowerUpTarget.j].Bug == 4)//sniffer
+					if (BoardFields[scPowerUpTarget.i, scPowerUpTarget.j].Bug == 4)
 					{
 						// Bug 4 carries a child sprite that must be destroyed separately.
 						SM.DestroySprite(dspBugs[scPowerUpTarget.i, scPowerUpTarget.j].transform.GetChild(0).gameObject.GetComponent<DKSprite>());
@@ -900,7 +899,7 @@ public partial class GameController : MonoBehaviour
 			//and continue to go further
 			phase = nextphase;
 		}
-		else if(phase == 1000)//gonna close it
+		else if(phase == 1000)//close it
 		{
 			nextphase = 1001;
 			phase = 500;

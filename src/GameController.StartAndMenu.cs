@@ -29,7 +29,7 @@ public partial class GameController : MonoBehaviour
 		// An orthographic size of half of SCRH makes the camera show exactly SCRH world units
 		// vertically, so one world unit equals one design pixel (or one HI pixel).
 		Camera.main.orthographicSize = SCRH / 2;
-		// 0. Calculate SCALE factor
+		// Calculate SCALE factor
 		// SCRW and SCRH reflect the traditional resolution of the game
 		// Get the scaling factor from the width it has to fit into
 		SCALEX = curscrw / SCRW;
@@ -43,7 +43,7 @@ public partial class GameController : MonoBehaviour
 		{
 			SCALE = curaspect / SCRASPECT;
 		}
-		// 3. Change !!!IMPORTANT!!! Global Variables
+		// Change !!!IMPORTANT!!! Global Variables
 		vSCALE = new Vector3(SCALE, SCALE);
 		//endregion
 		//region Assets loading and arrays initialization
@@ -88,7 +88,7 @@ public partial class GameController : MonoBehaviour
 		DefaultMaterial = matSpriteBG;
 		//endregion
 		//region Master Anchors: TL, TC, TR, C, BL, BC, BR
-		// A. Top Left & Bottom Right are fixed:
+		// Top Left & Bottom Right are fixed:
 		AnchorCenterScaled = new GameObject("AnchorCenterScaled"); 
 		AnchorCenterScaled.transform.localScale = vSCALE;
 		AnchorCenterScaled.transform.localPosition = Vector3.zero;
@@ -329,7 +329,7 @@ public partial class GameController : MonoBehaviour
 			gs = GS.GS_SPLASH; phase = 0;
 		}
 	}
-	//region MyRegion
+	//region Splash
 	// -- SPLASH
 	void FrameMove_Splash()
 	{
