@@ -59,7 +59,6 @@ public class DKNumber : MonoBehaviour
 		int i;
 		int j;
 		float len = 0;
-		float dif = 0;
 		m_text = m_value.ToString();
 		m_len = m_text.Length;
 
@@ -72,8 +71,7 @@ public class DKNumber : MonoBehaviour
 			{
 				m_Digits[i].Enable();
 				m_Digits[i].SetSprite(m_sprnamebase+m_text[j]);
-				dif = m_Digits[i].m_Width;
-				len += dif;
+				len += m_Digits[i].m_Width;
 			}
 			else
 			{

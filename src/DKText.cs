@@ -99,7 +99,7 @@ public class DKText : MonoBehaviour {
 		
 		// Rounds the scaled line spacing to the nearest pixel. For example, 30 * 1.2 = 36.0, which
 		// gives 36.
-		int newlinesp = Mathf.FloorToInt((float) m_font.LineSpacing * m_linespc + 0.5f);
+		int newlinesp = Mathf.FloorToInt(m_font.LineSpacing * m_linespc + 0.5f);
 		int lsdif = m_font.Height - newlinesp;
 		
 		// Lines overlap by lsdif pixels. For example, 3 lines of height 32 with spacing 36 give

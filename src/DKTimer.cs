@@ -95,25 +95,19 @@ public class DKTimer : MonoBehaviour {
                 m_textmin = string.Format("{0:d2}", min);
 
             float poff = 0;
-            float dx = 0;
             m_Digits[0].SetSprite(m_sprnamebase + m_textmin[0]);
-            dx = m_Digits[0].m_Width;
-            poff += dx;
+            poff += m_Digits[0].m_Width;
 
             m_Digits[1].SetSprite(m_sprnamebase + m_textmin[1]);
-            dx = m_Digits[1].m_Width;
-            poff += dx;
+            poff += m_Digits[1].m_Width;
 
-            dx = m_Digits[2].m_Width;
-            poff += dx;
+            poff += m_Digits[2].m_Width;
 
             m_Digits[3].SetSprite(m_sprnamebase + m_textsec[0]);
-            dx = m_Digits[3].m_Width;
-            poff += dx;
+            poff += m_Digits[3].m_Width;
 
             m_Digits[4].SetSprite(m_sprnamebase + m_textsec[1]);
-            dx = m_Digits[4].m_Width;
-            poff += dx;
+            poff += m_Digits[4].m_Width;
 
                 // An align of -0.5 shifts the start left by half the total width, which centres
                 // the row on m_pos. Each digit is placed at the middle of its own width, rounded

@@ -47,7 +47,7 @@ public class SM
                 XmlNodeList SDefs = doc.GetElementsByTagName("TextureAtlas");
                 foreach (XmlNode node in SDefs)
                 {
-                    string AtlasName = node.Attributes.GetNamedItem("imagePath").Value as string;
+                    string AtlasName = node.Attributes.GetNamedItem("imagePath").Value;
                     // Drops a four-character extension from the image path, for example "ui.png"
                     // becomes "ui".
                     AtlasName = AtlasName.Substring(0, AtlasName.Length - 4);
@@ -57,7 +57,7 @@ public class SM
                     foreach (XmlNode sn in SPs)
                     {
                         // The first definition of a name wins; later ones are only logged.
-                        string SpName = sn.Attributes.GetNamedItem("n").Value as string;
+                        string SpName = sn.Attributes.GetNamedItem("n").Value;
                         // avoid duplicates
                         if (!SpriteDefs.ContainsKey(SpName))
                         {
